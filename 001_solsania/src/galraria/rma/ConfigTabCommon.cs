@@ -1,0 +1,33 @@
+using System;
+using System.Web;
+using solsania.components;
+
+namespace galraria.rma
+{
+	public class ConfigTabCommon : PageCommon
+	{
+		/*
+		 * ONINIT
+		 */
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+		}
+		/*
+		 * ONLOAD 
+		 */
+		protected void Page_Load(object sender, System.EventArgs e)
+		{
+			base.Page_Load(sender, e);
+			if (CheckLogin())
+			{
+				string rip = Request.ServerVariables["REMOTE_ADDR"].ToString(); 
+				solsania.components.LoginLease.RegisterOrUpdateLogin(Convert.ToInt32(AgentId), CurrentLogin.RealName, CurrentLogin.UserName, rip, CurrentLogin.AccessLevel, CurrentLogin.PersonId);
+			}
+			else
+			{
+				HttpContext.Current.Response.Redirect("../common/session.aspx");
+			}
+		}
+	}
+}

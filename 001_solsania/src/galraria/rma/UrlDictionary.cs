@@ -1,0 +1,10 @@
+namespace galraria.rma
+{
+    public class UrlDictionary
+    {
+        /// <summary>
+        /// A relative path, so it resolves only from pages one folder below common.
+        /// </summary>
+        public const string RestrictedAccess = "../common/restrictedaccess.aspx";
+    }
+}
