@@ -5,8 +5,7 @@ using System.Data.Common;
 using System.Web;
 using System.Web.UI;
 
-using Microsoft.Web.UI;
-using Microsoft.Web.UI.WebControls;
+using System.Web.UI.WebControls;
 
 using CalsaVia.Interfaces;
 
@@ -107,7 +106,7 @@ namespace calsavia.forum {
 	
 				// A null parent asks for top-level messages only.
 				rdr = db.GetMessages(myDetails, this.ForumId, null, null, startDate);
-				((System.Collections.CollectionBase)nodes).Clear() ;
+				nodes.Clear() ;
 
 				// Each section node item in the top level list
 				//
@@ -178,8 +177,7 @@ namespace calsavia.forum {
 				switch (_type) {
 					case "HELP" :
 					// for correct icon
-						this.Expandable = ExpandableValue.Auto;
-						this.Type = "forum";
+						this.PopulateOnDemand = false;
 						this.Target = "viewForumMessageFrame";
 						this.NavigateUrl = "viewHelpMessage.aspx?Mode=Read&forumId="+forumId+"&forumMessageId="+messageId;
 						this.Text = HttpUtility.HtmlEncode(subject);
@@ -187,8 +185,7 @@ namespace calsavia.forum {
 
 					default :
 					// expandable auto - so it looks like a message (no plus symbol)
-						this.Expandable = ExpandableValue.Auto;
-						this.Type = "forum";
+						this.PopulateOnDemand = false;
 						this.Target = "viewForumMessageFrame";
 						this.NavigateUrl = "viewForumMessage.aspx?Mode=Read&forumId="+forumId+"&forumMessageId="+messageId;
 						// An identifier without a dot is a top-level topic, shown with a bold
@@ -205,7 +202,7 @@ namespace calsavia.forum {
 				SetIcon(false);
 					
 			} catch (Exception e) {
-				Utils.DebugTrace(TraceLevels.Application, "", "BtTreeNodeForumMessage " +e.Message);
+				Utils.DebugTrace(Utils.Severity.Error, "", "BtTreeNodeForumMessage " +e.Message);
 			}
 		}
 
@@ -230,7 +227,7 @@ namespace calsavia.forum {
 							this.ImageUrl = Utils.SkinPathCommon + @"/icon_help/helpIconB.gif";
 							break;
 						default: 
-							this.Expandable = ExpandableValue.Always;
+							this.PopulateOnDemand = true;
 							this.ImageUrl = Utils.SkinPathCommon + @"/icon_help/helpIconC.gif"; 
 							break;
 					}
@@ -248,7 +245,7 @@ namespace calsavia.forum {
 							this.ImageUrl = Utils.SkinPathCommon + @"/icon_help/helpIconA.gif"; 
 							break;
 						default: 
-							this.Expandable = ExpandableValue.Always;
+							this.PopulateOnDemand = true;
 							this.ImageUrl = Utils.SkinPathCommon + @"/icon_help/helpIconC.gif"; 
 							break;
 					}
@@ -276,7 +273,7 @@ namespace calsavia.forum {
 			try {
 				rdr = db.GetMessages(base.PageContext.CurrentLogin, this.forumId, null, this.messageId, this.DateFilter);
 
-				((System.Collections.CollectionBase)nodes).Clear () ;
+				nodes.Clear () ;
 				tran = db.BeginTransaction();
 				rdr = db.GetMessages(base.PageContext.CurrentLogin, this.forumId, null, this.messageId, this.DateFilter);
 				
@@ -310,7 +307,7 @@ namespace calsavia.forum {
 				this.Expanded = false;
 				SetIcon(false);
 			} catch (Exception e) {
-				Utils.DebugTrace(TraceLevels.Application, "", "BtTreeNodeForumMessage.ReleaseNodes " +e.Message);
+				Utils.DebugTrace(Utils.Severity.Error, "", "BtTreeNodeForumMessage.ReleaseNodes " +e.Message);
 			}
 		}
 	}
@@ -325,7 +322,6 @@ namespace calsavia.forum {
 			Debug.WriteLine("BtTreeNodeNewTopic::BtTreeNodeNewTopic()");
 
 			pageContext = _pageContext;
-			this.Type = "forum";
 			this.Target = "viewForumMessageFrame";
 			this.NavigateUrl = "viewForumMessage.aspx?Mode=Insert&forumId=" + forumId + "&forumMessageId=";
 			this.Text = " + create new topic";

@@ -52,7 +52,7 @@ namespace calsavia.forum {
 				// This parameter is added but never given a value here.
 				IDataParameter pDATED					= spb.AddINParameterNullable("LTU", DbType.String, 40 );
 
-				spb.Generate (ExecuteMode.FOR_RESULT_SET, Command);
+				spb.Generate (ExecuteMode.ExecuteReader, Command);
 			    IDbDataAdapter d = CreateDataAdapter(Command);
 				d.Fill(ds);
 
@@ -101,7 +101,7 @@ namespace calsavia.forum {
 				IDataParameter		pDATED					= spb.AddINParameterNullable("LTU", DbType.DateTime );
 				pDATED.Value = afterDate;
 
-				spb.Generate (ExecuteMode.FOR_RESULT_SET, Command);
+				spb.Generate (ExecuteMode.ExecuteReader, Command);
 				return Command.ExecuteReader();
 
 			} catch (Exception e2) {
@@ -145,11 +145,11 @@ namespace calsavia.forum {
 				pMESSAGE.Value = message;
 
 				IDataParameter		pMESSAGEid				= spb.AddOUTParameter("MESSAGE_IDENTIFIER", DbType.String  );
-				spb.Generate (ExecuteMode.FOR_RESULT_SET, Command);
+				spb.Generate (ExecuteMode.ExecuteReader, Command);
 
 				// The command is generated a second time for execute mode. That final generation
 				// is what ExecuteNonQuery runs.
-				spb.Generate (ExecuteMode.FOR_EXECUTE, Command);
+				spb.Generate (ExecuteMode.ExecuteNonQuery, Command);
 				Command.ExecuteNonQuery();
 
 				return Convert.ToString(pMESSAGEid.Value);
@@ -193,7 +193,7 @@ namespace calsavia.forum {
 				pMESSAGE.Value = message;
 
 				IDataParameter		pMESSAGEid				= spb.AddOUTParameter("MESSAGE_IDENTIFIER", DbType.String  );
-				spb.Generate (ExecuteMode.FOR_EXECUTE, Command);
+				spb.Generate (ExecuteMode.ExecuteNonQuery, Command);
 				Command.ExecuteNonQuery();
 
 				// Unlike CreateForumMessage, a non-string OUT value gives null here.

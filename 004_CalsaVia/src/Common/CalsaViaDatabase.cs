@@ -408,6 +408,16 @@ namespace CalsaVia.Common
             return l.CreateDataSet(reader);
 		}
        
+        /// <summary>
+        /// True when the DATABASE_TYPE setting says PostgreSQL (in any letter case). The licence
+        /// plugins then make Npgsql connections, commands, adapters and PostgreSQL builders;
+        /// otherwise they use SQL Server.
+        /// </summary>
+        public static bool UsePostgreSQL
+        {
+            get { return sParameter("DATABASE_TYPE").ToUpper() == "POSTGRESQL"; }
+        }
+
         // this can throw a ConfigurationException
         public static string sParameter(string arg)
         {

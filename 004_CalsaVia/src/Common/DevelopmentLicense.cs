@@ -5,6 +5,7 @@ using System.Text;
 using System.Web;
 using System.Data;
 using System.Data.SqlClient;
+using Npgsql;
 
 using CalsaVia.Interfaces;
 using CalsaVia.Common;
@@ -121,11 +122,19 @@ namespace CalsaVia.Common
         {
             string cxnString = ConnectionStringForDatabase(dbName);
 
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return new MSSQLConnectionWrapper(new NpgsqlConnection(cxnString));
             return new MSSQLConnectionWrapper(cxnString);
         }
 
         public IDbCommand CreateCommand(string cmdText, IDbConnection cxn)
         {
+            if (CalsaViaDatabase.UsePostgreSQL)
+            {
+                IDbCommand cmd = cxn.CreateCommand();
+                cmd.CommandText = cmdText;
+                return cmd;
+            }
             MSSQLConnectionWrapper ourHandle = cxn as MSSQLConnectionWrapper;
 
             return new SqlCommand(cmdText, ourHandle.TrueConnection);
@@ -133,16 +142,22 @@ namespace CalsaVia.Common
 
         public IDbDataAdapter CreateDataAdapter()
         {
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return new NpgsqlDataAdapter();
             return new SqlDataAdapter();
         }
 
         public IDbDataAdapter CreateDataAdapter(IDbCommand cmd)
         {
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return new NpgsqlDataAdapter(cmd as NpgsqlCommand);
             return new SqlDataAdapter(cmd as SqlCommand);
         }
 
         public IDbDataAdapter CreateDataAdapter(string statement, IDbConnection cxn)
         {
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return CreateDataAdapter(CreateCommand(statement, cxn));
             MSSQLConnectionWrapper ourHandle = cxn as MSSQLConnectionWrapper;
             SqlConnection trueCxn = (ourHandle != null) ? ourHandle.TrueConnection : cxn as SqlConnection;
 
@@ -150,6 +165,10 @@ namespace CalsaVia.Common
         }
 
         public string ConnectionStringForDatabase(string dbName) {
+            // A PostgreSQL database is named by a full Npgsql connection string in configuration
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return CalsaViaDatabase.sParameter("DATABASE_CXN_STRING");
+
             // Allow the database server to be overridden in configuration
             string machinename = Environment.MachineName.ToUpper();
 
@@ -206,11 +225,15 @@ namespace CalsaVia.Common
 
         public IStoredProcedureBuilder CreateStoredProcedureBuilder(string withName)
         {
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return new PostgreSQLStoredProcedureBuilder(withName);
             return new MSSqlStoredProcedureBuilder(withName);
         }
 
         public IStoredProcedureBuilder CreateStoredProcedureBuilder(ILoggedInDetails logonSpec, string withName)
         {
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return new PostgreSQLStoredProcedureBuilder(logonSpec, withName);
             return new MSSqlStoredProcedureBuilder(logonSpec, withName);
         }
 

@@ -23,6 +23,11 @@ namespace CalsaVia.Common {
             handle = new SqlConnection(connectionString);
         }
 
+        // Wraps another provider's connection (Npgsql) so it gets the same do-nothing transaction
+        public MSSQLConnectionWrapper(IDbConnection cxn) {
+            handle = cxn;
+        }
+
         public void ChangeDatabase(string databaseName) {
             handle.ChangeDatabase(databaseName);
         }

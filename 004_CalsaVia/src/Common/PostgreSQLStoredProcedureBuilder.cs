@@ -280,7 +280,6 @@ namespace CalsaVia.Common
 			Debug.WriteLine("PostgreSQLStoredProcedureBuilder::Generate(" + mode + ")");
 			try 
 			{				
-				string parameterString = "";
 				switch (mode)
 				{  
 					case CalsaVia.Interfaces.ExecuteMode.ExecuteReader:						
@@ -315,37 +314,26 @@ namespace CalsaVia.Common
                         // ERRCODE, so a builder is meant for one Generate.
                         this.errorCode = this.AddOUTParameter("ERRCODE", System.Data.DbType.Int32);
 						this.errorCode.Value = 0;
-                        // intake pram check to run - we will build rhe procedure call at this point
-						foreach (IDataParameter param in this.parameters)
-						{
-							// A parameter with InputOutput direction is neither skipped here nor
-							// excluded, so it is named in the call like an input.
-							if ( (param.Direction == ParameterDirection.Output) || (param.Direction == ParameterDirection.ReturnValue) ) continue; // continue to the next one without doing anything - ensures that returned out type error codes are not packaged into the procedure call
-							parameterString = parameterString + param.ParameterName + ",";
-						}
-						// Only Input-direction parameters reach the argument list, so the ERRCODE
-						// out parameter added just above is bound to the command but never named
-						// in the call. With no inputs the text becomes the bare name followed by
-						// "()".
-						cmdObject.CommandText = this.name + "(" + parameterString.TrimEnd(",".ToCharArray()) + ")";
+						// The command text is the bare name: Npgsql writes the argument list from
+						// the bound input parameters itself and fills the output parameters (ERRCODE
+						// too) from the result columns of the same names.
+						cmdObject.CommandText = this.name;
 						break;
 
 					case CalsaVia.Interfaces.ExecuteMode.ExecuteScalar:
 					default:
 						foreach (IDataParameter param in this.parameters)
 						{
-							// ReturnValue parameters pass this check and are named in the call
-							// text, unlike in non-query mode. Output and InputOutput parameters
-							// make this mode throw.
+							// ReturnValue parameters pass this check. Output and InputOutput
+							// parameters make this mode throw.
 							if ((param.Direction != ParameterDirection.Input) && (param.Direction != ParameterDirection.ReturnValue))
 							{
 								throw new Exception("PostgreSQLStoredProcedureBuilder::Generate() Scalar type can only have IN parameters");
 							}
-							parameterString = parameterString + param.ParameterName + ",";
 						}
-						parameterString = parameterString.TrimEnd(",".ToCharArray());
+						// As in the other modes, Npgsql writes the argument list after the bare name.
 						cmdObject.CommandType = CommandType.StoredProcedure;
-						cmdObject.CommandText = this.name + "(" + parameterString + ")";
+						cmdObject.CommandText = this.name;
 						break;
 				}
 				

@@ -3,7 +3,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.Web;
-using CalsaVia.DataAccess;
 
 
 namespace CalsaVia.Interfaces

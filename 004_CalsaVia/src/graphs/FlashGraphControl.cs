@@ -22,6 +22,7 @@ namespace CalsaVia.graphs
 	{
 		VerticalBarChart2D,
 		HorizontalBarChart2D,
+		CSFC,
 	}
 
 	/// <summary>

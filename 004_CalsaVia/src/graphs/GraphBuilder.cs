@@ -147,7 +147,7 @@ namespace CalsaVia.graphs
 				System.Drawing.GraphicsUnit myUnits = g.PageUnit;
 				this.layers.Background.Colour = Color.PaleTurquoise;
 
-				Size containingSize = new Size(this.width, this.height);
+				Size containingSize = this.myImage.Size;
 
 				this.layers.Add(new PieChartSeriesLayer("Pie"));
 

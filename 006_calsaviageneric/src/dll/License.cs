@@ -4,6 +4,7 @@ using System.Data;
 using System.Configuration;
 using CalsaVia.Interfaces;
 using CalsaVia.Common;
+using Npgsql;
 
 using SolsaNiaNET = solsania.components;
 using galraria.rma;
@@ -50,7 +51,7 @@ namespace calsavia.generic.dll
                     checkAutoSelectDB = true;
                     if(ConfigurationManager.AppSettings["AUTO_SELECT_DB"] != null && ConfigurationManager.AppSettings["AUTO_SELECT_DB"].ToUpper() == "TRUE")
                     {
-                        Utils.DebugTrace(Utils.Severity.Information,LOGNAME, "Will auto select database (1st external SQL then embeded SQL Express)");
+                        Utils.DebugTrace(Utils.Severity.Trace,LOGNAME, "Will auto select database (1st external SQL then embeded SQL Express)");
                         isAutoSelectDB = true;
                     }
                 }
@@ -71,7 +72,7 @@ namespace calsavia.generic.dll
                     checkEmbeddedDB = true;
                     if(ConfigurationManager.AppSettings["EMBEDDED_DB"] != null && ConfigurationManager.AppSettings["EMBEDDED_DB"].ToUpper() == "TRUE")
                     {
-                        Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Configured for Embedded Database");
+                        Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Configured for Embedded Database");
                         isEmbeddedDB = true;
                     }
                 }
@@ -489,7 +490,7 @@ namespace calsavia.generic.dll
                 if(ConfigurationManager.AppSettings["DATABASE_CXN_STRING"] != null)
                 {
 					cxnString = ConfigurationManager.AppSettings["DATABASE_CXN_STRING"];
-                    Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Using specified connection string " + DisplayCxnString(cxnString));
+                    Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Using specified connection string " + DisplayCxnString(cxnString));
                 }
                 else if(AutoSelectDatabase)
 				{
@@ -507,11 +508,11 @@ namespace calsavia.generic.dll
 						// here is caught below and logged.
 						if(cxnString == "")
 						{
-							Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Unable to connect to any database, tried Express and normal SQL");
+							Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Unable to connect to any database, tried Express and normal SQL");
 							throw(new Exception("Unable to connect to any SQL database"));
 						}
 						else
-							Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Using automatically selected database");
+							Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Using automatically selected database");
 					
 				}
                 else if (UseEmbeddedDB)
@@ -523,11 +524,11 @@ namespace calsavia.generic.dll
 
                     if (cxnString == "")
                     {
-                        Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Unable to connect to embedded SQL 2005 Express database as specified in web.config");
+                        Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Unable to connect to embedded SQL 2005 Express database as specified in web.config");
                         throw (new Exception("Unable to connect to embedded SQL database"));
                     }
                     else
-                        Utils.DebugTrace(Utils.Severity.Verbose, LOGNAME, "Using as specified the embedded SQL Express database");
+                        Utils.DebugTrace(Utils.Severity.Debug, LOGNAME, "Using as specified the embedded SQL Express database");
 
                 }
 				else
@@ -540,11 +541,11 @@ namespace calsavia.generic.dll
 
                     if (cxnString == "")
                     {
-                        Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Unable to connect to external SQL database as specified in web.config");
+                        Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Unable to connect to external SQL database as specified in web.config");
                         throw (new Exception("Unable to connect to external SQL database"));
                     }
                     else
-                        Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Using as specified the external SQL database");
+                        Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Using as specified the external SQL database");
 				}
             }catch(Exception ex)
 			{
@@ -552,11 +553,11 @@ namespace calsavia.generic.dll
                 // it is.
                 string Msg= ex.Message;
                 Msg += " using Connection String : [" + DisplayCxnString(cxnString) + "]";
-                Utils.DebugTrace(Utils.Severity.Fatal, Msg);
+                Utils.DebugTrace(Utils.Severity.Critical, Msg);
             }
             }
             
-			Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Using Connection String : [" + DisplayCxnString(cxnString) + "]");
+			Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Using Connection String : [" + DisplayCxnString(cxnString) + "]");
              // Writes to the registry on every call, not only when a new string is chosen.
              SetLastUsedConnectionString(cxnString);
             return cxnString;
@@ -591,7 +592,7 @@ namespace calsavia.generic.dll
             }
             catch
             {
-                Utils.DebugTrace(Utils.Severity.Fatal, "Error writing to registry value lastUsedCxnStr with " + DisplayCxnString(cxnString));
+                Utils.DebugTrace(Utils.Severity.Critical, "Error writing to registry value lastUsedCxnStr with " + DisplayCxnString(cxnString));
             }
             
         }
@@ -680,13 +681,13 @@ namespace calsavia.generic.dll
 				// priority.
 				if(cxnString == "" && TestForDatabaseConnection(cxnStr) )
 				{
-					Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Testing OK for connection string [" + DisplayCxnString(cxnStr) + "]");
+					Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Testing OK for connection string [" + DisplayCxnString(cxnStr) + "]");
 					cxnString = cxnStr;
 					break;
 				}
 				else
 				{
-					Utils.DebugTrace(Utils.Severity.Information, LOGNAME, "Testing FAILED for connection string [" + DisplayCxnString(cxnStr) + "]");
+					Utils.DebugTrace(Utils.Severity.Trace, LOGNAME, "Testing FAILED for connection string [" + DisplayCxnString(cxnStr) + "]");
 				}
 			}
 
@@ -723,7 +724,10 @@ namespace calsavia.generic.dll
 				// message below.
 				String connectionString = ConnectionStringForDatabase(dbName);
 
-				cxn = new  MSSQLConnectionWrapper(connectionString);
+				if (CalsaViaDatabase.UsePostgreSQL)
+					cxn = new MSSQLConnectionWrapper(new NpgsqlConnection(connectionString));
+				else
+					cxn = new  MSSQLConnectionWrapper(connectionString);
 
                 if(cxn == null)
                 {
@@ -732,27 +736,39 @@ namespace calsavia.generic.dll
 
 				return cxn;
 
-			}catch(Exception e){ Utils.DebugTrace(Utils.Severity.Fatal, LOGNAME, "CreateConnectionForDatabase ERROR :" + e.Message); return null;}
+			}catch(Exception e){ Utils.DebugTrace(Utils.Severity.Critical, LOGNAME, "CreateConnectionForDatabase ERROR :" + e.Message); return null;}
 
 		}
 
 		public IDbDataAdapter CreateDataAdapter()
 		{
+			if (CalsaViaDatabase.UsePostgreSQL)
+				return new NpgsqlDataAdapter();
 			return new System.Data.SqlClient.SqlDataAdapter();
 		}
 
 		public IDbDataAdapter CreateDataAdapter(IDbCommand cmd)
 		{
+			if (CalsaViaDatabase.UsePostgreSQL)
+				return new NpgsqlDataAdapter(cmd as NpgsqlCommand);
 			return new System.Data.SqlClient.SqlDataAdapter((cmd as System.Data.SqlClient.SqlCommand));
 		}
 
 		public IDbDataAdapter CreateDataAdapter (string statement, IDbConnection cxn)
 		{
+			if (CalsaViaDatabase.UsePostgreSQL)
+				return CreateDataAdapter(CreateCommand(statement, cxn));
 			return new System.Data.SqlClient.SqlDataAdapter(statement, (cxn as System.Data.SqlClient.SqlConnection));
 		}
 
 		public IDbCommand CreateCommand (string cmdText, IDbConnection cxn)
 		{
+			if (CalsaViaDatabase.UsePostgreSQL)
+			{
+				IDbCommand cmd = cxn.CreateCommand();
+				cmd.CommandText = cmdText;
+				return cmd;
+			}
             MSSQLConnectionWrapper cxnem = cxn as MSSQLConnectionWrapper;
             // The connection must be an MSSQLConnectionWrapper; the command is bound to the
             // SqlConnection inside it.
@@ -762,11 +778,15 @@ namespace calsavia.generic.dll
 
 		public IStoredProcedureBuilder CreateStoredProcedureBuilder(string withName)
 		{
+			if (CalsaViaDatabase.UsePostgreSQL)
+				return new PostgreSQLStoredProcedureBuilder(withName);
 			return new MSSqlStoredProcedureBuilder(withName);
 		}
 
         public IStoredProcedureBuilder CreateStoredProcedureBuilder(ILoggedInDetails loggedInSpec, string withName)
         {
+            if (CalsaViaDatabase.UsePostgreSQL)
+                return new PostgreSQLStoredProcedureBuilder(loggedInSpec, withName);
             return new MSSqlStoredProcedureBuilder(loggedInSpec, withName);
         }
 

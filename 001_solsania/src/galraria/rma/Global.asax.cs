@@ -5,7 +5,6 @@ using System.Web.SessionState;
 using System.Data.OleDb;
 using System.IO;
 using galraria.rma;
-using galraria.rma.DataAccess; 
 using solsania.components;
 
 
@@ -86,7 +85,7 @@ namespace galraria.rma
       // subsystem; any other value, including empty, leaves it off.
       if(Utils.sParameter("enableNotificationSubsystem").ToUpper() == "TRUE")
         {
-          Utils.DebugTrace(Severity.General, "Razordesk General","Notification subsystem Started");
+          Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General","Notification subsystem Started");
 	        notificationSingleton = new SolsaNiaClasses.NotificationSingleton();
         }
 #endregion Notification Subsystem
@@ -102,12 +101,12 @@ namespace galraria.rma
           // flag off, only a log line is written.
           if( CalsaVia.Common.CalsaViaDatabase.InboundEmailEnabled == true )
           {
-            Utils.DebugTrace(Severity.General, "Razordesk General","Inbound Email subsystem Started");
+            Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General","Inbound Email subsystem Started");
 	          emailSingleton = new solsania.components.EmailSubsystem.EmailSingleton();
           }
           else
           {
-            Utils.DebugTrace(Severity.General, "Razordesk General","Inbound Email subsystem not Started, no licence detected.");
+            Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General","Inbound Email subsystem not Started, no licence detected.");
           }
         }
 #endregion Email Subsystem
@@ -144,7 +143,7 @@ namespace galraria.rma
 
       // Not synchronized, so two sessions starting together can lose an increment.
       LoginCount++;
-      Utils.DebugTrace(Utils.Severity.General, 
+      Utils.DebugTrace(Utils.Severity.Trace, 
         "Session_Start() <<<< LoginCount=" 
         + LoginCount + " uid=" + ld.PersonId.ToString());
     }
@@ -175,7 +174,7 @@ namespace galraria.rma
       if( Utils.IsNumeric( uid) )
       {
         int intUid = Convert.ToInt32(uid);
-        Utils.DebugTrace(Severity.General, "Razordesk General","Session Ended for uid " + intUid + " LoginCount=" + LoginCount);
+        Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General","Session Ended for uid " + intUid + " LoginCount=" + LoginCount);
       }
 
       Utils.DebugTrace(Utils.Severity.Debug, "Session_End() <<<<");
@@ -203,7 +202,7 @@ namespace galraria.rma
           if(!System.IO.Directory.Exists(logFolder))
           {
             System.IO.Directory.CreateDirectory(logFolder);
-            Utils.DebugTrace(Severity.General, "Razordesk General", "Created Log Folder [EventLogPath] at " + logFolder);
+            Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General", "Created Log Folder [EventLogPath] at " + logFolder);
           }
         }
       }

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Text.RegularExpressions;
 using solsania.components;
-using solsania.components.Security;
 
 namespace galraria.rma
 {

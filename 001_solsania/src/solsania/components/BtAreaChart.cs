@@ -10,8 +10,6 @@ using CalsaVia.Interfaces;
 #region using Steema.TeeChart;
 using Steema.TeeChart;
 using Steema.TeeChart.Styles;
-using Steema.TeeChart.Tools;
-using Steema.TeeChart.Themes;
 #endregion
 
 namespace solsania.components

@@ -9,8 +9,6 @@ namespace solsania.components
     using System.Drawing;
     using System.IO;
     using CalsaVia;
-    using CalsaVia.FCS.System.Sql;
-    using CalsaVia.Framework.Context;
     using galraria.rma;
 
     /// <summary>

@@ -10,7 +10,6 @@ namespace solsania.components
     using System.Data.SqlClient;
     using System.Reflection;
     using CalsaVia;
-    using CalsaVia.Framework.Context;
     using galraria.rma;
 
     using Steema.TeeChart;

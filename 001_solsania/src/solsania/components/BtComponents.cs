@@ -10,8 +10,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls.WebParts;
-using cc.jalrerel.comm;
-using solsania.components.Security;
 using System.Data.Common;
 
 namespace solsania.components

@@ -41,7 +41,7 @@ namespace solsania.components
 			try
 			{
 
-                RmaUserData login=page.CurrentLogin;
+                LoggedInDetails login=page.CurrentLogin;
   
                 RmaDatabase db= new RmaDatabase();
                 db.OpenDatabase();

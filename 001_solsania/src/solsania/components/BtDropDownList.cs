@@ -142,7 +142,7 @@ namespace solsania.components
         {
           get { return key; }
           // Like Legend, the first value set is kept; "YES" makes the list editable only in INSERT
-          // or NONE mode.
+          // or HIDDEN mode.
           set {key = key==null?value.ToUpper():key;}
         }
         
@@ -406,7 +406,7 @@ namespace solsania.components
                 {
                     if(this.Key=="YES")
                     {
-                        this.Enabled = ((((UseMode.Mode==PageMode.PageModes.INSERT) || (UseMode.Mode==PageMode.PageModes.NONE)) && this.Enabled ) || EnableRegardless=="TRUE");
+                        this.Enabled = ((((UseMode.Mode==PageMode.PageModes.INSERT) || (UseMode.Mode==PageMode.PageModes.HIDDEN)) && this.Enabled ) || EnableRegardless=="TRUE");
                     }
                     else
                     {

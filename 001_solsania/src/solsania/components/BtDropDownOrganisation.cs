@@ -76,7 +76,7 @@ namespace solsania.components
             }
             catch (Exception ex)
             {
-                Utils.DebugTrace(Utils.Severity.Emergency, "", "PopulateOrganisationsNonKey - ERROR " + ex.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "PopulateOrganisationsNonKey - ERROR " + ex.Message);
             }
         }
 

@@ -278,7 +278,7 @@ namespace solsania.components
 
 			// Each row must expose ACCESS_STATUS_DOMAIN_CODE, FULL_NAME and PERSON_ID; the count
 			// returned is the number of rows read.
-			foreach (System.Data.Common.DbDataRecord rec in users)
+			foreach (System.Data.Common.DbDataRecord rec in users as System.Collections.IEnumerable)
 			{
 				count++;
 				string status = rec["ACCESS_STATUS_DOMAIN_CODE"].ToString();

@@ -7,8 +7,6 @@ namespace solsania.components
     using System.Web.UI.WebControls;
     using CalsaVia;
     using CalsaVia.Common;
-    using CalsaVia.FCS.System.Sql;
-    using CalsaVia.Framework.Context;
     using galraria.rma;
 
     /// <summary>

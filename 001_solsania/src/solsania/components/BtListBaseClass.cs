@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using System.ComponentModel;
 using solsania;
 using CalsaVia.Interfaces;
-using BtOrgGroup;
 
 namespace solsania.components 
 {

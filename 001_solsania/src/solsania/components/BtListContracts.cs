@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Collections;
 using solsania;
 using CalsaVia.Interfaces;
-using BtOrgGroup;
 using System.Data.Common;
 using galraria.rma;
 

@@ -10,7 +10,6 @@ using System.Web.SessionState;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using CalsaVia;
-using OptGroupLists;
 using galraria.rma;
 
 namespace solsania.components

@@ -282,11 +282,11 @@ namespace solsania.components
             Paragraph spacer = new Paragraph();
             spacer.SpacingAfter = 5;
             Color reportHeaderColour = new Color(29, 118, 89);
-            Font reportHeaderFont = new Font(Font.HELVETICA, 12, Font.NORMAL, new Color(255, 255, 255));
+            Font reportHeaderFont = new Font(iTextSharp.text.Font.HELVETICA, 12, iTextSharp.text.Font.NORMAL, new Color(255, 255, 255));
             Color tableHeaderColour = new Color(255, 255, 204);
-            Font tableHeaderFont = new Font(Font.HELVETICA, 10, Font.BOLD, new Color(51, 102, 0));
+            Font tableHeaderFont = new Font(iTextSharp.text.Font.HELVETICA, 10, iTextSharp.text.Font.BOLD, new Color(51, 102, 0));
             Color cellColour = new Color(System.Drawing.Color.Transparent);
-            Font cellFont = new Font(Font.HELVETICA, 8, Font.NORMAL, new Color(System.Drawing.Color.Black));
+            Font cellFont = new Font(iTextSharp.text.Font.HELVETICA, 8, iTextSharp.text.Font.NORMAL, new Color(System.Drawing.Color.Black));
 
             Document myDoc = new Document(PageSize.A4.Rotate());
             float pageWidthPoints = myDoc.PageSize.Width - myDoc.LeftMargin - myDoc.RightMargin;

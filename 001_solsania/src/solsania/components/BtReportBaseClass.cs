@@ -9,7 +9,6 @@ using System.Web.UI.WebControls;
 using System.ComponentModel;
 using System.Globalization;
 using CalsaVia;
-using OptGroupLists;
 using galraria.rma;
 
 using iTextSharp.text.html.simpleparser;

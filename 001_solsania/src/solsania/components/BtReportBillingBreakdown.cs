@@ -57,7 +57,7 @@ namespace solsania.components
 				String orgConstraint = this.Organisation.ToString();
 				String siteConstraint = this.Customer.ToString();
 
-				foreach ( DbDataRecord rec in reader )
+				foreach ( DbDataRecord rec in reader as IEnumerable )
 				{
 					String oid = rec["CLIENT_ID"].ToString();
 					String sid = rec["SITE_ID"].ToString();
@@ -284,15 +284,15 @@ namespace solsania.components
 
 			Color boxFillColor = new Color(29 , 118 , 89 );
 
-			Font headerFont = new Font(Font.HELVETICA, 12,Font.NORMAL, new Color(255,255,255));
-			Font pageHeaderFont = new Font(Font.HELVETICA, 16,Font.BOLD, new Color(255,255,255));
+			Font headerFont = new Font(iTextSharp.text.Font.HELVETICA, 12,iTextSharp.text.Font.NORMAL, new Color(255,255,255));
+			Font pageHeaderFont = new Font(iTextSharp.text.Font.HELVETICA, 16,iTextSharp.text.Font.BOLD, new Color(255,255,255));
 
 			Color chunkBoxFill = new Color(51 , 102 , 0 );
 			Color tableBoxFill = new Color(159 , 232 , 208 );
-			Font bodyFont = new Font(Font.HELVETICA, 10,Font.NORMAL, new Color(255,255,255));
-			Font boldBodyFont = new Font(Font.HELVETICA, 10,Font.BOLD, new Color(255,255,255));
+			Font bodyFont = new Font(iTextSharp.text.Font.HELVETICA, 10,iTextSharp.text.Font.NORMAL, new Color(255,255,255));
+			Font boldBodyFont = new Font(iTextSharp.text.Font.HELVETICA, 10,iTextSharp.text.Font.BOLD, new Color(255,255,255));
 			Color noFill = new Color(System.Drawing.Color.Transparent);
-			Font footerFont = new Font(Font.HELVETICA, 8,Font.NORMAL, new Color(System.Drawing.Color.Black));
+			Font footerFont = new Font(iTextSharp.text.Font.HELVETICA, 8,iTextSharp.text.Font.NORMAL, new Color(System.Drawing.Color.Black));
 
 			Document document = new Document(PageSize.A4.Rotate());
 			// The usable line width. Column widths below are given on a 650-unit scale and
@@ -320,7 +320,7 @@ namespace solsania.components
 				String orgConstraint = this.Organisation.ToString();
 				String siteConstraint = this.Customer.ToString();
 
-				foreach ( DbDataRecord rec in reader )
+				foreach ( DbDataRecord rec in reader as IEnumerable )
 				{
 					String oid = rec["CLIENT_ID"].ToString();
 					String sid = rec["SITE_ID"].ToString();
@@ -389,11 +389,11 @@ namespace solsania.components
 										Chunk[]ch = new Chunk[5];
 										// This font name is passed as written. FontFactory only
 										// resolves names it has registered.
-										Font boldFont=FontFactory.GetFont("HEVETICA" , (float)12, (int)Font.NORMAL , new Color(0,0,0));
+										Font boldFont=FontFactory.GetFont("HEVETICA" , (float)12, (int)iTextSharp.text.Font.NORMAL , new Color(0,0,0));
 										ch[0] = new Chunk( "Ticket ",  boldFont );
-										ch[1] = new Chunk( tno + " " ,  FontFactory.GetFont("HELVETICA" , (float)12, (int)Font.BOLD , new Color(0,0,0)) );
+										ch[1] = new Chunk( tno + " " ,  FontFactory.GetFont("HELVETICA" , (float)12, (int)iTextSharp.text.Font.BOLD , new Color(0,0,0)) );
 										ch[2] = new Chunk( row["ABSTRACT"].ToString(),  boldFont );
-										ch[3] = new Chunk( " opened by " + row["AUTHOR_FORENAMES"].ToString(),  FontFactory.GetFont("HELVETICA" , (float)8, (int)Font.BOLD , new Color(0,0,0)));
+										ch[3] = new Chunk( " opened by " + row["AUTHOR_FORENAMES"].ToString(),  FontFactory.GetFont("HELVETICA" , (float)8, (int)iTextSharp.text.Font.BOLD , new Color(0,0,0)));
 										ch[4] = new Chunk( " " + row["AUTHOR_LAST_NAME"].ToString(),  boldFont );
 										PdfPCell subheading = MakeCell(ch , tableBoxFill );
 										subheading.Colspan=6;
@@ -486,7 +486,7 @@ namespace solsania.components
 								subtotaltable.AddCell( MakeCell(FormatHHMM(TicketHoursPriority30) , totalFill , headerFont ) );
 								subtotaltable.AddCell( MakeCell("" , noFill , footerFont ) );
 								subtotaltable.AddCell( MakeCell("Grand Total" , totalFill , headerFont ) );
-								subtotaltable.AddCell( MakeCell(FormatHHMM(TicketHoursPriority10+TicketHoursPriority20+TicketHoursPriority30) , totalFill , FontFactory.GetFont("HELVETICA" , (float)10, (int)Font.BOLD, new Color(255,255,255)) ) );
+								subtotaltable.AddCell( MakeCell(FormatHHMM(TicketHoursPriority10+TicketHoursPriority20+TicketHoursPriority30) , totalFill , FontFactory.GetFont("HELVETICA" , (float)10, (int)iTextSharp.text.Font.BOLD, new Color(255,255,255)) ) );
 								document.Add( subtotaltable );
 
 								document.Add( gap );
@@ -538,7 +538,7 @@ namespace solsania.components
 			return cell;
 		}
 
-		private PdfPCell MakeCell(ICollection chunks , Color useColor )
+		private PdfPCell MakeCell(Chunk[] chunks , Color useColor )
 		{
 			Phrase text = new Phrase();
 			text.AddRange( chunks );

@@ -11,10 +11,7 @@ using System.Web.UI.WebControls;
 using iTextSharp.text;
 using iTextSharp.text.xml;
 using iTextSharp.text.pdf;
-using Steema.TeeChart.Pdf;
-using Steema.TeeChart.Printing;
 using Steema.TeeChart;
-using Steema.TeeChart.Export;
 using Steema.TeeChart.Styles;
 
 namespace solsania.components

@@ -395,9 +395,9 @@ namespace solsania.components
         {
             base.OnPreRender(e);
 
-            // Html mode draws an img pointing at a separate chart page, so no data is queried or
+            // TeeChart mode draws an img pointing at a separate chart page, so no data is queried or
             // bound here.
-            if (ChartMode == BtChartMode.Html) return;
+            if (ChartMode == BtChartMode.TeeChart) return;
 
             
             // Legends are translated again at render time because they may have been set directly
@@ -550,7 +550,7 @@ namespace solsania.components
                             output.Write("<tr title=\"" + this.ToolTip + "\">\n");
                             output.Write("<td valign='middle' class=\"Legend\">&nbsp;" + Legend + "</td>\n");
                             output.Write("<td valign='middle' class='ListItemText'>\n");
-                            if (this.ChartMode != BtChartMode.Html)
+                            if (this.ChartMode != BtChartMode.TeeChart)
                             {
                                 base.Render(output);
                             }
@@ -577,7 +577,7 @@ namespace solsania.components
                         {
                             output.Write("<tr title=\"" + this.ToolTip + "\">\n");
                             output.Write("<td colspan='3' valign='middle' class='ListItemText'>\n");
-                            if (this.ChartMode != BtChartMode.Html)
+                            if (this.ChartMode != BtChartMode.TeeChart)
                             {
                                 base.Render(output);
                             }

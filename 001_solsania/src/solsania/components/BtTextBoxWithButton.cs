@@ -6,8 +6,6 @@ namespace solsania.components
     using System.Web.UI.WebControls;
     using System.ComponentModel;
     using CalsaVia;
-    using CalsaVia.FCS.System.Sql;
-    using CalsaVia.Framework.Context;
     using galraria.rma;
 
     /// <summary> 

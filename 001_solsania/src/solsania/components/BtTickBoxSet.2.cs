@@ -3,7 +3,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using galraria.rma;
-using CalsaVia.Enums;
 using solsania;
 
 namespace solsania.components {

@@ -262,7 +262,7 @@ namespace solsania.components
             }
             catch
             {
-                Utils.DebugTrace(Utils.Severity.Info, "BtTickBoxSet - ERROR unable to assign ["+this.Items+"] to "+this.Items);
+                Utils.DebugTrace(Utils.Severity.Trace, "BtTickBoxSet - ERROR unable to assign ["+this.Items+"] to "+this.Items);
             }
         }
         

@@ -124,7 +124,7 @@ namespace solsania.components
 
                 // The builder fills in the command text and parameters; after execution it
                 // supplies the return code.
-                proc.Generate(CalsaVia.Interfaces.ExecuteMode.Execute, Command);
+                proc.Generate(CalsaVia.Interfaces.ExecuteMode.ExecuteNonQuery, Command);
 
                 Command.ExecuteNonQuery();
 

@@ -5,10 +5,8 @@ using System.CodeDom;
 using System.IO;
 
 using CalsaVia.Interfaces;
-using CalsaVia.Tools;
 using CalsaVia.Common;
 
-using CalsaVia.Logging;
 using System.Web;
 
 namespace solsania.components
@@ -71,7 +69,7 @@ namespace solsania.components
             // The flag is sent as an integer: 1 for true and 0 for false.
             sp.AddINParameter("INCLUDE_PERMISSIONS", DbType.Int32).Value = (includePermissions ? 1 : 0);
 
-            sp.Generate(ExecuteMode.ReturnData, Command);
+            sp.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter adapter = CreateDataAdapter(Command);
             DataSet result = new DataSet("RELEASES");
             adapter.Fill(result);
@@ -101,7 +99,7 @@ namespace solsania.components
             IStoredProcedureBuilder sp = CreateStoredProcedureBuilder(login, "SDS_KPI_LIST");
             sp.AddINParameter("IdField", DbType.Int32).Value = kpiId;
 
-            sp.Generate(ExecuteMode.ReturnData, Command);
+            sp.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter adapter = CreateDataAdapter(Command);
             DataSet result = new DataSet("KPI");
             adapter.Fill(result);
@@ -122,7 +120,7 @@ namespace solsania.components
             IStoredProcedureBuilder sp = CreateStoredProcedureBuilder(login, "SDS_KPI_LIST");
             sp.AddINParameter("IdField", DbType.Int32).Value = kpiId;
 
-            sp.Generate(ExecuteMode.ReturnData, Command);
+            sp.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter adapter = CreateDataAdapter(Command);
             return Command.ExecuteReader();
 
@@ -145,7 +143,7 @@ namespace solsania.components
             sp.AddINParameter("USERNAME", DbType.String, 100).Value = username;
             sp.AddINParameter("PASSWORD", DbType.String, 100).Value = password;
             sp.AddINParameter("RELEASE_ID", DbType.Int32).Value = releaseId;
-            sp.Generate(ExecuteMode.ReturnData, Command);
+            sp.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter adapter = CreateDataAdapter(Command);
             return Command.ExecuteReader();
         }
@@ -163,7 +161,7 @@ namespace solsania.components
 
             IStoredProcedureBuilder sp = CreateStoredProcedureBuilder(login, "SDS_GET_RELEASE");
             sp.AddINParameter("RELEASE_ID", DbType.Int32).Value = releaseId;
-            sp.Generate(ExecuteMode.ReturnData, Command);
+            sp.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter adapter = CreateDataAdapter(Command);
             return Command.ExecuteReader();
         }
@@ -210,7 +208,7 @@ namespace solsania.components
                 Command.Parameters.Add(dataIdProxy);
 
                 // generate the procedure to fetch the single file
-                procedure.Generate(ExecuteMode.ReturnData, Command);
+                procedure.Generate(ExecuteMode.ExecuteReader, Command);
 
                 // finally return a data reader as the deliverable                
                 return Command.ExecuteReader();
@@ -327,7 +325,7 @@ namespace solsania.components
                 IDataParameter outval = stored_procedure.AddOUTParameter("RESULT", DbType.Int32);
 
                 // execute the command
-                stored_procedure.Generate(ExecuteMode.ReturnValue, Command);
+                stored_procedure.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
 
                 // grab the retuls buffer from the Outval
@@ -446,7 +444,7 @@ namespace solsania.components
                 IDataParameter new_releaseId = mystoredprocbuilder.AddOUTParameter("NEW_RELEASE_ID", DbType.Int32);
                 new_releaseId.Value = 0;
 
-                mystoredprocbuilder.Generate(ExecuteMode.ReturnValue, Command);
+                mystoredprocbuilder.Generate(ExecuteMode.ExecuteNonQuery, Command);
 
                 // execute it
                 Command.ExecuteNonQuery();
@@ -566,7 +564,7 @@ namespace solsania.components
                 IDataParameter new_releaseId = mystoredprocbuilder.AddOUTParameter("NEW_RELEASE_ID", DbType.Int32);
                 new_releaseId.Value = 0;
 
-                mystoredprocbuilder.Generate(ExecuteMode.ReturnValue, Command);
+                mystoredprocbuilder.Generate(ExecuteMode.ExecuteNonQuery, Command);
 
                 // execute it
                 Command.ExecuteNonQuery();
@@ -610,7 +608,7 @@ namespace solsania.components
                 // member changes the stored value.
                 r.Value = status.ToString();
 
-                sp.Generate(ExecuteMode.ReturnValue, Command);
+                sp.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
             }
             catch (System.Exception)
@@ -630,7 +628,7 @@ namespace solsania.components
                 IDataParameter p = sp.AddINParameter("UPLOAD_DOWNLOAD_ID", DbType.Int32);
                 p.Value = downloadId;
 
-                sp.Generate(ExecuteMode.ReturnValue, Command);
+                sp.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
             }
             catch (System.Exception)
@@ -663,7 +661,7 @@ namespace solsania.components
                 IDataParameter p = sp.AddINParameter("UPLOAD_DOWNLOAD_ID", DbType.Int32);
                 p.Value = downloadId;
 
-                sp.Generate(ExecuteMode.ReturnValue, Command);
+                sp.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
             }
             catch (System.Exception)
@@ -688,7 +686,7 @@ namespace solsania.components
             IDataParameter p = sp.AddINParameter("DOWNLOAD_ID", DbType.Int32);
             p.Value = downloadId;
 
-            sp.Generate(ExecuteMode.ReturnData, Command);
+            sp.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter adapter = CreateDataAdapter(Command);
             DataSet result = new DataSet("DOWNLOADED");
             adapter.Fill(result);
@@ -765,7 +763,7 @@ namespace solsania.components
                     release_date.Value = desc.releaseDate;
                 }
 
-                mystoredprocbuilder.Generate(ExecuteMode.ReturnValue, Command);
+                mystoredprocbuilder.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
             }
             catch (System.Exception)
@@ -843,7 +841,7 @@ namespace solsania.components
                 IDataParameter auxinfo3 = mystoredprocbuilder.AddINParameterNullable("AUX_INFO_3", DbType.String);
                 auxinfo3.Value = desc.auxInfo3;
 
-                mystoredprocbuilder.Generate(ExecuteMode.ReturnValue, Command);
+                mystoredprocbuilder.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
             }
             catch (System.Exception)
@@ -878,7 +876,7 @@ namespace solsania.components
             IDataParameter pcat = mystoredprocbuilder.AddINParameter("CATEGORY", DbType.String);
             pcat.Value = "PERMISSIONS";
 
-            mystoredprocbuilder.Generate(ExecuteMode.ReturnData, Command);
+            mystoredprocbuilder.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter adapter = CreateDataAdapter(Command);
 
 
@@ -969,7 +967,7 @@ namespace solsania.components
                     n.Value = permissions;
                 }
 
-                procedure.Generate(ExecuteMode.ReturnValue, myCommand);
+                procedure.Generate(ExecuteMode.ExecuteNonQuery, myCommand);
                 myCommand.ExecuteNonQuery();
             }
             catch (Exception e)
@@ -1072,7 +1070,7 @@ namespace solsania.components
             IDbTransaction transaction = Connection.BeginTransaction();
 
             IStoredProcedureBuilder sp = CreateStoredProcedureBuilder(login, "SDS_GET_UPLOAD_LEASE");
-            sp.Generate(ExecuteMode.ReturnData, Command);
+            sp.Generate(ExecuteMode.ExecuteReader, Command);
 
             IDbDataAdapter adapter = CreateDataAdapter(Command);
             DataSet result = new DataSet("LEASES");
@@ -1090,7 +1088,7 @@ namespace solsania.components
                 Command = Connection.CreateCommand();
 
                 IStoredProcedureBuilder sp = CreateStoredProcedureBuilder(login, "SDS_DELETE_UPLOAD_LEASE");
-                sp.Generate(ExecuteMode.ReturnValue, Command);
+                sp.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
                 // The error code is read but not acted on. A failed delete is treated the same as
                 // a successful one.
@@ -1118,7 +1116,7 @@ namespace solsania.components
                 IDataParameter classif = mystoredprocbuilder.AddINParameter("CLASSIFICATION", DbType.String, 50);
                 classif.Value = classification;
 
-                mystoredprocbuilder.Generate(ExecuteMode.ReturnValue, Command);
+                mystoredprocbuilder.Generate(ExecuteMode.ExecuteNonQuery, Command);
 
                 // execute it
                 Command.ExecuteNonQuery();

@@ -5,7 +5,6 @@ using System.Collections;
 using System.IO;
 using System.Data.SqlClient;
 using galraria.rma;
-using galraria.rma.PortalObjects;
 
 namespace solsania.components
 {
@@ -29,7 +28,7 @@ namespace solsania.components
                 string dataDir = Utils.ConfigPath;
 
                 xmlData = new XmlDataDocument();
-                xmlData.Load(dataDir + @"\guiConfig.xml");
+                xmlData.Load(dataDir + "/guiConfig.xml");
             }
             catch (System.Xml.XmlException e)
             {

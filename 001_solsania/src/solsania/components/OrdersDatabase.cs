@@ -32,7 +32,7 @@ namespace solsania.components
 				par.Value = 0;
 				par = builder.AddINParameter("STATUS", DbType.String );
 				par.Value = "";
-				builder.Generate(ExecuteMode.ReadOnly,cmd);
+				builder.Generate(ExecuteMode.ExecuteReader,cmd);
 				
 				IDataReader reader = cmd.ExecuteReader();
 				return reader;
@@ -61,7 +61,7 @@ namespace solsania.components
 				par.Value = 0;
 				par = builder.AddINParameter("STATUS", DbType.String );
 				par.Value = "1";
-				builder.Generate(ExecuteMode.ReadOnly,cmd);
+				builder.Generate(ExecuteMode.ExecuteReader,cmd);
 				
 				IDataReader reader = cmd.ExecuteReader();
 				return reader;
@@ -90,7 +90,7 @@ namespace solsania.components
 				par.Value = poid;
 				par = builder.AddINParameter("STATUS", DbType.String );
 				par.Value = "";
-				builder.Generate(ExecuteMode.ReadOnly,cmd);
+				builder.Generate(ExecuteMode.ExecuteReader,cmd);
 				
 				IDataReader reader = cmd.ExecuteReader();
 				return reader;
@@ -115,7 +115,7 @@ namespace solsania.components
 				builder = CreateStoredProcedureBuilder( login, "PROC_INSERT_PURCHASEORDER");		
 				par = builder.AddINParameter("CLIENT_ID", DbType.Int32 );
 				par.Value = client;
-				builder.Generate(ExecuteMode.UpdateOnly,Command);
+				builder.Generate(ExecuteMode.ExecuteNonQuery,Command);
 				
 				Command.ExecuteNonQuery();
 				return true;
@@ -142,7 +142,7 @@ namespace solsania.components
 				par.Value = client;
 				par = builder.AddINParameter("PO_ID", DbType.Int32 );
 				par.Value = poid;
-				builder.Generate(ExecuteMode.UpdateOnly,Command);
+				builder.Generate(ExecuteMode.ExecuteNonQuery,Command);
 				
 				Command.ExecuteNonQuery();
 				return true;

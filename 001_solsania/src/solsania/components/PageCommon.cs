@@ -8,7 +8,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using CalsaVia.Common;
-using CalsaVia.Security;
 using galraria.rma;
 
 namespace solsania.components

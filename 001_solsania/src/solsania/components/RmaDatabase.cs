@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using CalsaVia;
 using CalsaVia.Interfaces;
-using CalsaVia.Interfaces.BasicTypes;
-using DbMasterData;
 
 namespace solsania.components
 {
@@ -49,7 +47,7 @@ namespace solsania.components
                 IDbCommand command = Connection.CreateCommand();
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_CONTRACT_LIST");
                 spb.AddINParameter("CLIENT_ID", DbType.Int32).Value=client;
-                spb.Generate(ExecuteMode.Query, command);
+                spb.Generate(ExecuteMode.ExecuteReader, command);
                 // The reader stays tied to the connection, so the connection must stay open until
                 // the caller has finished reading.
                 IDataReader dataReader = command.ExecuteReader();
@@ -81,7 +79,7 @@ namespace solsania.components
                 spb.AddINParameter("CLIENT_ID", DbType.Int32).Value = client;
                 spb.AddINParameter("ELEMENT_ID", DbType.Int32).Value = 0;
                 spb.AddINParameter("SPECIFIC_CONTRACT", DbType.String).Value = contract;
-                spb.Generate(ExecuteMode.Query, command);
+                spb.Generate(ExecuteMode.ExecuteReader, command);
                 IDataReader dataReader = command.ExecuteReader();
 
                 return dataReader;
@@ -108,7 +106,7 @@ namespace solsania.components
                 spb.AddINParameter("CLIENT_ID", DbType.Int32).Value = client;
                 spb.AddINParameter("ELEMENT_ID", DbType.Int32).Value = element;
                 spb.AddINParameter("SPECIFIC_CONTRACT", DbType.Int32).Value = contract;
-                spb.Generate(ExecuteMode.Query, command);
+                spb.Generate(ExecuteMode.ExecuteReader, command);
                 IDataReader dataReader = command.ExecuteReader();
 
                 return dataReader;
@@ -183,7 +181,7 @@ namespace solsania.components
                 spb.AddINParameter("CLIENT_ID", DbType.Int32).Value = client;
                 spb.AddINParameter("ELEMENT_ID", DbType.Int32).Value = 0;
                 spb.AddINParameter("SPECIFIC_CONTRACT", DbType.Int32).Value = contract;
-                spb.Generate(ExecuteMode.Query, command);
+                spb.Generate(ExecuteMode.ExecuteReader, command);
                 IDataReader dataReader = command.ExecuteReader();
 
                 return dataReader;
@@ -234,7 +232,7 @@ namespace solsania.components
                 spb.AddINParameter("CLIENT_ID", DbType.Int32).Value = client;
                 spb.AddINParameter("SITE_ID", DbType.Int32).Value = sites;
                 spb.AddINParameter("SPECIFIC_RMA", DbType.Int32).Value = sites;
-                spb.Generate(ExecuteMode.Query, this.Command);
+                spb.Generate(ExecuteMode.ExecuteReader, this.Command);
                 IDataReader dataReader = this.Command.ExecuteReader();
                 return dataReader;
             }
@@ -260,7 +258,7 @@ namespace solsania.components
                 this.Command = Connection.CreateCommand();
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "SDS_GET_RMA_TICKET");
                 spb.AddINParameter("CallId", DbType.Int32).Value = rma;
-                spb.Generate(ExecuteMode.Query, this.Command);
+                spb.Generate(ExecuteMode.ExecuteReader, this.Command);
                 IDataReader dataReader = this.Command.ExecuteReader();
                 return dataReader;
             }
@@ -285,7 +283,7 @@ namespace solsania.components
             {
                 this.Command = Connection.CreateCommand();
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_MAIN_ELEMENTS");
-                spb.Generate(ExecuteMode.Query, this.Command);
+                spb.Generate(ExecuteMode.ExecuteReader, this.Command);
                 IDataReader dataReader = this.Command.ExecuteReader();
                 return dataReader;
             }
@@ -356,7 +354,7 @@ namespace solsania.components
                 // A zero specific code is what makes this the list call; GetIndividualProductCode
                 // uses the same procedure with a real code.
                 spb.AddINParameter("SPECIFIC_PRODUCTCODE", DbType.Int32).Value = 0;
-                spb.Generate(ExecuteMode.Query, this.Command);
+                spb.Generate(ExecuteMode.ExecuteReader, this.Command);
                 IDataReader dataReader = this.Command.ExecuteReader();
                 return dataReader;
             }
@@ -379,7 +377,7 @@ namespace solsania.components
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_PRODUCTCODES");
                 spb.AddINParameter("ELEMENT_ID", DbType.Int32).Value = element;
                 spb.AddINParameter("SPECIFIC_PRODUCTCODE", DbType.Int32).Value = pcode;
-                spb.Generate(ExecuteMode.Query, this.Command);
+                spb.Generate(ExecuteMode.ExecuteReader, this.Command);
                 IDataReader dataReader = this.Command.ExecuteReader();
                 return dataReader;
             }
@@ -401,7 +399,7 @@ namespace solsania.components
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_PO_ITEMS");
                 // Returns the items of a single purchase order as an open reader.
                 spb.AddINParameter("SPECIFIC_PO_ID", DbType.Int32).Value = poid;
-                spb.Generate(ExecuteMode.Query, this.Command);
+                spb.Generate(ExecuteMode.ExecuteReader, this.Command);
                 IDataReader dataReader = this.Command.ExecuteReader();
                 return dataReader;
             }
@@ -429,7 +427,7 @@ namespace solsania.components
                 spb.AddINParameter("SITE_ID", DbType.Int32).Value = site;
                 spb.AddINParameter("SHIPMENT_ID", DbType.Int32).Value = 0;
                 spb.AddINParameter("STATUS", DbType.String).Value = "";
-                spb.Generate(ExecuteMode.Query, command);
+                spb.Generate(ExecuteMode.ExecuteReader, command);
                 IDataReader dataReader = command.ExecuteReader();
                 return dataReader;
 
@@ -454,7 +452,7 @@ namespace solsania.components
                 spb.AddINParameter("SITE_ID", DbType.Int32).Value = site;
                 spb.AddINParameter("SHIPMENT_ID", DbType.Int32).Value = shipment;
                 spb.AddINParameter("STATUS", DbType.String).Value = "";
-                spb.Generate(ExecuteMode.Query, command);
+                spb.Generate(ExecuteMode.ExecuteReader, command);
                 IDataReader dataReader = command.ExecuteReader();
                 return dataReader;
 
@@ -529,7 +527,7 @@ namespace solsania.components
                 // which is why it is read after ExecuteNonQuery.
                 IDataParameter upload_id = spb.AddOUTParameter("NEW_ID", DbType.Int32);
                 upload_id.Value = 0;
-                spb.Generate(ExecuteMode.Scalar, this.Command);
+                spb.Generate(ExecuteMode.ExecuteNonQuery, this.Command);
                 this.Command.ExecuteNonQuery();
                 // If the procedure leaves NEW_ID null, this conversion gives 0, the same as the
                 // failure result.
@@ -559,7 +557,7 @@ namespace solsania.components
                 spb.AddINParameter("SITE_ID", DbType.Int32).Value = factory;
                 spb.AddINParameter("UPLOAD_ID", DbType.Int32).Value = upload_id;
                 spb.AddINParameter("FILTER", DbType.String, 10).Value = filter;
-                spb.Generate(ExecuteMode.Query, command);
+                spb.Generate(ExecuteMode.ExecuteReader, command);
                 IDataReader dataReader = command.ExecuteReader();
                 return dataReader;
             }
@@ -688,7 +686,7 @@ namespace solsania.components
                 IDbTransaction transaction = dataConnection.BeginTransaction();
 
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_PENDING_UPLOAD_ELEMENTS");
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
 
                 IDbDataAdapter dataAdapter = CreateDataAdapter(dataCommand);
                 DataSet DataSetOne = new DataSet();
@@ -725,7 +723,7 @@ namespace solsania.components
                 spb.AddINParameter("SERIAL_NUMBER", DbType.String).Value = sn;
                 // The reader this returns is not kept or closed, and it stays open on the
                 // connection until it is released.
-                spb.Generate(ExecuteMode.Query, dataCommand); dataCommand.ExecuteReader();
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand); dataCommand.ExecuteReader();
 
                 transaction.Commit();
 
@@ -755,7 +753,7 @@ namespace solsania.components
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_UPDATE_PENDING_STATUS");
                 spb.AddINParameter("UNIQUE_ID", DbType.Int32).Value = uniqueId;
                 spb.AddINParameter("STATUS", DbType.String).Value = status;
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
                 dataCommand.ExecuteReader();
 
                 transaction.Commit();
@@ -785,7 +783,7 @@ namespace solsania.components
 
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_COMMIT_PENDING_UPLOADS");
                 spb.AddINParameter("UPLOAD_ID", DbType.Int32).Value = upload_id;
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
                 dataCommand.ExecuteReader();
 
                 transaction.Commit();
@@ -813,7 +811,7 @@ namespace solsania.components
                 IDbCommand dataCommand = Connection.CreateCommand();
 
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_SHIPPED_ELEMENTS");
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
 
                 IDbDataAdapter dataAdapter = CreateDataAdapter(dataCommand);
                 DataSet DataSetOne = new DataSet("RMA_SHIPPED_ELEMENTS");
@@ -846,7 +844,7 @@ namespace solsania.components
                 // The builder output goes into dataCommand, but the adapter below is created
                 // without that command, so the builder result is not used by the fill.
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "UPLOADED");
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
 
                 IDbDataAdapter dataAdapter = this.CreateDataAdapter();
 
@@ -937,7 +935,7 @@ namespace solsania.components
                 IDbCommand dataCommand = Connection.CreateCommand();
 
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_PENDING_RMA_ELEMENTS");
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
 
                 IDbDataAdapter dataAdapter = CreateDataAdapter(dataCommand);
                 DataSet DataSetOne = new DataSet("UPLOADED_ELEMENTS");
@@ -971,7 +969,7 @@ namespace solsania.components
                 IDbCommand dataCommand = Connection.CreateCommand();
 
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_GET_RMA_ELEMENTS");
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
 
                 IDbDataAdapter dataAdapter = CreateDataAdapter(dataCommand);
                 DataSet DataSetOne = new DataSet("VIEW_RETURNED_ELEMENTS");
@@ -1004,7 +1002,7 @@ namespace solsania.components
                 IStoredProcedureBuilder spb = CreateStoredProcedureBuilder(login, "PROC_COMMIT_RMA_UPLOADS");
                 spb.AddINParameter("UPLOAD_ID", DbType.Int32).Value = upload_id;
                 spb.AddINParameter("RMA_ID", DbType.Int32).Value = rma_id;
-                spb.Generate(ExecuteMode.Query, dataCommand);
+                spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
                 dataCommand.ExecuteReader();
 
                 transaction.Commit();

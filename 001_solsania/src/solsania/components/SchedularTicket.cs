@@ -196,7 +196,7 @@ namespace solsania.components
 
                 // Generate has to copy the builder into Command before ExecuteReader runs;
                 // otherwise the command has no text or parameters.
-                builder.Generate(ExecuteMode.IDataReader, Command);
+                builder.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader reader = Command.ExecuteReader();
                 return reader;
 
@@ -224,7 +224,7 @@ namespace solsania.components
                 p1.Value = ticket;
 
 
-                builder.Generate(ExecuteMode.IDataReader, Command);
+                builder.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader reader = Command.ExecuteReader();
                 return reader;
 
@@ -251,7 +251,7 @@ namespace solsania.components
                 p1.Value = ticket;
 
 
-                builder.Generate(ExecuteMode.IDataReader, Command);
+                builder.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader reader = Command.ExecuteReader();
                 return reader;
 
@@ -283,7 +283,7 @@ namespace solsania.components
                 IDataParameter p2 = builder.AddINParameter("HISTORIC_CALL_ID", DbType.Int32);
                 p2.Value = historicId;
 
-                builder.Generate(ExecuteMode.IDataReader, Command);
+                builder.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader reader = Command.ExecuteReader();
                 return reader;
 
@@ -373,7 +373,7 @@ namespace solsania.components
                 }
 
 
-                builder.Generate(ExecuteMode.IDataReader, Command);
+                builder.Generate(ExecuteMode.ExecuteReader, Command);
 
                 IDbDataAdapter adapter = CreateDataAdapter(Command);
                 DataSet dataSet = new DataSet("TICKETS");
@@ -418,7 +418,7 @@ namespace solsania.components
                 builder.AddINParameter("CALL_ID", DbType.Int32).Value = callId;
                 // TO_DATE is passed as a string, so its format is whatever the procedure parses.
                 builder.AddINParameter("TO_DATE", DbType.String).Value = toDate;
-                builder.Generate(ExecuteMode.IDataReader, Command);
+                builder.Generate(ExecuteMode.ExecuteReader, Command);
 
                 IDbDataAdapter adapter = CreateDataAdapter(Command);
                 DataSet dataSet = new DataSet("TICKETS");
@@ -459,7 +459,7 @@ namespace solsania.components
                 builder.AddINParameter("CALL_ID", DbType.Int32).Value = callId;
                 builder.AddINParameter("NOTE_ID", DbType.Int32).Value = noteId;
 
-                builder.Generate(ExecuteMode.IDataReader, Command);
+                builder.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader reader = Command.ExecuteReader();
                 return reader;
 

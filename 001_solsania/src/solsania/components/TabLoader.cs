@@ -80,7 +80,7 @@ namespace solsania.components
 
 				if (nodeList.Count == 0) // the config file must be invalid
 				{
-					Utils.DebugTrace(Trace.SeverityType.Audit, "Trace", "LoadTabSession:LoadTabSession() - No tabs could be found in tabConfig.xml");
+					Utils.DebugTrace(Utils.Severity.Trace, "Trace", "LoadTabSession:LoadTabSession() - No tabs could be found in tabConfig.xml");
 					return;
 				}
 

@@ -4,8 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Web;
 using System.Data.Common;
-using TeeChart.Chart;
-using TeeChart.Tools;
 using CalsaVia.Interfaces;
 using CalsaVia.Common;
 using galraria.rma;
@@ -62,7 +60,7 @@ namespace solsania.components
             {
                 Command = Connection.CreateCommand();
                 IStoredProcedureBuilder cmd = CreateStoredProcedureBuilder(login, "SDS_GET_GLOBALS");
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -110,7 +108,7 @@ namespace solsania.components
                 IDataParameter ParamNewSiteID = cmd.AddOUTParameter("NEW_SITE_ID", DbType.Int32);
                 IDataParameter ParamNewPersonID = cmd.AddOUTParameter("NEW_PERSON_ID", DbType.Int32);
 
-                cmd.Generate(ExecuteMode.Write, Command);
+                cmd.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
                 // A direct cast: a null or DBNull id from the procedure throws here and is
                 // rethrown to the caller.
@@ -156,7 +154,7 @@ namespace solsania.components
 
                 // Write mode is used even though nothing is changed, because values only come back
                 // through output parameters, which are run with ExecuteNonQuery.
-                cmd.Generate(ExecuteMode.Write, Command);
+                cmd.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
 
                 Agent result = new Agent();
@@ -189,7 +187,7 @@ namespace solsania.components
                 LoggedInDetails login = new LoggedInDetails();
                 Command = Connection.CreateCommand();
                 IStoredProcedureBuilder cmd = CreateStoredProcedureBuilder(login, "SDS_AGENT_DETAIL_LIST");
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -222,7 +220,7 @@ namespace solsania.components
 
                 IDataParameter ParamResult = cmd.AddOUTParameter("RESULT", DbType.Int32);
 
-                cmd.Generate(ExecuteMode.Write, Command);
+                cmd.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
                 // Convert.ToInt32 is used here rather than a cast, so a DBNull output throws and
                 // lands in the catch, which returns 0.
@@ -259,7 +257,7 @@ namespace solsania.components
 
                 IDataParameter ParamResult = cmd.AddOUTParameter("RESULT", DbType.Int32);
 
-                cmd.Generate(ExecuteMode.Write, Command);
+                cmd.Generate(ExecuteMode.ExecuteNonQuery, Command);
                 Command.ExecuteNonQuery();
 
                 // A direct cast, so a DBNull or non-Int32 output throws and is reported as 0 by
@@ -342,7 +340,7 @@ namespace solsania.components
                 cmd.AddINParameter("AGENT_ID", DbType.Int32).Value = agent_id;
                 cmd.AddINParameter("PERSON_ID", DbType.Int32).Value = person_id;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
 
                 IDataReader dr = Command.ExecuteReader();
                 while (dr.Read())
@@ -425,7 +423,7 @@ namespace solsania.components
                 IDataParameter ParamPerson = cmd.AddINParameter("PERSON_ID", DbType.Int32);
                 ParamPerson.Value = person_id;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
 
                 IDataReader dr = Command.ExecuteReader();
 
@@ -513,7 +511,7 @@ namespace solsania.components
                 cmd.AddINParameter("EXTRA_CLIENT", DbType.Int32).Value = extraClient;
                 cmd.AddINParameter("FILTER", DbType.String).Value = filter;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -542,7 +540,7 @@ namespace solsania.components
                 // procedure decides what an empty filter means.
                 cmd.AddINParameter("FILTER", DbType.String).Value = "";
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -613,7 +611,7 @@ namespace solsania.components
                 // in GetIndividualSupportingOrg, returns just that one.
                 SpecificSite.Value = 0;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
 
                 IDataReader result = Command.ExecuteReader();
                 return result;
@@ -641,7 +639,7 @@ namespace solsania.components
                 IDataParameter SpecificSite = cmd.AddINParameter("SPECIFIC_SITE", DbType.Int32);
                 SpecificSite.Value = site;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
 
                 IDataReader result = Command.ExecuteReader();
                 return result;
@@ -723,7 +721,7 @@ namespace solsania.components
                 cmd.AddINParameter("SPECIFIC_SITE", DbType.Int32).Value = site;
                 cmd.AddINParameter("EXTRA_SITE", DbType.Int32).Value = extraSite;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -750,7 +748,7 @@ namespace solsania.components
                 cmd.AddINParameter("SPECIFIC_SITE", DbType.Int32).Value = site;
                 cmd.AddINParameter("EXTRA_SITE", DbType.Int32).Value = 0;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -819,7 +817,7 @@ namespace solsania.components
                 IDataParameter SiteId = cmd.AddINParameter("SITE_ID", DbType.Int32);
                 SiteId.Value = customer;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -848,7 +846,7 @@ namespace solsania.components
                 IDataParameter ParamSite = cmd.AddINParameter("SPECIFIC_SITE", DbType.Int32);
                 ParamSite.Value = 0;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -876,7 +874,7 @@ namespace solsania.components
                 IDataParameter ParamSite = cmd.AddINParameter("SPECIFIC_SITE", DbType.Int32);
                 ParamSite.Value = site;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -957,7 +955,7 @@ namespace solsania.components
                 cmd.AddINParameter("SITE_ID", DbType.Int32).Value = site;
                 cmd.AddINParameter("EXTRA_PERSON", DbType.Int32).Value = extra_person;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -982,7 +980,7 @@ namespace solsania.components
                 cmd.AddINParameter("SITE_ID", DbType.Int32).Value = site;
                 cmd.AddINParameter("EXTRA_PERSON", DbType.Int32).Value = extraPerson;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -1007,7 +1005,7 @@ namespace solsania.components
                 cmd.AddINParameter("SITE_ID", DbType.Int32).Value = site;
                 cmd.AddINParameter("EXTRA_PERSON", DbType.Int32).Value = extraPerson;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -1037,7 +1035,7 @@ namespace solsania.components
                 IDataParameter ParamPerson = cmd.AddINParameter("SPECIFIC_PERSON", DbType.Int32);
                 ParamPerson.Value = user;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1065,7 +1063,7 @@ namespace solsania.components
                 IDataParameter ParamSite = cmd.AddINParameter("SITE_ID", DbType.Int32);
                 ParamSite.Value = site;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1267,7 +1265,7 @@ namespace solsania.components
 
                 cmd.AddINParameter("SHOW_ALL", DbType.Int32).Value = 0;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1316,7 +1314,7 @@ namespace solsania.components
 
                 cmd.AddINParameter("SHOW_ALL", DbType.Int32).Value = showAll ? 1 : 0;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDbDataAdapter GetMetaData = CreateDataAdapter(Command);
                 DataSet dataSet = new DataSet("NOTICES");
                 GetMetaData.Fill(dataSet);
@@ -1359,7 +1357,7 @@ namespace solsania.components
                 cmd.AddINParameter("SPECIFIC_SITE", DbType.Int32).Value = site;
                 cmd.AddINParameter("EXTRA_SITE", DbType.Int32).Value = 0;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1438,7 +1436,7 @@ namespace solsania.components
                 cmd.AddINParameter("SELECTED_CLIENT", DbType.Int32).Value = client;
                 cmd.AddINParameter("SPECIFIC_SITE", DbType.Int32).Value = site;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1462,7 +1460,7 @@ namespace solsania.components
 
                 cmd.AddINParameter("SPECIFIC_CONTRACT", DbType.Int32).Value = contract;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1526,7 +1524,7 @@ namespace solsania.components
             // begins it before. Both commit only after Fill has finished.
             IDbTransaction trans = BeginTransaction();
 
-            cmd.Generate(ExecuteMode.Read, Command);
+            cmd.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter getMetaData = CreateDataAdapter(Command);
             DataSet dataSet = new DataSet("OPEN");
             getMetaData.Fill(dataSet);
@@ -1545,7 +1543,7 @@ namespace solsania.components
             IDbTransaction trans = BeginTransaction();
             IStoredProcedureBuilder cmd = CreateStoredProcedureBuilder(login, "SDS_GRAPH_TICKET_SUMMARY");
 
-            cmd.Generate(ExecuteMode.Read, Command);
+            cmd.Generate(ExecuteMode.ExecuteReader, Command);
 
             IDbDataAdapter getMetaData = base.CreateDataAdapter(Command);
             DataSet dataSet = new DataSet("OPEN");
@@ -1576,7 +1574,7 @@ namespace solsania.components
                 IDataParameter ParamServElem = cmd.AddINParameter("SERVICE_ELEMENT_ID", DbType.Int32);
                 ParamServElem.Value = 0;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1604,7 +1602,7 @@ namespace solsania.components
                 IDataParameter ParamServElem = cmd.AddINParameter("SERVICE_ELEMENT_ID", DbType.Int32);
                 ParamServElem.Value = servElem;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1679,7 +1677,7 @@ namespace solsania.components
                 IDataParameter ParamServElem = cmd.AddINParameter("SERVICE_ELEMENT_ID", DbType.Int32);
                 ParamServElem.Value = servElem;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
 
                 return result;
@@ -1722,7 +1720,7 @@ namespace solsania.components
                 // UpdateSystemParameter. Longer input is not rejected in this code.
                 cmd.AddINParameter("PARAMETER_NAME", DbType.String, 20).Value = parameter;
 
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -1768,7 +1766,7 @@ namespace solsania.components
                 LoggedInDetails login = new LoggedInDetails();
                 Command = Connection.CreateCommand();
                 IStoredProcedureBuilder cmd = CreateStoredProcedureBuilder(login, "SDS_GET_LICENCE_KEYS");
-                cmd.Generate(ExecuteMode.Read, Command);
+                cmd.Generate(ExecuteMode.ExecuteReader, Command);
                 IDataReader result = Command.ExecuteReader();
                 return result;
             }
@@ -1867,7 +1865,7 @@ namespace solsania.components
                     cmd.AddINParameter("SITE_ID", DbType.Int32).Value = 0;
                     cmd.AddINParameter("EXTRA_PERSON", DbType.Int32).Value = 0;
 
-                    cmd.Generate(ExecuteMode.Read, Command);
+                    cmd.Generate(ExecuteMode.ExecuteReader, Command);
                     IDbDataAdapter getMetaData = CreateDataAdapter(Command);
                     DataSet dataSet = new DataSet("PEOPLE");
                     getMetaData.Fill(dataSet);
@@ -1988,7 +1986,7 @@ namespace solsania.components
             IDataParameter ParamSpecificAgent = cmd.AddINParameter("SPECIFIC_AGENT_ID", DbType.Int32);
             ParamSpecificAgent.Value = agentId;
             
-            cmd.Generate(ExecuteMode.Read, Command);
+            cmd.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter getMetaData = CreateDataAdapter(Command);
             DataSet dataSet = new DataSet("OPEN");
             getMetaData.Fill(dataSet);
@@ -2012,7 +2010,7 @@ namespace solsania.components
             cmd.AddINParameter("END_DATE", DbType.DateTime).Value = end;
             cmd.AddINParameter("SPECIFIC_AGENT_ID", DbType.Int32).Value = agentId;
 
-            cmd.Generate(ExecuteMode.Read, Command);
+            cmd.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter getMetaData = CreateDataAdapter(Command);
             DataSet dataSet = new DataSet("OPEN");
             getMetaData.Fill(dataSet);
@@ -2032,7 +2030,7 @@ namespace solsania.components
 
             IStoredProcedureBuilder cmd = CreateStoredProcedureBuilder(login, "SDS_REPORT_VALID_ORGANISATIONS");
 
-            cmd.Generate(ExecuteMode.Read, Command);
+            cmd.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter getMetaData = CreateDataAdapter(Command);
             DataSet dataSet = new DataSet("ORGANISATIONS");
             getMetaData.Fill(dataSet);
@@ -2059,7 +2057,7 @@ namespace solsania.components
 
             IStoredProcedureBuilder cmd = CreateStoredProcedureBuilder(login, "SDS_REPORT_VALID_ORGANISATIONS");
 
-            cmd.Generate(ExecuteMode.Read, Command);
+            cmd.Generate(ExecuteMode.ExecuteReader, Command);
 
             IDataReader result = Command.ExecuteReader();
             return result;
@@ -2079,7 +2077,7 @@ namespace solsania.components
 
             IStoredProcedureBuilder cmd = CreateStoredProcedureBuilder(login, "SDS_REPORT_VALID_SUPPORTERS");
 
-            cmd.Generate(ExecuteMode.Read, Command);
+            cmd.Generate(ExecuteMode.ExecuteReader, Command);
             IDbDataAdapter getMetaData = CreateDataAdapter(Command);
             DataSet dataSet = new DataSet("SUPPORTERS");
             getMetaData.Fill(dataSet);

@@ -173,7 +173,7 @@ namespace solsania.components
 		{
 			get
 			{
-				return Utils.ConfigPath+"\\StandardEmails.xml";
+				return Utils.ConfigPath+"/StandardEmails.xml";
 			}
 		}
 

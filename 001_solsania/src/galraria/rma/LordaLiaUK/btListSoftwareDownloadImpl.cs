@@ -128,7 +128,7 @@ namespace galraria.rma.LordaLiaUK
                 // the release nodes.
                 if (pageContext.IsSupportUser) 
                 {            
-                    BtTreeNodeAddNew newNode = new BtTreeNodeAddNew(pageContext, this.Classification, globalDefaults.DownloadReleasesPage);
+                    BtTreeNodeAddNew newNode = new BtTreeNodeAddNew(pageContext, this.Classification, UrlDictionary.DownloadReleasesPage);
                     // The insert URL comes from the last row's specifier. If there are no rows it
                     // falls back to the classification default.
                     newNode.NavigateUrl = String.Format("{0}?&Mode=Insert&CLASSIFICATION={1}&",
@@ -136,7 +136,7 @@ namespace galraria.rma.LordaLiaUK
                         this.Classification);
                     tnc.Add(newNode);   
 
-                    BtTreeNodeDeleteRelease deleteNode = new BtTreeNodeDeleteRelease(pageContext, this.Classification, globalDefaults.DownloadReleasesPage);
+                    BtTreeNodeDeleteRelease deleteNode = new BtTreeNodeDeleteRelease(pageContext, this.Classification, UrlDictionary.DownloadReleasesPage);
                     deleteNode.NavigateUrl = String.Format("{0}?&Mode=Delete&CLASSIFICATION={1}", 
                         galraria.rma.LordaLiaUK.ReleaseSpecifier.GetDefaultDeleteReleaseUrl(this.Classification),
                         this.Classification);
