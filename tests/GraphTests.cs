@@ -77,6 +77,8 @@ namespace Tests
 			// Page request: bind and render the control; the player markup points at the data URL.
 			Request("", new StringWriter(), session);
 			Chart chart = new Chart();
+			// Outside a hosted site the client id mode cannot come from web.config.
+			chart.ClientIDMode = ClientIDMode.AutoID;
 			chart.Width = 400;
 			chart.Height = 300;
 			DataSeries series = new DataSeries("Tickets");
