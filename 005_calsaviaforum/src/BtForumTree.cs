@@ -261,7 +261,7 @@ namespace calsavia.forum {
 		/// </summary>
 		public override void PopulateNodes() {
 
-			TreeNodeCollection nodes = this.Nodes;
+			TreeNodeCollection nodes = this.ChildNodes;
 	
 			// Connect to the Database proper
 			//
