@@ -2,9 +2,14 @@
 # Installs what is missing, builds every part and runs the tests; prints "Tests: N passed, N failed, N skipped".
 set -u
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v fastcgi-mono-server4 >/dev/null || ! command -v nginx >/dev/null \
-	|| ! ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1; then
-	apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete mono-fastcgi-server4 nginx-light postgresql || exit 1
+# mono runs the net48 tests; the site tests start the site with start.sh; pdftotext reads the PDF reports
+need=""
+for p in mono:mono-complete fastcgi-mono-server4:mono-fastcgi-server4 nginx:nginx-light curl:curl pdftotext:poppler-utils; do
+	command -v "${p%%:*}" >/dev/null || need="$need ${p#*:}"
+done
+ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1 || need="$need postgresql"
+if [ -n "$need" ]; then
+	apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y $need || exit 1
 fi
 dotnet build helpdesk.slnx || exit 1
 dotnet test helpdesk.slnx --no-build 2>&1 | tee test.log; rc=${PIPESTATUS[0]}

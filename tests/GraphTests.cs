@@ -11,8 +11,14 @@ using Xunit;
 
 namespace Tests
 {
-	public class GraphTests
+	public class GraphTests : IDisposable
 	{
+		/// <summary>A fake request must not outlive its test</summary>
+		public void Dispose()
+		{
+			HttpContext.Current = null;
+		}
+
 		/// <summary>
 		/// Two rows shaped like the chart queries' results: X, Y and Label columns.
 		/// </summary>

@@ -13,8 +13,14 @@ namespace Tests
 	/// <summary>
 	/// Report output: the report grid's HTML and a report's PDF export.
 	/// </summary>
-	public class ReportTests
+	public class ReportTests : IDisposable
 	{
+		/// <summary>A fake request must not outlive its test</summary>
+		public void Dispose()
+		{
+			HttpContext.Current = null;
+		}
+
 		[Fact]
 		public void ReportGridRendersTheDataSetAsAnHtmlTable()
 		{

@@ -1,0 +1,1 @@
+<%@ Application Inherits="galraria.rma.Global" Language="C#" %>

@@ -1,0 +1,195 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Web;
+using Xunit;
+
+// the tests share the process: a fake request or a site start must not overlap another test
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+	/// <summary>The site as start.sh runs it, on free ports with its own state folder and database.</summary>
+	public class SiteFixture : IDisposable
+	{
+		public readonly string TabPage;
+		readonly string repo, state;
+		readonly int pgPort = FreePort();
+
+		public SiteFixture()
+		{
+			repo = AppDomain.CurrentDomain.BaseDirectory;
+			while (!File.Exists(Path.Combine(repo, "start.sh")))
+				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
+			state = Path.Combine(Path.GetTempPath(), "helpdesk-tests-" + Guid.NewGuid().ToString("N"));
+			int http = FreePort();
+			try
+			{
+				// the test project's build has built the site's parts
+				Run("", "NO_BUILD=1", "HTTP_PORT=" + http, "FCGI_PORT=" + FreePort(), "PG_PORT=" + pgPort);
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+			TabPage = "http://127.0.0.1:" + http + "/helpdesk/rma_htm/skins/Skin_A/tabpane.aspx";
+		}
+
+		public void Dispose()
+		{
+			Run("stop");
+			if (Directory.Exists(state))
+				Directory.Delete(state, true);
+		}
+
+		/// <summary>The Npgsql connection string of the instance's database</summary>
+		public string ConnectionString
+		{
+			get { return "Host=127.0.0.1;Port=" + pgPort + ";Database=helpdesk;Username=postgres"; }
+		}
+
+		/// <summary>Runs a psql command on the instance's database</summary>
+		public void Sql(string command)
+		{
+			Exec("psql", "-h 127.0.0.1 -p " + pgPort + " -U postgres -d helpdesk -v ON_ERROR_STOP=1 -c \"" + command + "\"");
+		}
+
+		void Run(string arg, params string[] env)
+		{
+			Exec("env", "STATE_DIR=" + state + " " + string.Join(" ", env) + " " + Path.Combine(repo, "start.sh") + " " + arg);
+		}
+
+		static void Exec(string file, string args)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+			using (Process p = Process.Start(psi))
+			{
+				p.StandardOutput.ReadToEndAsync();
+				string err = p.StandardError.ReadToEnd();
+				p.WaitForExit();
+				if (p.ExitCode != 0)
+					throw new Exception(file + " " + args + " failed: " + err);
+			}
+		}
+
+		static int FreePort()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
+		}
+	}
+
+	/// <summary>A browser: keeps the cookies and the last page's form state for postbacks.</summary>
+	class Browser
+	{
+		readonly CookieContainer cookies = new CookieContainer();
+		public string Page = "";
+		public string Url;
+
+		public string Get(string url)
+		{
+			return Send(url, null);
+		}
+
+		public string Post(params string[] fields)
+		{
+			StringBuilder body = new StringBuilder();
+			foreach (string hidden in new[] { "__VIEWSTATE", "__EVENTVALIDATION" })
+				body.Append(hidden).Append('=').Append(HttpUtility.UrlEncode(HttpUtility.HtmlDecode(
+					Regex.Match(Page, "id=\"" + hidden + "\" value=\"([^\"]*)\"").Groups[1].Value))).Append('&');
+			for (int i = 0; i < fields.Length; i += 2)
+				body.Append(HttpUtility.UrlEncode(fields[i])).Append('=').Append(HttpUtility.UrlEncode(fields[i + 1])).Append('&');
+			return Send(Url, body.ToString());
+		}
+
+		string Send(string url, string body)
+		{
+			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
+			req.CookieContainer = cookies;
+			if (body != null)
+			{
+				req.Method = "POST";
+				req.ContentType = "application/x-www-form-urlencoded";
+				byte[] data = Encoding.UTF8.GetBytes(body);
+				using (Stream s = req.GetRequestStream())
+					s.Write(data, 0, data.Length);
+			}
+			using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
+			using (StreamReader r = new StreamReader(res.GetResponseStream()))
+			{
+				Url = res.ResponseUri.ToString();
+				return Page = r.ReadToEnd();
+			}
+		}
+	}
+
+	public class SiteTests : IClassFixture<SiteFixture>
+	{
+		const string AdminUser = "admin", AdminPassword = "admin";
+		readonly SiteFixture site;
+
+		public SiteTests(SiteFixture site)
+		{
+			this.site = site;
+		}
+
+		Browser SignIn(string user, string password)
+		{
+			Browser b = new Browser();
+			b.Get(site.TabPage);
+			b.Post("txtUserName", user, "txtPassword", password, "btnLogin", "Sign in");
+			return b;
+		}
+
+		[Fact]
+		public void TabPageShowsSignInForm()
+		{
+			string page = new Browser().Get(site.TabPage);
+			Assert.Contains("name=\"txtUserName\"", page);
+			Assert.Contains("name=\"txtPassword\"", page);
+		}
+
+		[Fact]
+		public void AdministratorSeesTheTabsOfSysadm()
+		{
+			string page = SignIn(AdminUser, AdminPassword).Page;
+			Assert.DoesNotContain("name=\"txtPassword\"", page);
+			foreach (string tab in new[] { "Welcome", "Tickets", "RMA", "Orders", "Shipments", "Uploads", "Reports", "Configuration" })
+				Assert.Contains("name=\"tab_sel\" value=\"" + tab + "\"", page);
+		}
+
+		[Fact]
+		public void WrongPasswordIsRefused()
+		{
+			string page = SignIn(AdminUser, "wrong").Page;
+			Assert.Contains("Unable to find the username or password", page);
+			Assert.Contains("name=\"txtPassword\"", page);
+		}
+
+		[Fact]
+		public void WelcomePaneListsNotice()
+		{
+			site.Sql("INSERT INTO sticky_notes (agent_id, type, message, date_time_expires) VALUES (100, 'BCAST', 'Notice from the site test', now() + interval '1 day')");
+			Browser b = SignIn(AdminUser, AdminPassword);
+			string pane = Regex.Match(b.Page, "<iframe name=\"detailFrame\"[^>]* src=\"([^\"]*)\"").Groups[1].Value;
+			// with the trial run out the code links to http://localhost/helpdesk (port 80): keep the path on this instance's port
+			string path = new Uri(new Uri(site.TabPage), HttpUtility.HtmlDecode(pane)).PathAndQuery;
+			Assert.Contains("Notice from the site test", b.Get(new Uri(new Uri(site.TabPage), path).ToString()));
+		}
+
+		[Fact]
+		public void SignOutReturnsToSignInForm()
+		{
+			Browser b = SignIn(AdminUser, AdminPassword);
+			Assert.Contains("name=\"txtPassword\"", b.Post("btnLogout", "Sign out"));
+		}
+	}
+}
