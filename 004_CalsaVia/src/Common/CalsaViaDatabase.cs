@@ -476,7 +476,7 @@ namespace CalsaVia.Common
                 }
 
                 // Each logName gets its own subfolder under the log root.
-                string fullPath = topPath + @"\" + logName;
+                string fullPath = topPath + Path.DirectorySeparatorChar + logName;
 
                 try
                 {
@@ -496,7 +496,7 @@ namespace CalsaVia.Common
                 // There is one file per day, named from the local short date with slashes turned
                 // into dashes so it is a valid file name. For example, 3/7/2024 becomes
                 // 3-7-2024.log.
-                string logFullPath = (fullPath + @"\" + currentSystemDate.ToShortDateString().Replace(@"/", "-")
+                string logFullPath = (fullPath + Path.DirectorySeparatorChar + currentSystemDate.ToShortDateString().Replace(@"/", "-")
                     .Replace(@"\", "-") + ".log");
 
                 string processDate = currentSystemDate.ToString("u");

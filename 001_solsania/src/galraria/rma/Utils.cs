@@ -938,7 +938,7 @@ namespace galraria.rma
 		{
 			// create folders for lifecycle logs ... 'LifeCycle' is a subfolder of EventLogPath
 			//
-         	string prohibLogPath = sParameter("EventLogPath") +"\\LifeCycle\\";
+         	string prohibLogPath = sParameter("EventLogPath") + Path.DirectorySeparatorChar + "LifeCycle" + Path.DirectorySeparatorChar;
 			// Directory creation here is outside the try, so a bad EventLogPath throws to the
 			// caller, while write failures are swallowed.
 			if (! Directory.Exists(prohibLogPath))
@@ -948,7 +948,7 @@ namespace galraria.rma
 			
 			// The path already ends in "\", so this leaves a doubled separator, which Windows
 			// tolerates. accountNumber goes straight into the file name.
-			string fileNameAndPath = prohibLogPath + "\\" + accountNumber + ".txt";
+			string fileNameAndPath = prohibLogPath + Path.DirectorySeparatorChar + accountNumber + ".txt";
 			
 			DateTime t = System.DateTime.Now;
 			string ts = t.ToShortDateString() + " " + t.ToShortTimeString(); 
@@ -981,8 +981,8 @@ namespace galraria.rma
 		/// <returns>History text, empty if it could not be read</returns>
 		static public string LifecycleHistory(string accountNumber)
 		{
-			string prohibLogPath = sParameter("EventLogPath") +"\\LifeCycle\\";
-			string fileNameAndPath = prohibLogPath + "\\" + accountNumber + ".txt";
+			string prohibLogPath = sParameter("EventLogPath") + Path.DirectorySeparatorChar + "LifeCycle" + Path.DirectorySeparatorChar;
+			string fileNameAndPath = prohibLogPath + Path.DirectorySeparatorChar + accountNumber + ".txt";
 
 			string LifecycleHistory = "";
 			try
@@ -1058,7 +1058,7 @@ namespace galraria.rma
 
                 #region | check/create the writable subdirectory for the log
 
-                string logDir = topPath + "\\" + logName;
+                string logDir = topPath + Path.DirectorySeparatorChar + logName;
 
                 try
                 {
@@ -1076,7 +1076,7 @@ namespace galraria.rma
                 // The file name comes from the server culture's short date. For example,
                 // "01/30/2004" becomes "01-30-2004.log", so the naming changes if the culture
                 // changes.
-                string nowFile = logDir + "\\" + t.ToShortDateString().Replace("/", "-").Replace(@"\", "-") + ".log";
+                string nowFile = logDir + Path.DirectorySeparatorChar + t.ToShortDateString().Replace("/", "-").Replace(@"\", "-") + ".log";
                 
                 // The "u" format is a sortable universal pattern, but it is applied to local time
                 // with no conversion.
