@@ -4,7 +4,8 @@
 #                     and serves http://localhost:$HTTP_PORT/helpdesk/rma_htm/skins/Skin_A/tabpane.aspx
 #   ./start.sh stop   stops what the start started, by PID
 # Variables: HTTP_PORT (80), FCGI_PORT (9000), PG_PORT (5433), STATE_DIR (/var/tmp/helpdesk: pids, tmp,
-# database cluster, logs and the instance's site folder), NO_BUILD=1 to skip the build.
+# database cluster, logs, the instance's registry folder and site folder), NO_BUILD=1 to skip the build.
+# $STATE_DIR/settings.config, if present, holds more <add key="..." value="..."/> settings of this instance.
 set -e
 REPO=$(cd "$(dirname "$0")" && pwd)
 SITE=$REPO/001_solsania/site
@@ -82,12 +83,13 @@ cat > "$STATE_DIR/site/instance.config" <<EOF
   <add key="EventLogPath" value="$STATE_DIR/logs"/>
   <add key="AttachmentDir" value="$STATE_DIR/attachments"/>
   <add key="DATABASE_CXN_STRING" value="Host=127.0.0.1;Port=$PG_PORT;Database=$DB_NAME;Username=postgres"/>
+$(cat "$STATE_DIR/settings.config" 2>/dev/null)
 </appSettings>
 EOF
 
-# fastcgi-mono-server4 (compiled pages go to this instance's TMPDIR)
+# fastcgi-mono-server4 (compiled pages go to this instance's TMPDIR; the registry is this instance's own)
 cd "$STATE_DIR"
-TMPDIR=$STATE_DIR/tmp nohup fastcgi-mono-server4 \
+TMPDIR=$STATE_DIR/tmp MONO_REGISTRY_PATH=$STATE_DIR/registry nohup fastcgi-mono-server4 \
 	/applications=/helpdesk:"$STATE_DIR/site" /socket=tcp:127.0.0.1:"$FCGI_PORT" >"$STATE_DIR/logs/fcgi.log" 2>&1 &
 echo $! > "$STATE_DIR/fcgi.pid"
 

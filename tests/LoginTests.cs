@@ -51,7 +51,7 @@ namespace Tests
 			public string TrialFigures(long installed)
 			{
 				if (installed > 0)
-					Registry.ClassesRoot.CreateSubKey("Razordesk").SetValue("InstDt", installed.ToString());
+					Registry.ClassesRoot.CreateSubKey(SiteFixture.RegistryKeyName).SetValue("InstDt", installed.ToString());
 				// a request's first licence check loads the keys from the database
 				Agent.EstablishAgentId();
 				return "trial=" + CalsaViaDatabase.TrialLicense + " valid=" + CalsaViaDatabase.TrialValid

@@ -3,9 +3,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using Microsoft.Win32;
 using Xunit;
 
 // the tests share the process: a fake request or a site start must not overlap another test
@@ -20,7 +22,13 @@ namespace Tests
 		readonly string repo, state;
 		readonly int pgPort = FreePort();
 
-		public SiteFixture()
+		public SiteFixture() : this(false, "")
+		{
+		}
+
+		/// <param name="trial">start the trial in the instance's own registry (start.sh never does)</param>
+		/// <param name="settings">more &lt;add key="..." value="..."/&gt; settings of the instance</param>
+		protected SiteFixture(bool trial, string settings)
 		{
 			repo = AppDomain.CurrentDomain.BaseDirectory;
 			while (!File.Exists(Path.Combine(repo, "start.sh")))
@@ -29,6 +37,10 @@ namespace Tests
 			int http = FreePort();
 			try
 			{
+				Directory.CreateDirectory(state);
+				File.WriteAllText(Path.Combine(state, "settings.config"), settings);
+				if (trial)
+					StartTrial(Path.Combine(state, "registry"));
 				// the test project's build has built the site's parts
 				Run("", "NO_BUILD=1", "HTTP_PORT=" + http, "FCGI_PORT=" + FreePort(), "PG_PORT=" + pgPort);
 			}
@@ -59,6 +71,44 @@ namespace Tests
 			Exec("psql", "-h 127.0.0.1 -p " + pgPort + " -U postgres -d helpdesk -v ON_ERROR_STOP=1 -c \"" + command + "\"");
 		}
 
+		/// <summary>The instance's state folder (logs, attachments, uploads)</summary>
+		public string StateDir
+		{
+			get { return state; }
+		}
+
+		/// <summary>Writes yesterday as the trial's install date into a registry folder, under the key the licence plugin reads.</summary>
+		static void StartTrial(string registry)
+		{
+			string saved = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+			AppDomain domain = AppDomain.CreateDomain("registry", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory });
+			try
+			{
+				domain.DoCallBack(WriteInstallDate);
+			}
+			finally
+			{
+				AppDomain.Unload(domain);
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", saved);
+			}
+		}
+
+		public static void WriteInstallDate()
+		{
+			using (RegistryKey key = Registry.ClassesRoot.CreateSubKey(RegistryKeyName))
+			{
+				key.SetValue("InstDt", DateTime.Now.AddDays(-1).Ticks.ToString());
+				key.Flush();
+			}
+		}
+
+		/// <summary>The registry key of calsavia.generic's RegistryStore</summary>
+		public static string RegistryKeyName
+		{
+			get { return (string)typeof(calsavia.generic.RegistryStore).GetField("REGISTRY_PATH", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+		}
+
 		void Run(string arg, params string[] env)
 		{
 			Exec("env", "STATE_DIR=" + state + " " + string.Join(" ", env) + " " + Path.Combine(repo, "start.sh") + " " + arg);
@@ -87,6 +137,14 @@ namespace Tests
 		}
 	}
 
+	/// <summary>The site with the trial running in the instance's own registry.</summary>
+	public class TrialSiteFixture : SiteFixture
+	{
+		public TrialSiteFixture() : base(true, "")
+		{
+		}
+	}
+
 	/// <summary>A browser: keeps the cookies and the last page's form state for postbacks.</summary>
 	class Browser
 	{
@@ -110,23 +168,57 @@ namespace Tests
 			return Send(Url, body.ToString());
 		}
 
+		/// <summary>Posts the last page's form state, the fields and one file as multipart/form-data.</summary>
+		public string PostFile(string fileField, string fileName, byte[] file, params string[] fields)
+		{
+			string boundary = "----" + Guid.NewGuid().ToString("N");
+			MemoryStream body = new MemoryStream();
+			Action<string> write = text => { byte[] b = Encoding.UTF8.GetBytes(text); body.Write(b, 0, b.Length); };
+			foreach (string hidden in new[] { "__VIEWSTATE", "__EVENTVALIDATION" })
+				write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + hidden + "\"\r\n\r\n"
+					+ HttpUtility.HtmlDecode(Regex.Match(Page, "id=\"" + hidden + "\" value=\"([^\"]*)\"").Groups[1].Value) + "\r\n");
+			for (int i = 0; i < fields.Length; i += 2)
+				write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fields[i] + "\"\r\n\r\n" + fields[i + 1] + "\r\n");
+			write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + fileField + "\"; filename=\"" + fileName
+				+ "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+			body.Write(file, 0, file.Length);
+			write("\r\n--" + boundary + "--\r\n");
+			return Page = Encoding.UTF8.GetString(Send(Url, body.ToArray(), "multipart/form-data; boundary=" + boundary));
+		}
+
+		/// <summary>Gets a response's bytes (a download, an image) without touching the last page.</summary>
+		public byte[] GetBytes(string url)
+		{
+			string page = Page, last = Url;
+			byte[] data = Send(url, null, null);
+			Page = page;
+			Url = last;
+			return data;
+		}
+
 		string Send(string url, string body)
+		{
+			byte[] data = Send(url, body == null ? null : Encoding.UTF8.GetBytes(body), "application/x-www-form-urlencoded");
+			return Page = Encoding.UTF8.GetString(data);
+		}
+
+		byte[] Send(string url, byte[] body, string contentType)
 		{
 			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
 			req.CookieContainer = cookies;
 			if (body != null)
 			{
 				req.Method = "POST";
-				req.ContentType = "application/x-www-form-urlencoded";
-				byte[] data = Encoding.UTF8.GetBytes(body);
+				req.ContentType = contentType;
 				using (Stream s = req.GetRequestStream())
-					s.Write(data, 0, data.Length);
+					s.Write(body, 0, body.Length);
 			}
 			using (HttpWebResponse res = (HttpWebResponse)req.GetResponse())
-			using (StreamReader r = new StreamReader(res.GetResponseStream()))
+			using (MemoryStream m = new MemoryStream())
 			{
+				res.GetResponseStream().CopyTo(m);
 				Url = res.ResponseUri.ToString();
-				return Page = r.ReadToEnd();
+				return m.ToArray();
 			}
 		}
 	}

@@ -110,3 +110,82 @@ CREATE TABLE IF NOT EXISTS access_log (
 	ip_address  varchar(30) NOT NULL DEFAULT '',
 	access_time timestamp   NOT NULL DEFAULT now()
 );
+
+-- Tickets of every kind: CALL_TYPE TT (trouble ticket), RM (RMA), FR, SL, MT. Status, priority and
+-- class hold the domain codes of TicketStatus.xml, TicketPriority.xml and TicketClassification.xml.
+-- NOTIFY_UNIT (DAYS or PERCENT), NOTIFY_A and NOTIFY_B are the jeopardy thresholds, IR_TARGET the
+-- initial-response target in minutes.
+CREATE TABLE IF NOT EXISTS ttcall (
+	call_id                 serial PRIMARY KEY,
+	agent_id                integer      NOT NULL REFERENCES agent,
+	client_id               integer      NOT NULL DEFAULT 0,
+	site_id                 integer      NOT NULL DEFAULT 0,
+	raised_by_person_id     integer      NOT NULL DEFAULT 0,
+	assigned_to             integer      NOT NULL DEFAULT 0,
+	call_type               varchar(10)  NOT NULL DEFAULT 'TT',
+	call_class              varchar(10)  NOT NULL DEFAULT '',
+	call_status             varchar(10)  NOT NULL DEFAULT '',
+	call_priority           varchar(10)  NOT NULL DEFAULT '',
+	short_description       text         NOT NULL DEFAULT '',
+	full_description        text         NOT NULL DEFAULT '',
+	our_ref                 varchar(20)  NOT NULL DEFAULT '',
+	cust_ref                varchar(20)  NOT NULL DEFAULT '',
+	serial_numbers          varchar(250) NOT NULL DEFAULT '',
+	reference               text         NOT NULL DEFAULT '',
+	ip_address              varchar(30)  NOT NULL DEFAULT '',
+	referrer                text         NOT NULL DEFAULT '',
+	email_from              text         NOT NULL DEFAULT '',
+	contract_id             integer      NOT NULL DEFAULT 0,
+	service_element_id      integer      NOT NULL DEFAULT 0,
+	creationts              timestamp    NOT NULL DEFAULT now(),
+	date_time_last_modified timestamp    NOT NULL DEFAULT now(),
+	date_time_closed        timestamp,
+	first_response_ts       timestamp,
+	notify_unit             varchar(10)  NOT NULL DEFAULT 'DAYS',
+	notify_a                integer      NOT NULL DEFAULT 0,
+	notify_b                integer      NOT NULL DEFAULT 0,
+	ir_target               integer      NOT NULL DEFAULT 0
+);
+
+-- A copy of a ticket's columns each time it is raised, updated or changes state.
+CREATE TABLE IF NOT EXISTS ttcall_history (
+	historic_call_id serial PRIMARY KEY,
+	changed_by       integer   NOT NULL DEFAULT 0,
+	changed_ts       timestamp NOT NULL DEFAULT now(),
+	LIKE ttcall
+);
+
+-- Notes of a ticket; NOTE_REFERENCE marks the automatic ones (JA, JB, IR) and mail.
+CREATE TABLE IF NOT EXISTS support_call_notes (
+	note_id               serial PRIMARY KEY,
+	call_id               integer     NOT NULL REFERENCES ttcall,
+	person_id             integer     NOT NULL DEFAULT 0,
+	note_type             varchar(10) NOT NULL DEFAULT 'ALL',
+	sub_type              varchar(10) NOT NULL DEFAULT '',
+	note_text             text        NOT NULL DEFAULT '',
+	note_reference        varchar(20) NOT NULL DEFAULT '',
+	attachment            text        NOT NULL DEFAULT '',
+	attachment_id         text        NOT NULL DEFAULT '',
+	ext_link              text        NOT NULL DEFAULT '',
+	hrs_effort_to_add     integer     NOT NULL DEFAULT 0,
+	priority_when_noted   varchar(10) NOT NULL DEFAULT '',
+	created_date_time     timestamp   NOT NULL DEFAULT now(),
+	email_from            text        NOT NULL DEFAULT '',
+	email_subject         text        NOT NULL DEFAULT ''
+);
+
+-- Outbound notifications waiting to be sent (STATUS WAITING, then SENT).
+CREATE TABLE IF NOT EXISTS notification (
+	notification_id serial PRIMARY KEY,
+	agent_id        integer     NOT NULL,
+	call_id         integer     NOT NULL DEFAULT 0,
+	person_id       integer     NOT NULL DEFAULT 0,
+	destination     varchar(10) NOT NULL DEFAULT 'EMAIL',
+	email           text        NOT NULL DEFAULT '',
+	sms_number      varchar(30) NOT NULL DEFAULT '',
+	reason_code     varchar(20) NOT NULL DEFAULT '',
+	message         text        NOT NULL DEFAULT '',
+	status          varchar(10) NOT NULL DEFAULT 'WAITING',
+	created         timestamp   NOT NULL DEFAULT now(),
+	sent_ts         timestamp
+);
