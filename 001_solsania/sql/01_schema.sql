@@ -114,7 +114,7 @@ CREATE TABLE IF NOT EXISTS access_log (
 -- Tickets of every kind: CALL_TYPE TT (trouble ticket), RM (RMA), FR, SL, MT. Status, priority and
 -- class hold the domain codes of TicketStatus.xml, TicketPriority.xml and TicketClassification.xml.
 -- NOTIFY_UNIT (DAYS or PERCENT), NOTIFY_A and NOTIFY_B are the jeopardy thresholds, IR_TARGET the
--- initial-response target in minutes.
+-- initial-response target and RES_TARGET the resolution target in minutes (0: none).
 CREATE TABLE IF NOT EXISTS ttcall (
 	call_id                 serial PRIMARY KEY,
 	agent_id                integer      NOT NULL REFERENCES agent,
@@ -141,10 +141,11 @@ CREATE TABLE IF NOT EXISTS ttcall (
 	date_time_last_modified timestamp    NOT NULL DEFAULT now(),
 	date_time_closed        timestamp,
 	first_response_ts       timestamp,
-	notify_unit             varchar(10)  NOT NULL DEFAULT 'DAYS',
+	notify_unit             varchar(10)  NOT NULL DEFAULT 'PERCENT',
 	notify_a                integer      NOT NULL DEFAULT 0,
 	notify_b                integer      NOT NULL DEFAULT 0,
-	ir_target               integer      NOT NULL DEFAULT 0
+	ir_target               integer      NOT NULL DEFAULT 0,
+	res_target              integer      NOT NULL DEFAULT 0
 );
 
 -- A copy of a ticket's columns each time it is raised, updated or changes state.
