@@ -1,5 +1,8 @@
 using System;
+using System.Data;
 using System.Web;
+using System.Web.UI.WebControls;
+using CalsaVia.Interfaces;
 using solsania.components;
 
 namespace galraria.rma
@@ -28,6 +31,33 @@ namespace galraria.rma
 			{
 				HttpContext.Current.Response.Redirect("../common/session.aspx");
 			}
+		}
+
+		/*
+		 * The record keys of the query string (a postback keeps them there); keys named as
+		 * DatabaseKeys does not read them (client, factory, supportingOrg) are read the same way
+		 */
+		protected int QueryKey(string name)
+		{
+			return Utils.ToInt(Request.QueryString[name]);
+		}
+
+		/*
+		 * Adds the value of a control the page's mode lets the user change (guiConfig) to an insert
+		 * or update procedure under its DataField; the procedure keeps what is not sent
+		 */
+		protected void AddField(IStoredProcedureBuilder cmd, string id)
+		{
+			WebControl ctrl = (WebControl)FindControl(id);
+			if (Mode.IsRead(ctrl) || !Mode.IsVisible(ctrl))
+				return;
+			string field = GuiLoader.GetDataField(this, ctrl);
+			if (ctrl is BtDropDownTimeZones)
+				cmd.AddINParameter(field, DbType.Int32).Value = GetDDlSelectionAsInt(id);
+			else if (ctrl is BtDropDownList)
+				cmd.AddINParameter(field, DbType.String).Value = GetDdlSelection(id);
+			else
+				cmd.AddINParameter(field, DbType.String).Value = GetTextBoxChar(id);
 		}
 	}
 }

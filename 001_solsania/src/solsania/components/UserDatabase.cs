@@ -1744,7 +1744,7 @@ namespace solsania.components
                 cmd.AddINParameter("SPECIFIC_AGENT_ID", DbType.Int32).Value = agent;
                 cmd.AddINParameter("CLIENT_ID", DbType.Int32).Value = client;
                 cmd.AddINParameter("SITE_ID", DbType.Int32).Value = site;
-                cmd.AddINParameter("PARAMETER_NAME", DbType.String, 20).Value = parameter;
+                cmd.AddINParameter("PARAMETER_NAME", DbType.String, 100).Value = parameter;
                 cmd.AddINParameter("PARAMETER_VALUE", DbType.String, 40).Value = val;
 
                 return cmd;

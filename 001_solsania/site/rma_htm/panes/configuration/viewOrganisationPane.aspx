@@ -1,0 +1,25 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.ViewOrganisationPane" %>
+<%@ Register TagPrefix="bt" Namespace="solsania.components" Assembly="galraria.rma" %>
+<html>
+<head>
+<title><%= Translate("Tier1") %></title>
+<link rel="stylesheet" type="text/css" href="<%= SkinPath %>/skin.css">
+</head>
+<body>
+<form id="frmViewOrganisationPane" method="post" runat="server">
+<input type="hidden" id="inputPageMode" runat="server"/>
+<p class="<%= Mode.HeaderCssClass() %>"><%= Translate("Tier1") %></p>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtClientName" Legend="Name" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlType" Legend="OrganisationType" XmlDataSource="OrganisationType.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
+<div>
+<bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnUpdate" Type="UPDATE" OnClick="btnUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" OnClick="btnConfirmInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmUpdate" Type="UPDATECONFIRM" OnClick="btnConfirmUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnAbort" Type="ABORT" OnClick="btnAbort_Click" runat="server"/>
+</div>
+</form>
+</body>
+</html>

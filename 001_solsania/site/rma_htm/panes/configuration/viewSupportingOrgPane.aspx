@@ -1,0 +1,27 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.ViewSupportingOrgPane" %>
+<%@ Register TagPrefix="bt" Namespace="solsania.components" Assembly="galraria.rma" %>
+<html>
+<head>
+<title><%= Translate("Support") %></title>
+<link rel="stylesheet" type="text/css" href="<%= SkinPath %>/skin.css">
+</head>
+<body>
+<form id="frmViewSupportingOrgPane" method="post" runat="server">
+<input type="hidden" id="inputPageMode" runat="server"/>
+<p class="<%= Mode.HeaderCssClass() %>"><%= Translate("Support") %></p>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSiteName" Legend="Name" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtAddress" Legend="Address" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtPostCode" Legend="PostCode" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSwitchboard" Legend="Switchboard" runat="server"/></bt:BtTableRow>
+<asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
+<div>
+<bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnUpdate" Type="UPDATE" OnClick="btnUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" OnClick="btnConfirmInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmUpdate" Type="UPDATECONFIRM" OnClick="btnConfirmUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnAbort" Type="ABORT" OnClick="btnAbort_Click" runat="server"/>
+</div>
+</form>
+</body>
+</html>

@@ -1,0 +1,86 @@
+using System;
+using System.Data;
+using CalsaVia.Interfaces;
+using solsania.components;
+
+namespace galraria.rma
+{
+	/// <summary>
+	/// A service element of an organisation (panes/configuration/viewServElemsPane.aspx): read,
+	/// insert, update.
+	/// </summary>
+	public class ViewServElemsPane : ConfigTabCommon
+	{
+		protected override bool PageLoad_Read()
+		{
+			if (!IsPostBack)
+			{
+				UserDatabase db = new UserDatabase();
+				db.OpenDatabase();
+				IDataReader r = db.GetIndividualServElem(CurrentLogin, QueryKey("organisation"), QueryKey("servElem"));
+				if (r.Read())
+					LoadPageFromDatabase(r);
+				r.Close();
+				db.CloseDatabase();
+			}
+			return true;
+		}
+
+		protected override bool PageLoad_Update()
+		{
+			return PageLoad_Read();
+		}
+
+		void AddFields(IStoredProcedureBuilder cmd)
+		{
+			AddField(cmd, "txtServElemName");
+			AddField(cmd, "ddlStatus");
+			AddField(cmd, "txtDescription");
+			AddField(cmd, "txtMemory");
+			AddField(cmd, "txtOperatingSystem");
+		}
+
+		bool Validate()
+		{
+			if (GetTextBoxChar("txtServElemName").Trim() == "")
+				RecordError("txtServElemName", "NameRequired");
+			return !IsError();
+		}
+
+		void Refresh(int servElem)
+		{
+			Mode.DbKeys.Organisation = QueryKey("organisation");
+			Mode.DbKeys.ServElem = servElem;
+			RefreshPage("viewServElemsPane.aspx");
+		}
+
+		protected override bool Command_ConfirmInsert()
+		{
+			if (!Validate())
+				return false;
+			UserDatabase db = new UserDatabase();
+			db.OpenDatabase();
+			IStoredProcedureBuilder cmd = db.InsertServElem(CurrentLogin, QueryKey("organisation"));
+			AddFields(cmd);
+			IDataParameter newId = cmd.AddOUTParameter("NEW_ID", DbType.Int32);
+			db.ExecuteStoredProcedure(cmd);
+			db.CloseDatabase();
+			Refresh(Convert.ToInt32(newId.Value));
+			return true;
+		}
+
+		protected override bool Command_ConfirmUpdate()
+		{
+			if (!Validate())
+				return false;
+			UserDatabase db = new UserDatabase();
+			db.OpenDatabase();
+			IStoredProcedureBuilder cmd = db.UpdateServElem(CurrentLogin, QueryKey("organisation"), QueryKey("servElem"));
+			AddFields(cmd);
+			db.ExecuteStoredProcedure(cmd);
+			db.CloseDatabase();
+			Refresh(QueryKey("servElem"));
+			return true;
+		}
+	}
+}
