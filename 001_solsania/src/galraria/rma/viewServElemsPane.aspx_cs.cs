@@ -7,7 +7,7 @@ namespace galraria.rma
 {
 	/// <summary>
 	/// A service element of an organisation (panes/configuration/viewServElemsPane.aspx): read,
-	/// insert, update.
+	/// insert, update; the organisation is the key drop-down ddlOrganisation.
 	/// </summary>
 	public class ViewServElemsPane : ConfigTabCommon
 	{
@@ -17,7 +17,7 @@ namespace galraria.rma
 			{
 				UserDatabase db = new UserDatabase();
 				db.OpenDatabase();
-				IDataReader r = db.GetIndividualServElem(CurrentLogin, QueryKey("organisation"), QueryKey("servElem"));
+				IDataReader r = db.GetIndividualServElem(CurrentLogin, Mode.DbKeys.Organisation, QueryKey("servElem"));
 				if (r.Read())
 					LoadPageFromDatabase(r);
 				r.Close();
@@ -49,7 +49,6 @@ namespace galraria.rma
 
 		void Refresh(int servElem)
 		{
-			Mode.DbKeys.Organisation = QueryKey("organisation");
 			Mode.DbKeys.ServElem = servElem;
 			RefreshPage("viewServElemsPane.aspx");
 		}
@@ -60,7 +59,7 @@ namespace galraria.rma
 				return false;
 			UserDatabase db = new UserDatabase();
 			db.OpenDatabase();
-			IStoredProcedureBuilder cmd = db.InsertServElem(CurrentLogin, QueryKey("organisation"));
+			IStoredProcedureBuilder cmd = db.InsertServElem(CurrentLogin, Mode.DbKeys.Organisation);
 			AddFields(cmd);
 			IDataParameter newId = cmd.AddOUTParameter("NEW_ID", DbType.Int32);
 			db.ExecuteStoredProcedure(cmd);
@@ -75,7 +74,7 @@ namespace galraria.rma
 				return false;
 			UserDatabase db = new UserDatabase();
 			db.OpenDatabase();
-			IStoredProcedureBuilder cmd = db.UpdateServElem(CurrentLogin, QueryKey("organisation"), QueryKey("servElem"));
+			IStoredProcedureBuilder cmd = db.UpdateServElem(CurrentLogin, Mode.DbKeys.Organisation, QueryKey("servElem"));
 			AddFields(cmd);
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();

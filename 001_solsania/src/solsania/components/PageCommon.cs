@@ -140,11 +140,11 @@ namespace solsania.components
 		protected override void OnPreRender(EventArgs e) 
 		{
             if ((Mode != null) && Mode.IsPageInsert && !Mode.PageAllowsInsert)
-                HttpContext.Current.Response.Redirect("../Common/badpage.aspx?Msg=GuiConfigCannotInsert");
+                HttpContext.Current.Response.Redirect("../common/badpage.aspx?Msg=GuiConfigCannotInsert");
             if ((Mode != null) && Mode.IsPageRead && !Mode.PageAllowsRead)
-                HttpContext.Current.Response.Redirect("../Common/badpage.aspx?Msg=GuiConfigCannotRead");
+                HttpContext.Current.Response.Redirect("../common/badpage.aspx?Msg=GuiConfigCannotRead");
             if ((Mode != null) && Mode.IsPageUpdate && !Mode.PageAllowsUpdate)
-                HttpContext.Current.Response.Redirect("../Common/badpage.aspx?Msg=GuiConfigCannotUpdate");
+                HttpContext.Current.Response.Redirect("../common/badpage.aspx?Msg=GuiConfigCannotUpdate");
             if (Utils.CurrentLogin != null)
             {
                 base.OnPreRender(e);

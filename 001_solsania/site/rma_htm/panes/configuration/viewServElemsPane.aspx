@@ -9,6 +9,7 @@
 <form id="frmViewServElemsPane" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("ServElem") %></p>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Key="Yes" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtServElemName" Legend="Name" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtDescription" Legend="Description" runat="server"/></bt:BtTableRow>
