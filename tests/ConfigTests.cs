@@ -220,7 +220,11 @@ namespace Tests
 			try
 			{
 				// the Welcome tab's profile link: viewUserPane in Update mode for the user's own person
-				b.Get(Pane("viewUserPane.aspx?Mode=Update&organisation=1&customer=1&person=" + sam));
+				string welcome = b.Get(new Uri(new Uri(site.TabPage), "../../panes/welcome/welcomePane.aspx?Mode=Read").ToString());
+				string profile = HttpUtility.HtmlDecode(Regex.Match(welcome, "<a href=\"([^\"]*viewUserPane[^\"]*)\"").Groups[1].Value);
+				Assert.Contains("Mode=Update", profile);
+				Assert.Contains("person=" + sam, profile);
+				b.Get(new Uri(new Uri(b.Url), profile).ToString());
 				Submit(b, "txtEmail", "sam@example.org", "btnConfirmUpdate", "Apply");
 				string read = new Browser2(b).Get(Pane("viewUserPane.aspx?Mode=Read&organisation=1&person=" + sam));
 				Assert.Equal("sam@example.org", Field(read, "txtEmail"));

@@ -8,6 +8,7 @@
 <body>
 <form id="frmWelcome" method="post" runat="server">
 <p class="Header"><%= CurrentLogin.UserSummaryHtml %></p>
+<p><a href="<%= UserProfileUrl %>"><%= Translate("UserProfile") %></a></p>
 <bt:BtNoticesGrid id="grdNotices" runat="server">
 <Columns>
 <asp:TemplateColumn><ItemTemplate><bt:BtTextBoxNotice id="noticeItem" runat="server"/></ItemTemplate></asp:TemplateColumn>
