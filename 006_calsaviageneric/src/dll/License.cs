@@ -743,7 +743,12 @@ namespace calsavia.generic.dll
 		public IDbDataAdapter CreateDataAdapter()
 		{
 			if (CalsaViaDatabase.UsePostgreSQL)
-				return new NpgsqlDataAdapter();
+			{
+				// its command builder derives the INSERT of added rows from the SelectCommand
+				NpgsqlDataAdapter adapter = new NpgsqlDataAdapter();
+				new NpgsqlCommandBuilder(adapter);
+				return adapter;
+			}
 			return new System.Data.SqlClient.SqlDataAdapter();
 		}
 

@@ -587,6 +587,7 @@ namespace solsania.components
                 // CreateDataAdapter derives the INSERT from it, so the column names here must
                 // match the table.
                 dataAdapter.SelectCommand = this.CreateCommand("SELECT * FROM UPLOADED_ELEMENTS WHERE " + " UPLOAD_ID=" + upload_id, SqlDataConnection);
+                dataAdapter.TableMappings.Add("Table", "UPLOADED_ELEMENTS");
 
                 SqlDataConnection.Open();
                 DataSet DataSetOne = new DataSet();
@@ -847,6 +848,10 @@ namespace solsania.components
                 spb.Generate(ExecuteMode.ExecuteReader, dataCommand);
 
                 IDbDataAdapter dataAdapter = this.CreateDataAdapter();
+                // As in BulkInsertShipmentElements: the SELECT gives the table shape from which the
+                // INSERT is derived, and the rows fill the UPLOADED_ELEMENTS table built below.
+                dataAdapter.SelectCommand = this.CreateCommand("SELECT * FROM UPLOADED_ELEMENTS WHERE " + " UPLOAD_ID=" + upload_id, dataConnection);
+                dataAdapter.TableMappings.Add("Table", "UPLOADED_ELEMENTS");
 
                 // Opened after BeginTransaction, in the opposite order from
                 // BulkInsertShipmentElements, which opens the connection before filling.
