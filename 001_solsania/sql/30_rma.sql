@@ -157,8 +157,8 @@ RETURNS SETOF customer_row LANGUAGE sql STABLE AS $$
 	ORDER BY s.site_name
 $$;
 
--- RMA tickets of the login's agent: one by SPECIFIC_CALL_ID or CallId, else those of the
--- organisation CLIENT_ID and site SITE_ID (0 = any) or the one SPECIFIC_RMA (0 = all).
+-- RMA tickets the login may see (ticket_visible): one by SPECIFIC_CALL_ID or CallId, else those
+-- of the organisation CLIENT_ID and site SITE_ID (0 = any) or the one SPECIFIC_RMA (0 = all).
 CREATE OR REPLACE FUNCTION sds_get_rma_ticket("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"CLIENT_ID" integer DEFAULT 0, "SITE_ID" integer DEFAULT 0, "SPECIFIC_RMA" integer DEFAULT 0,
@@ -170,14 +170,14 @@ RETURNS SETOF rma_ticket_row LANGUAGE sql STABLE AS $$
 		t.creationts, t.date_time_last_modified
 	FROM ttcall t LEFT JOIN client c ON c.client_id = t.client_id
 		LEFT JOIN site s ON s.site_id = t.site_id LEFT JOIN person p ON p.person_id = t.raised_by_person_id
-	WHERE t.agent_id = "LOGIN_AGENT_ID" AND t.call_type = 'RM'
-		AND coalesce("CLIENT_ID", 0) IN (0, t.client_id) AND coalesce("SITE_ID", 0) IN (0, t.site_id)
+	WHERE ticket_visible(t, "LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID", "USERAUTH")
+		AND t.call_type = 'RM' AND coalesce("CLIENT_ID", 0) IN (0, t.client_id) AND coalesce("SITE_ID", 0) IN (0, t.site_id)
 		AND coalesce(nullif("SPECIFIC_CALL_ID", 0), nullif("CallId", 0), "SPECIFIC_RMA", 0) IN (0, t.call_id)
 	ORDER BY t.call_id DESC
 $$;
 
--- Raises an RMA ticket (status NEW) for the site SITE_ID of organisation CLIENT_ID; NEW_ID is its
--- number. A copy goes to the ticket history.
+-- Raises an RMA ticket (state RMAOPEN of TicketStatus.xml) for the site SITE_ID of organisation
+-- CLIENT_ID; NEW_ID is its number. A copy goes to the ticket history.
 CREATE OR REPLACE FUNCTION sds_insert_rma("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"CLIENT_ID" integer, "SITE_ID" integer, "RAISED_BY_PERSON_ID" integer,
@@ -188,18 +188,17 @@ LANGUAGE plpgsql AS $$
 BEGIN
 	INSERT INTO ttcall (agent_id, client_id, site_id, raised_by_person_id, call_type, call_status,
 		short_description, full_description, serial_numbers, cust_ref)
-	VALUES ("LOGIN_AGENT_ID", "CLIENT_ID", "SITE_ID", "RAISED_BY_PERSON_ID", 'RM', 'NEW',
+	VALUES ("LOGIN_AGENT_ID", "CLIENT_ID", "SITE_ID", "RAISED_BY_PERSON_ID", 'RM', 'RMAOPEN',
 		coalesce("SHORT_DESCRIPTION", ''), coalesce("FULL_DESCRIPTION", ''),
 		left(coalesce("SERIAL_NUMBERS", ''), 250), left(coalesce("CUST_REF", ''), 20))
 	RETURNING call_id INTO "NEW_ID";
-	INSERT INTO ttcall_history SELECT nextval('ttcall_history_historic_call_id_seq'), "LOGIN_PERSON_ID",
-		now(), t.* FROM ttcall t WHERE t.call_id = "NEW_ID";
+	PERFORM ticket_history_add("NEW_ID", "LOGIN_PERSON_ID");
 	"ERRCODE" := 0;
 END
 $$;
 
--- Updates an RMA ticket (CALL_ID, or RMA_ID as TicketDatabase names it); a field left NULL keeps
--- its value. A copy goes to the ticket history.
+-- Updates an RMA ticket the login may see (CALL_ID, or RMA_ID as TicketDatabase names it); a field
+-- left NULL keeps its value, CLIENT_ID and SITE_ID 0 too. A copy goes to the ticket history.
 CREATE OR REPLACE FUNCTION sds_update_rma("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"CLIENT_ID" integer, "SITE_ID" integer, "RAISED_BY_PERSON_ID" integer DEFAULT NULL,
@@ -220,10 +219,10 @@ BEGIN
 		cust_ref = coalesce(left("CUST_REF", 20), cust_ref),
 		call_status = coalesce(nullif("CALL_STATUS", ''), call_status),
 		date_time_last_modified = now()
-	WHERE call_id = id AND agent_id = "LOGIN_AGENT_ID" AND call_type = 'RM';
+	WHERE call_id = id AND call_type = 'RM' AND ticket_visible(ttcall, "LOGIN_AGENT_ID",
+		"LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID", "USERAUTH");
 	IF FOUND THEN
-		INSERT INTO ttcall_history SELECT nextval('ttcall_history_historic_call_id_seq'),
-			"LOGIN_PERSON_ID", now(), t.* FROM ttcall t WHERE t.call_id = id;
+		PERFORM ticket_history_add(id, "LOGIN_PERSON_ID");
 		"ERRCODE" := 0;
 	ELSE
 		"ERRCODE" := 1;
