@@ -94,7 +94,9 @@ namespace Tests
 		{
 			string callId;
 			Browser b = RaiseRma(503, "Nothing to upload", out callId);
-			b.Post("inputPageMode", "Read", "txtCallId", callId, "ddlElement", "1", "ddlProductCode", "0", "txtSerialNumbers", "SN-TYPED", "btnUploadSerials", "Upload");
+			// the form's file field as a browser posts it when no file is chosen
+			b.PostFile("txtElementLoad", "", new byte[0], "inputPageMode", "Read", "txtCallId", callId, "ddlElement", "1", "ddlProductCode", "0",
+				"txtSerialNumbers", "SN-TYPED", "btnUploadSerials", "Upload");
 			Assert.Contains("value=\"Nothing to upload\"", b.Page);
 			Assert.DoesNotContain("txtPendingSerial", b.Page);
 		}
