@@ -118,21 +118,14 @@ CREATE TYPE uploaded_element_row AS ("UNIQUE_ID" integer, "UPLOAD_ID" integer, "
 	"RMA_ID" integer, "ELEMENT_NAME" varchar, "PRODUCT_CODE" varchar, "SERIAL_NUMBER" varchar,
 	"IMIE" varchar, "STATUS" varchar, "COMMITTED_TS" timestamp);
 
-DROP TYPE IF EXISTS client_row CASCADE;
-CREATE TYPE client_row AS ("CLIENT_ID" integer, "CLIENT_NAME" varchar, "STATUS" varchar, "TYPE" varchar);
-
-DROP TYPE IF EXISTS customer_row CASCADE;
-CREATE TYPE customer_row AS ("SITE_ID" integer, "CLIENT_ID" integer, "SITE_NAME" varchar,
-	"CLIENT_NAME" varchar, "SITE_STATUS" varchar, "ADDRESS" text, "ADDRESS2" text, "ADDRESS3" text,
-	"POST_CODE" varchar, "SWITCHBOARD" varchar);
-
 -- also issue 9's
 -- Organisations of the login's agent: FILTER CUSTOMER or MANUF those of that type, ALL or ''
 -- every one; SPECIFIC_CLIENT (not 0) only that one; EXTRA_CLIENT always.
 CREATE OR REPLACE FUNCTION sds_get_clients("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"SPECIFIC_CLIENT" integer, "EXTRA_CLIENT" integer, "FILTER" varchar)
-RETURNS SETOF client_row LANGUAGE sql STABLE AS $$
+RETURNS TABLE ("CLIENT_ID" integer, "CLIENT_NAME" varchar, "STATUS" varchar, "TYPE" varchar)
+LANGUAGE sql STABLE AS $$
 	SELECT client_id, client_name, status, type
 	FROM client
 	WHERE agent_id = "LOGIN_AGENT_ID"
@@ -147,7 +140,10 @@ $$;
 CREATE OR REPLACE FUNCTION sds_get_customers("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"SELECTED_CLIENT" integer, "SPECIFIC_SITE" integer, "EXTRA_SITE" integer)
-RETURNS SETOF customer_row LANGUAGE sql STABLE AS $$
+RETURNS TABLE ("SITE_ID" integer, "CLIENT_ID" integer, "SITE_NAME" varchar, "CLIENT_NAME" varchar,
+	"SITE_STATUS" varchar, "ADDRESS" text, "ADDRESS2" text, "ADDRESS3" text, "POST_CODE" varchar,
+	"SWITCHBOARD" varchar)
+LANGUAGE sql STABLE AS $$
 	SELECT s.site_id, s.client_id, s.site_name, c.client_name, s.site_status, s.address, s.address2,
 		s.address3, s.post_code, s.switchboard
 	FROM site s JOIN client c ON c.client_id = s.client_id
