@@ -35,9 +35,12 @@ namespace Tests
 		public MailServers()
 		{
 			Random random = new Random();
-			do
+			for (int i = 0; SmtpHost == null || !Free(SmtpHost, 25); i++)
+			{
+				if (i == 50)
+					throw new Exception("port 25 is taken on every loopback address tried");
 				SmtpHost = "127.0.0." + random.Next(2, 250);
-			while (!Free(SmtpHost, 25));
+			}
 			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
 			l.Start();
 			Pop3Port = ((IPEndPoint)l.LocalEndpoint).Port;
@@ -53,7 +56,7 @@ namespace Tests
 				+ "userdb {\n driver = static\n args = uid=dovecot gid=dovecot home=" + Dir + "/pop3 mail=maildir:" + Dir + "/pop3/Maildir\n}\n"
 				+ "service pop3-login {\n inet_listener pop3 {\n  port = " + Pop3Port + "\n }\n}\n");
 			Process.Start("chown", "-R dovecot:dovecot " + Dir + "/pop3").WaitForExit();
-			smtp = Start("/usr/bin/python3", "-m aiosmtpd -n -l " + SmtpHost + ":25 -c aiosmtpd.handlers.Mailbox " + Dir + "/sent");
+			smtp = Start("aiosmtpd", "-n -l " + SmtpHost + ":25 -c aiosmtpd.handlers.Mailbox " + Dir + "/sent");
 			pop3 = Start("/usr/sbin/dovecot", "-F -c " + Dir + "/dovecot.conf");
 			for (int i = 0; i < 100 && (Free(SmtpHost, 25) || Free("127.0.0.1", Pop3Port)); i++)
 				Thread.Sleep(100);
@@ -121,7 +124,7 @@ namespace Tests
 
 		static Process Start(string file, string args)
 		{
-			return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+			return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false });
 		}
 
 		static bool Free(string host, int port)
