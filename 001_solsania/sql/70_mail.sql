@@ -14,10 +14,6 @@ ALTER TABLE agent ADD COLUMN IF NOT EXISTS smtp_username     text NOT NULL DEFAU
 ALTER TABLE agent ADD COLUMN IF NOT EXISTS smtp_password     text NOT NULL DEFAULT '';
 ALTER TABLE agent ADD COLUMN IF NOT EXISTS bcc_notifications text NOT NULL DEFAULT '';
 
--- Resolution target of a ticket in minutes (0 = none): the jeopardy of the ticket list counts
--- against it.
-ALTER TABLE ttcall ADD COLUMN IF NOT EXISTS res_target integer NOT NULL DEFAULT 0;
-
 DROP TYPE IF EXISTS notification_row CASCADE;
 CREATE TYPE notification_row AS ("AGENT_ID" integer, "AGENT_NAME" varchar,
 	"AGENT_DESCRIPTION" varchar, "SITE" varchar, "ORGANISATION" varchar, "CALL_ID" integer,
@@ -26,46 +22,6 @@ CREATE TYPE notification_row AS ("AGENT_ID" integer, "AGENT_NAME" varchar,
 	"JOB_STATE" varchar, "DESTINATION" varchar, "SUPPORT_EMAIL" varchar, "SUPPORT_PHONE" varchar,
 	"SUPPORT_MESSAGE" varchar, "SMTP_SERVER" text, "BCC_NOTIFICATIONS" text,
 	"SMTP_USERNAME" text, "SMTP_PASSWORD" text);
-
--- also issue 8's
--- Tickets of the login's agent. CallStatus JOBS-NEW: status NEW; JOBS-ACTIV: not closed; other
--- codes: all. AuxFilter lists the call types ("TT,RM,FR,"; "" = all). JEOPARDY counts against
--- RES_TARGET: days left for NOTIFY_UNIT DAYS, per cent of the target gone for PERCENT (0 without
--- a target); METRIC_A is the minutes the ticket has waited for its first response.
-CREATE OR REPLACE FUNCTION sds_get_ticket_list("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
-	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar, "CallId" integer,
-	"AssignedTo" integer, "RaisedBy" integer, "SiteId" integer, "ClientId" integer,
-	"CallStatus" varchar, "OrderedBy" varchar, "BeforeDate" timestamp, "AfterDate" timestamp,
-	"ModAfterDate" timestamp, "OpenBeforeDate" timestamp, "OurRef" varchar, "CustRef" varchar,
-	"CallType" varchar, "CallClass" varchar, "SerialNumber" varchar, "AuxFilter" varchar)
-RETURNS TABLE ("CALL_ID" integer, "SHORT_DESCRIPTION" text, "FULL_DESCRIPTION" text,
-	"SALUTATION" text, "LOCATION_NAME" varchar, "DATE_TIME_RAISED" timestamp,
-	"DATE_TIME_LAST_MODIFIED" timestamp, "CALL_STATUS" varchar, "CALL_PRIORITY" varchar,
-	"TT_AGE" integer, "JEOPARDY" integer, "NOTIFY_UNIT" varchar, "NOTIFY_A" integer,
-	"NOTIFY_B" integer, "METRIC_A" integer, "IR_TARGET" integer)
-LANGUAGE sql STABLE AS $$
-	SELECT t.call_id, t.short_description, t.full_description,
-		coalesce(trim(p.forenames || ' ' || p.last_name), ''), coalesce(s.site_name, ''),
-		t.creationts, t.date_time_last_modified, t.call_status, t.call_priority,
-		(extract(epoch FROM now() - t.creationts) / 60)::integer,
-		CASE WHEN t.res_target = 0 THEN 0
-			WHEN upper(t.notify_unit) = 'DAYS'
-				THEN floor(extract(epoch FROM t.creationts + t.res_target * interval '1 minute' - now()) / 86400)::integer
-			ELSE (extract(epoch FROM now() - t.creationts) / 60 * 100 / t.res_target)::integer END,
-		t.notify_unit, t.notify_a, t.notify_b,
-		(extract(epoch FROM coalesce(t.first_response_ts, now()) - t.creationts) / 60)::integer,
-		t.ir_target
-	FROM ttcall t LEFT JOIN person p ON p.person_id = t.raised_by_person_id
-		LEFT JOIN site s ON s.site_id = t.site_id
-	WHERE t.agent_id = "LOGIN_AGENT_ID" AND "CallId" IN (0, t.call_id)
-		AND "AssignedTo" IN (0, t.assigned_to) AND "RaisedBy" IN (0, t.raised_by_person_id)
-		AND "SiteId" IN (0, t.site_id) AND "ClientId" IN (0, t.client_id)
-		AND CASE "CallStatus" WHEN 'JOBS-NEW' THEN t.call_status = 'NEW'
-			WHEN 'JOBS-ACTIV' THEN t.call_status NOT IN ('CLOSED', 'RMACLOSED', 'FRCLOSED')
-			ELSE true END
-		AND ("AuxFilter" = '' OR position(t.call_type || ',' IN "AuxFilter") > 0)
-	ORDER BY t.creationts
-$$;
 
 -- A system note on the ticket, once per reference (JA, JB, IR): a second call with the same
 -- reference adds nothing. The note is queued as a notification of that reason code to the
@@ -143,6 +99,7 @@ BEGIN
 			VALUES ("LOGIN_AGENT_ID", raiser.client_id, raiser.site_id, raiser.person_id, 'TT',
 				left("TT_CLASS", 10), 'NEW', '10', "MSG_SUBJECT", "MSG_MESSAGE", "MSG_FROM")
 			RETURNING call_id INTO "NewCallId";
+		PERFORM ticket_history_add("NewCallId", raiser.person_id);
 	END IF;
 	"ERRCODE" := 0;
 END
