@@ -357,11 +357,11 @@ namespace Tests
 		static string[] Form(string user, params string[] more)
 		{
 			return new[] { "ReturnAddress", "http://shop.example/welcome?from=signup", "ReturnErrorAddress", "http://shop.example/sorry?from=signup",
-				"Name", initial(user) + " Applicant", "Company Name", initial(user) + " Ltd", "Email", user + "@shop.example", "Phone", "01234 567890",
+				"Name", Capital(user) + " Applicant", "Company Name", Capital(user) + " Ltd", "Email", user + "@shop.example", "Phone", "01234 567890",
 				"Address", "1 High Street", "Post Code", "AB1 2CD", "UserName", user, "PassWord", "pw-" + user }.Concat(more).ToArray();
 		}
 
-		static string initial(string s)
+		static string Capital(string s)
 		{
 			return char.ToUpper(s[0]) + s.Substring(1);
 		}
