@@ -82,6 +82,7 @@ cat > "$STATE_DIR/site/instance.config" <<EOF
   <add key="ConfigPath" value="$SITE/solsania.xml"/>
   <add key="EventLogPath" value="$STATE_DIR/logs"/>
   <add key="AttachmentDir" value="$STATE_DIR/attachments"/>
+  <add key="ROOTDIR" value="$STATE_DIR/downloads"/>
   <add key="DATABASE_CXN_STRING" value="Host=127.0.0.1;Port=$PG_PORT;Database=$DB_NAME;Username=postgres"/>
 $(cat "$STATE_DIR/settings.config" 2>/dev/null)
 </appSettings>

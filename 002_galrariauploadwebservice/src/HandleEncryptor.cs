@@ -43,6 +43,7 @@ namespace galraria.upload.webservice
 				ftpServer = ftpS;
 				ftpUsername = ftpU;
 				ftpPassword = ftpP;
+				lease = DateTime.Now.AddSeconds(15);
 			}
 
 			public HandleEncryptor(LoggedInDetails fromMe,
@@ -93,7 +94,7 @@ namespace galraria.upload.webservice
 			{
 				get {
 					TimeSpan ticker = new TimeSpan(0, 0, 15);
-					return (Lease - DateTime.Now) > ticker;
+					return (DateTime.Now - Lease) > ticker;
 				}
 			}
 

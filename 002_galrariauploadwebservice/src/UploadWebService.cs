@@ -140,6 +140,9 @@ namespace galraria.upload.webservice
 			try
 			{
                 he = Leases[""+username] as HandleEncryptor;
+                // a user who pressed the upload tool button holds a lease in the database
+                if (null == he && LoggedInDetails.AttemptLogin(Agent.EstablishAgentId(), username, password, Context.Request.UserHostAddress))
+                    he = LeaseFromDatabase(LoggedInDetails.CurrentLogin);
 
                 if (null == he)
                 {
@@ -163,6 +166,23 @@ namespace galraria.upload.webservice
 				"UploadWebService::Logon() could not verify credentials");
 			return null;
 		}
+
+        // The user's upload lease from the database (taken from there) as a handle for the release
+        private HandleEncryptor LeaseFromDatabase(LoggedInDetails login)
+        {
+            HandleEncryptor he = null;
+            DownloadsDatabase dd = new DownloadsDatabase();
+            dd.OpenDatabase();
+            DataTable leases = dd.GetUserUploadLeases(login).Tables[0];
+            if (leases.Rows.Count > 0)
+            {
+                he = new HandleEncryptor(login, leases.Rows[0]["RELEASE_STRING"] as string, leases.Rows[0]["CLASSIFICATION"] as string,
+                    dd.DownloadFtpServer, dd.DownloadFtpUsername, dd.DownloadFtpPassword);
+                dd.DeleteUserUploadLease(login);
+            }
+            dd.CloseDatabase();
+            return he;
+        }
 
         [WebMethod]
         public string RenewHandle(string oldHandle)

@@ -422,7 +422,7 @@ namespace solsania.components
                 }
                 IDataParameter file_type = mystoredprocbuilder.AddINParameter("FILE_TYPE", DbType.String);
                 file_type.Value = desc.fileType;
-                IDataParameter file_size = mystoredprocbuilder.AddINParameter("FILE_SIZE", DbType.String);
+                IDataParameter file_size = mystoredprocbuilder.AddINParameter("FILE_SIZE", DbType.Int32);
                 file_size.Value = desc.fileSize;
                 IDataParameter errors = mystoredprocbuilder.AddINParameter("ERRORS", DbType.String);
                 errors.Value = desc.errors;
@@ -538,7 +538,7 @@ namespace solsania.components
                 }
                 IDataParameter file_type = mystoredprocbuilder.AddINParameter("FILE_TYPE", DbType.String);
                 file_type.Value = desc.fileType;
-                IDataParameter file_size = mystoredprocbuilder.AddINParameter("FILE_SIZE", DbType.String);
+                IDataParameter file_size = mystoredprocbuilder.AddINParameter("FILE_SIZE", DbType.Int32);
                 file_size.Value = desc.fileSize;
                 IDataParameter errors = mystoredprocbuilder.AddINParameter("ERRORS", DbType.String);
                 errors.Value = desc.errors;

@@ -1,0 +1,17 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.DeleteRestoreNode" %>
+<html>
+<head>
+<title><%= Translate("Uploads") %></title>
+<link rel="stylesheet" type="text/css" href="<%= SkinPath %>/skin.css">
+</head>
+<body>
+<form id="frmDeleteRestore" method="post" runat="server">
+<input type="hidden" id="inputPageMode" runat="server"/>
+<p class="Header"><%= Translate("Uploads-DeleteRestore") %> <%= Server.HtmlEncode(Classification) %></p>
+<table><tr><td class="Legend"><%= Translate("Uploads-RELEASE_STRING") %></td><td><asp:TextBox id="txtNode" runat="server"/></td></tr></table>
+<asp:Button id="btnConfirmDelete" CssClass="Button" OnClick="btnConfirmDelete_Click" runat="server"/>
+<asp:Button id="btnRestore" CssClass="Button" OnClick="btnRestore_Click" runat="server"/>
+<asp:Label id="lblMessage" runat="server"/>
+</form>
+</body>
+</html>

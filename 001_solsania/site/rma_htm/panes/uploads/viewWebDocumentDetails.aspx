@@ -1,0 +1,31 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.ViewReleaseDetails" %>
+<html>
+<head>
+<title><%= Translate("Uploads") %></title>
+<link rel="stylesheet" type="text/css" href="<%= SkinPath %>/skin.css">
+</head>
+<body>
+<form id="frmRelease" method="post" runat="server">
+<input type="hidden" id="inputPageMode" runat="server"/>
+<asp:Panel id="pnlDetails" runat="server">
+<table>
+<asp:Literal id="litDetails" runat="server"/>
+</table>
+<asp:Button id="btnDownload" CssClass="Button" OnClick="btnDownload_Click" runat="server"/>
+<asp:Button id="btnDownloadLog" CssClass="Button" OnClick="btnDownloadLog_Click" runat="server"/>
+</asp:Panel>
+<asp:Panel id="pnlNew" runat="server">
+<table>
+<tr><td class="Legend"><%= Translate("Uploads-RELEASE_STRING") %></td><td><asp:TextBox id="txtReleaseString" runat="server"/></td></tr>
+<tr><td class="Legend"><%= Translate("Uploads-TITLE") %></td><td><asp:TextBox id="txtTitle" runat="server"/></td></tr>
+<tr><td class="Legend"><%= Translate("Uploads-SUBJECT") %></td><td><asp:TextBox id="txtSubject" runat="server"/></td></tr>
+<tr><td class="Legend"><%= Translate("Uploads-SUMMARY") %></td><td><asp:TextBox id="txtSummary" TextMode="MultiLine" runat="server"/></td></tr>
+<%= SlotRows %>
+</table>
+<asp:Button id="btnConfirmInsert" CssClass="Button" OnClick="btnConfirmInsert_Click" runat="server"/>
+<asp:Button id="btnUploadTool" CssClass="Button" OnClick="btnUploadTool_Click" runat="server"/>
+</asp:Panel>
+<asp:Label id="lblMessage" CssClass="ErrorMessage" runat="server"/>
+</form>
+</body>
+</html>
