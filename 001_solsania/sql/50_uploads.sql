@@ -79,18 +79,18 @@ CREATE TYPE release_row AS ("ID" integer, "RELEASE_STRING" varchar, "CLASSIFICAT
 
 -- True when the person is support staff (sees every release), else whether the release's
 -- PERMISSIONS row lists the site.
-CREATE OR REPLACE FUNCTION release_visible(person integer, site integer, rel_string varchar,
-	rel_classification varchar)
+CREATE OR REPLACE FUNCTION release_visible(login_person integer, login_site integer,
+	rel_string varchar, rel_classification varchar)
 RETURNS boolean LANGUAGE sql STABLE AS $$
-	SELECT EXISTS (SELECT 1 FROM person WHERE person_id = person AND person_type_domain_code = 'SUPP')
+	SELECT EXISTS (SELECT 1 FROM person WHERE person_id = login_person AND person_type_domain_code = 'SUPP')
 		OR EXISTS (SELECT 1 FROM releases p WHERE p.category = 'PERMISSIONS'
 			AND p.release_string = rel_string AND upper(p.classification) = upper(rel_classification)
 			AND p.status <> 'deleted'
-			AND site::text = ANY (string_to_array(replace(p.permissions, ' ', ''), ',')))
+			AND login_site::text = ANY (string_to_array(replace(p.permissions, ' ', ''), ',')))
 $$;
 
 -- Releases of a classification ("" = every value of a filter, else the same value in any
--- letter case); INCLUDE_PERMISSIONS 0 leaves out the PERMISSIONS rows.
+-- letter case); INCLUDE_PERMISSIONS 0 leaves out the PERMISSIONS rows unless CATEGORY asks for them.
 CREATE OR REPLACE FUNCTION sds_get_release_list("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"RELEASE_STRING" varchar, "CLASSIFICATION" varchar, "CATEGORY" varchar, "SUBCATEGORY" varchar,

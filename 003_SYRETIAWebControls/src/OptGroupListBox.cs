@@ -116,6 +116,14 @@ namespace SYRETIA.WebControls {
 		}
 
 		/// <summary>
+		/// The options live in Groups, not in Items, so the posted values are left to the form (Mono's
+		/// ListBox throws on a posted value it holds no item for).
+		/// </summary>
+		protected override bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection) {
+			return false;
+		}
+
+		/// <summary>
 		/// Writes one optgroup per group with its items as options inside the select element.
 		/// </summary>
 		protected override void RenderContents(HtmlTextWriter writer) {

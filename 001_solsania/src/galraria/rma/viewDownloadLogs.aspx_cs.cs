@@ -10,14 +10,15 @@ namespace galraria.rma
 	{
 		protected BtDownloadLogGrid grdDownloadLog;
 
-		protected override bool PageLoad_Read()
+		// the log button sends no Mode, so the log is bound on every load
+		protected override void OnLoad(EventArgs e)
 		{
+			base.OnLoad(e);
 			DownloadsDatabase dd = new DownloadsDatabase();
 			dd.OpenDatabase();
 			grdDownloadLog.DataSource = dd.GetDownloadLog(CurrentLogin, ReleaseId);
 			grdDownloadLog.DataBind();
 			dd.CloseDatabase();
-			return true;
 		}
 	}
 }
