@@ -322,14 +322,15 @@ $$;
 
 -- KPI rows with their organisation and site (IdField 0 = all); other than support staff see
 -- those of their own site.
+DROP FUNCTION IF EXISTS sds_kpi_list(integer, integer, integer, integer, varchar, integer);
 CREATE OR REPLACE FUNCTION sds_kpi_list("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar, "IdField" integer)
 RETURNS TABLE ("ID" integer, "CLIENT_ID" integer, "SITE_ID" integer, "CLIENT_NAME" varchar,
 	"SITE_NAME" varchar, "CATEGORY" varchar, "POSTED_DATE" timestamp, "NAMED" varchar,
-	"TOKEN" varchar, "CONTENT_TYPE" text, "PERMISSIONS" varchar)
+	"TOKEN" varchar, "CONTENT_TYPE" text, "PERMISSIONS" varchar, "CLASSIFICATION" varchar)
 LANGUAGE sql STABLE AS $$
 	SELECT k.id, k.client_id, k.site_id, c.client_name, s.site_name, k.category, k.dated, k.named,
-		k.token, k.content_type, k.permissions
+		k.token, k.content_type, k.permissions, k.classification
 	FROM key_performance_indicator k JOIN client c ON c.client_id = k.client_id
 		JOIN site s ON s.site_id = k.site_id
 	WHERE "IdField" IN (0, k.id)
