@@ -122,11 +122,10 @@ namespace Tests
 		public void NewReleaseEntryAppearsInTreeAndDetails()
 		{
 			Browser b = SignIn();
-			b.Get(Pane("viewUploadNew.aspx?CLASSIFICATION=SOFTWARE&Mode=Read"));
-			Assert.Contains("The release has been saved.", b.Post("txtReleaseString", "3.1.4.1", "txtTitle", "Pi release", "txtSubject", "", "txtSummary", "", "btnConfirmInsert", "Save release"));
-			// the entry offers its element slots from UploadTypes.xml
-			Assert.Contains("name=\"slot_BINARIES\"", b.Page);
-			b.Post("txtReleaseString", "3.1.4.1", "txtTitle", "Pi release", "txtSubject", "", "txtSummary", "", "slot_BINARIES", "pi.zip", "btnConfirmInsert", "Save release");
+			// a new release under its number offers the element slots of UploadTypes.xml
+			Assert.Contains("name=\"slot_BINARIES\"", b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=3.1.4.1&CLASSIFICATION=SOFTWARE&Mode=Insert")));
+			Assert.Contains("The release has been saved.", b.Post("txtReleaseString", "3.1.4.1", "txtTitle", "Pi release", "txtSubject", "", "txtSummary", "",
+				"slot_BINARIES", "pi.zip", "btnConfirmInsert", "Apply"));
 
 			string tree = b.Get(Pane("uploadsPane.aspx?Mode=Read"));
 			Assert.Contains("3.1.4.1&nbsppermissions", tree);
@@ -146,8 +145,8 @@ namespace Tests
 
 			Browser b = SignIn();
 			b.Get(Pane("viewUploadDetails.aspx?Mode=Read&ID=" + entry));
-			b.Post("btnUpdate", "Change");
-			b.Post("lstPermissions$allowed", siteId.ToString(), "btnConfirmUpdate", "Save");
+			b.Post("btnUpdate", "Modify");
+			b.Post("lstPermissions$allowed", siteId.ToString(), "btnConfirmUpdate", "Apply");
 
 			string allowed = Regex.Match(b.Get(Pane("viewUploadDetails.aspx?Mode=Read&ID=" + entry)), "<select name=\"lstPermissions\\$allowed\".*?</select>", RegexOptions.Singleline).Value;
 			Assert.Contains("<option value=\"" + siteId + "\">Permitted Site</option>", allowed);
@@ -217,7 +216,7 @@ namespace Tests
 			Browser b = SignIn();
 			b.Get(Pane("viewKpiDetails.aspx?Mode=Insert&CLASSIFICATION=kpi&"));
 			string site = Regex.Match(b.Page, "<option value=\"([0-9,]+)\">Kpi Corp / Kpi Plant").Groups[1].Value;
-			Assert.Contains("The token has been saved.", b.Post("ddlSite", site, "txtToken", "token-77", "btnConfirmInsert", "Save token"));
+			Assert.Contains("The token has been saved.", b.Post("ddlSite", site, "txtToken", "token-77", "btnConfirmInsert", "Apply"));
 
 			string posted = Soap("KpiUpload.asmx", "PostKpiAsString", "<kpiHandle>token-77</kpiHandle><fileName>week.csv</fileName><uuencodedFile>"
 				+ Convert.ToBase64String(Encoding.ASCII.GetBytes("a,b\n1,2\n")) + "</uuencodedFile>");

@@ -10,21 +10,7 @@ namespace galraria.rma
 	public class DeleteRestoreNode : UploadTabCommon
 	{
 		protected TextBox txtNode;
-		protected Button btnConfirmDelete;
-		protected Button btnRestore;
 		protected Label lblMessage;
-
-		protected override bool PageLoad_Read()
-		{
-			btnConfirmDelete.Text = Translate("Uploads-DeleteNode");
-			btnRestore.Text = Translate("Uploads-RestoreNode");
-			return true;
-		}
-
-		protected override bool PageLoad_Delete()
-		{
-			return PageLoad_Read();
-		}
 
 		private void MarkNode(ReleaseDeletedStatus status)
 		{

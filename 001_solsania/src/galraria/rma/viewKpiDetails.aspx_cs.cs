@@ -18,12 +18,10 @@ namespace galraria.rma
 		protected Literal litDetails;
 		protected DropDownList ddlSite;
 		protected TextBox txtToken;
-		protected Button btnConfirmInsert;
 		protected Label lblMessage;
 
 		protected override bool PageLoad_Read()
 		{
-			btnConfirmInsert.Text = Translate("Uploads-CreateToken");
 			pnlNew.Visible = ReleaseId == 0;
 			pnlDetails.Visible = ReleaseId != 0;
 			DownloadsDatabase dd = new DownloadsDatabase();

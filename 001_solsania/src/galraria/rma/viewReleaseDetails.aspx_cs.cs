@@ -25,10 +25,6 @@ namespace galraria.rma
 		protected TextBox txtTitle;
 		protected TextBox txtSubject;
 		protected TextBox txtSummary;
-		protected Button btnConfirmInsert;
-		protected Button btnUploadTool;
-		protected Button btnDownload;
-		protected Button btnDownloadLog;
 
 		// a release file is shown by its ID; without one the pane makes a new entry
 		private bool IsNewEntry
@@ -38,10 +34,6 @@ namespace galraria.rma
 
 		protected override bool PageLoad_Read()
 		{
-			btnConfirmInsert.Text = Translate("Uploads-CreateRelease");
-			btnUploadTool.Text = Translate("Uploads-UploadTool");
-			btnDownload.Text = Translate("Uploads-Download");
-			btnDownloadLog.Text = Translate("Uploads-DownloadLog");
 			pnlNew.Visible = IsNewEntry;
 			pnlDetails.Visible = !IsNewEntry;
 			if (IsNewEntry)

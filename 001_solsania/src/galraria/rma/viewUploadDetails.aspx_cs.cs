@@ -14,8 +14,6 @@ namespace galraria.rma
 	{
 		protected BtListBoxPermissions lstPermissions;
 		protected Literal litRelease;
-		protected Button btnUpdate;
-		protected Button btnConfirmUpdate;
 
 		// the release's PERMISSIONS entry as a descriptor
 		private UploadElementDescriptor Entry(DownloadsDatabase dd)
@@ -45,10 +43,6 @@ namespace galraria.rma
 
 		protected override bool PageLoad_Read()
 		{
-			btnUpdate.Text = Translate("Uploads-ChangePermissions");
-			btnConfirmUpdate.Text = Translate("Uploads-SavePermissions");
-			btnUpdate.Visible = Mode.IsPageRead;
-			btnConfirmUpdate.Visible = !Mode.IsPageRead;
 			DownloadsDatabase dd = new DownloadsDatabase();
 			dd.OpenDatabase();
 			UploadElementDescriptor entry = Entry(dd);

@@ -1,4 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.DeleteRestoreNode" %>
+<%@ Register TagPrefix="bt" Namespace="solsania.components" Assembly="galraria.rma" %>
 <html>
 <head>
 <title><%= Translate("Uploads") %></title>
@@ -9,8 +10,8 @@
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("Uploads-DeleteRestore") %> <%= Server.HtmlEncode(Classification) %></p>
 <table><tr><td class="Legend"><%= Translate("Uploads-RELEASE_STRING") %></td><td><asp:TextBox id="txtNode" runat="server"/></td></tr></table>
-<asp:Button id="btnConfirmDelete" CssClass="Button" OnClick="btnConfirmDelete_Click" runat="server"/>
-<asp:Button id="btnRestore" CssClass="Button" OnClick="btnRestore_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmDelete" Type="DELETECONFIRM" OnClick="btnConfirmDelete_Click" runat="server"/>
+<bt:BtCommandButton id="btnRestore" Type="GENERAL" Text="Uploads-RestoreNode" OnClick="btnRestore_Click" runat="server"/>
 <asp:Label id="lblMessage" runat="server"/>
 </form>
 </body>

@@ -1,4 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.ViewKpiDetails" %>
+<%@ Register TagPrefix="bt" Namespace="solsania.components" Assembly="galraria.rma" %>
 <html>
 <head>
 <title><%= Translate("Uploads-Kpi") %></title>
@@ -17,7 +18,9 @@
 <tr><td class="Legend"><%= Translate("Uploads-SITE_NAME") %></td><td><asp:DropDownList id="ddlSite" runat="server"/></td></tr>
 <tr><td class="Legend"><%= Translate("Uploads-TOKEN") %></td><td><asp:TextBox id="txtToken" MaxLength="50" runat="server"/></td></tr>
 </table>
-<asp:Button id="btnConfirmInsert" CssClass="Button" OnClick="btnConfirmInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" OnClick="btnConfirmInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnAbort" Type="ABORT" OnClick="btnAbort_Click" runat="server"/>
 </asp:Panel>
 <asp:Label id="lblMessage" CssClass="ErrorMessage" runat="server"/>
 </form>

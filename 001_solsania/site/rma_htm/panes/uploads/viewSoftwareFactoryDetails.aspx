@@ -1,4 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.ViewReleaseDetails" %>
+<%@ Register TagPrefix="bt" Namespace="solsania.components" Assembly="galraria.rma" %>
 <html>
 <head>
 <title><%= Translate("Uploads") %></title>
@@ -11,8 +12,8 @@
 <table>
 <asp:Literal id="litDetails" runat="server"/>
 </table>
-<asp:Button id="btnDownload" CssClass="Button" OnClick="btnDownload_Click" runat="server"/>
-<asp:Button id="btnDownloadLog" CssClass="Button" OnClick="btnDownloadLog_Click" runat="server"/>
+<bt:BtCommandButton id="btnDownload" Type="DOWNLOAD" OnClick="btnDownload_Click" runat="server"/>
+<bt:BtCommandButton id="btnDownloadLog" Type="DOWNLOADLOG" OnClick="btnDownloadLog_Click" runat="server"/>
 </asp:Panel>
 <asp:Panel id="pnlNew" runat="server">
 <table>
@@ -22,8 +23,10 @@
 <tr><td class="Legend"><%= Translate("Uploads-SUMMARY") %></td><td><asp:TextBox id="txtSummary" TextMode="MultiLine" runat="server"/></td></tr>
 <%= SlotRows %>
 </table>
-<asp:Button id="btnConfirmInsert" CssClass="Button" OnClick="btnConfirmInsert_Click" runat="server"/>
-<asp:Button id="btnUploadTool" CssClass="Button" OnClick="btnUploadTool_Click" runat="server"/>
+<bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" OnClick="btnConfirmInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnAbort" Type="ABORT" OnClick="btnAbort_Click" runat="server"/>
+<bt:BtCommandButton id="btnUploadTool" Type="UPLOAD" OnClick="btnUploadTool_Click" runat="server"/>
 </asp:Panel>
 <asp:Label id="lblMessage" CssClass="ErrorMessage" runat="server"/>
 </form>

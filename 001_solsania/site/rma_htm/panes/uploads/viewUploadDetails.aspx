@@ -12,8 +12,9 @@
 <table width="100%">
 <bt:BtListBoxPermissions id="lstPermissions" PanelItemType="TABLEROW" Legend="Uploads-Sites" DataParentMember="Organization" DataParentRelation="CLIENT_ID" DataParentGroupName="CLIENT_NAME" DataChildMemberAllowed="Allowed" DataChildMemberDenied="Denied" DataChildRelation="CLIENT_ID" DataChildText="SITE_NAME" DataChildValue="SITE_ID" runat="server"/>
 </table>
-<asp:Button id="btnUpdate" CssClass="Button" OnClick="btnUpdate_Click" runat="server"/>
-<asp:Button id="btnConfirmUpdate" CssClass="Button" OnClick="btnConfirmUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnUpdate" Type="UPDATE" OnClick="btnUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmUpdate" Type="UPDATECONFIRM" OnClick="btnConfirmUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnAbort" Type="ABORT" OnClick="btnAbort_Click" runat="server"/>
 </form>
 </body>
 </html>
