@@ -322,7 +322,6 @@ $$;
 
 -- KPI rows with their organisation and site (IdField 0 = all); other than support staff see
 -- those of their own site.
-DROP FUNCTION IF EXISTS sds_kpi_list(integer, integer, integer, integer, varchar, integer);
 CREATE OR REPLACE FUNCTION sds_kpi_list("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar, "IdField" integer)
 RETURNS TABLE ("ID" integer, "CLIENT_ID" integer, "SITE_ID" integer, "CLIENT_NAME" varchar,
