@@ -527,7 +527,7 @@ namespace galraria.upload.webservice
         [WebMethod(EnableSession=true)]
         public bool Login(byte[] loginHandle)
         {
-            if (null != solsania.components.LoggedInDetails.CurrentLogin)
+            if (null != solsania.components.LoggedInDetails.CurrentLogin && solsania.components.LoggedInDetails.CurrentLogin.IsLoggedIn)
                 return false;
             string[] splits = System.Text.Encoding.Unicode.GetString(loginHandle).Split(("@").ToCharArray());
             return LoggedInDetails.AttemptLogin(100, splits[0],
@@ -580,7 +580,7 @@ namespace galraria.upload.webservice
                             colour = System.Drawing.Color.Green;
 
                         graphGenerator.Legend.AddItem(colour, dr["LABEL"] as string);
-                        graphGenerator.Bars.AddItem(colour, dr["LABEL"] as string, 100);
+                        graphGenerator.Bars.AddItem(colour, dr["LABEL"] as string, System.Convert.ToInt32(dr["Y"]));
                     }
                     graphGenerator.Bars.Build(myGraphics);
                     graphGenerator.Legend.Build(110, 0, myGraphics);

@@ -145,10 +145,6 @@ namespace calsavia.forum {
 				pMESSAGE.Value = message;
 
 				IDataParameter		pMESSAGEid				= spb.AddOUTParameter("MESSAGE_IDENTIFIER", DbType.String  );
-				spb.Generate (ExecuteMode.ExecuteReader, Command);
-
-				// The command is generated a second time for execute mode. That final generation
-				// is what ExecuteNonQuery runs.
 				spb.Generate (ExecuteMode.ExecuteNonQuery, Command);
 				Command.ExecuteNonQuery();
 

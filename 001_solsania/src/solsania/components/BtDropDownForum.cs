@@ -39,7 +39,7 @@ namespace solsania.components
                 int KeyForumid = PageContext.Mode.DbKeys.ForumId;
                 Items.Clear();
 
-                string pth = Utils.ConfigPath + "\\Forums.xml";
+                string pth = Utils.ConfigPath + "/Forums.xml";
                 DataSet ds = new DataSet();
                 ds.ReadXml(pth);
                 // An XML file with errors is treated as a failure; the catch below then leaves the

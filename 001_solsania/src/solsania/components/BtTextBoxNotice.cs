@@ -14,8 +14,8 @@ namespace solsania.components {
 	]
 	public class BtTextBoxNotice : WebControl, INamingContainer
 	{
-		private string noticeId = "0";
-        public string NoticeId { get { return noticeId; } set { noticeId = Utils.IsNumeric(value) ? value : "0"; } }
+		// kept in the view state: a Hide or Show click comes back to an item the grid rebuilt from it
+        public string NoticeId { get { return ViewState["NoticeId"] == null ? "0" : (string)ViewState["NoticeId"]; } set { ViewState["NoticeId"] = Utils.IsNumeric(value) ? value : "0"; } }
         private string clientId = "0";
         public string Organisation { get { return clientId; } set { clientId = Utils.IsNumeric(value) ? value : "0"; } }
         private string siteId = "0";

@@ -13,6 +13,7 @@
 <asp:TemplateColumn><ItemTemplate><bt:BtTextBoxNotice id="noticeItem" runat="server"/></ItemTemplate></asp:TemplateColumn>
 </Columns>
 </bt:BtNoticesGrid>
+<p><a href="<%= AddBroadcastMessageUrl %>"><%= Translate("Notes-Add") %></a> <bt:BtPopupHelpButton id="btnHelp" WithPanel="FALSE" runat="server"/></p>
 </form>
 </body>
 </html>
