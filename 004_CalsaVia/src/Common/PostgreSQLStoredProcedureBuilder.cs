@@ -342,9 +342,9 @@ namespace CalsaVia.Common
 							
 				foreach(IDataParameter param in this.parameters)
 				{					
-                    // A nullable parameter with no value is sent as DBNull, so a missing value is
-                    // passed as an SQL NULL rather than left unset.
-                    if (param.IsNullable && param.Value == null)
+                    // A parameter with no value is sent as DBNull, so a missing value is passed as
+                    // an SQL NULL rather than left unset (Npgsql refuses a null value).
+                    if (param.Value == null)
                         param.Value = DBNull.Value;
                     cmdObject.Parameters.Add(param);
 					Debug.WriteLine("PostgreSQLStoredProcedureBuilder::Generate() adding parameter '" + param.ParameterName + " : " + param.Value + 

@@ -14,7 +14,7 @@
 </bt:BtTableRow>
 <asp:Button id="btnView" CssClass="Button" runat="server"/>
 <table width="100%"><tr>
-<td valign="top" width="40%"><forum:BtForumTree id="treeForum" Header="Forum" runat="server"/></td>
+<td valign="top" width="40%"><forum:BtForumTree id="treeForum" Header="Forum" EnableViewState="false" runat="server"/></td>
 <td valign="top"><iframe name="viewForumMessageFrame" class="TabFrame" frameborder="0"></iframe></td>
 </tr></table>
 </form>
