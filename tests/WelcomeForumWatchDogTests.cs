@@ -188,9 +188,9 @@ namespace Tests
 		public void WatchDogLogsInCountsTheOpenTicketsOfTheUserAndDrawsThemAsPng()
 		{
 			// admin (person 1): two open, one closed; person 2: one open
-			site.Sql("INSERT INTO ttcall (agent_id, assigned_to, short_description, first_response_ts, date_time_closed) VALUES "
-				+ "(100, 1, 'WatchDog open', NULL, NULL), (100, 1, 'WatchDog answered', now(), NULL), "
-				+ "(100, 1, 'WatchDog closed', now(), now()), (100, 2, 'WatchDog other', NULL, NULL)");
+			site.Sql("INSERT INTO ttcall (agent_id, assigned_to, call_status, short_description, first_response_ts, date_time_closed) VALUES "
+				+ "(100, 1, 'NEW', 'WatchDog new', NULL, NULL), (100, 1, 'OPEN', 'WatchDog answered', now(), NULL), "
+				+ "(100, 1, 'CLOSED', 'WatchDog closed', now(), now()), (100, 2, 'NEW', 'WatchDog other', NULL, NULL)");
 			string url = Url("../WebServices/WatchDog.asmx");
 			CookieContainer session = new CookieContainer();
 			Assert.Equal("true", Soap(session, url, "Login", LoginHandle("admin", "admin")));

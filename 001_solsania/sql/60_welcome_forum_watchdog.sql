@@ -111,14 +111,15 @@ BEGIN
 END
 $$;
 
--- The login's open tickets: those of its agent assigned to its person and not closed.
+-- The login's open tickets: those of its agent assigned to its person whose state is not of a
+-- closed category (ticket_closed, issue 8's).
 CREATE OR REPLACE FUNCTION sds_open_for_user("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar)
 RETURNS TABLE ("CALL_ID" integer, "CALL_STATUS" varchar, "SHORT_DESCRIPTION" text,
 	"DATE_TIME_RAISED" timestamp) LANGUAGE sql STABLE AS $$
 	SELECT call_id, call_status, short_description, creationts
 	FROM ttcall
-	WHERE agent_id = "LOGIN_AGENT_ID" AND assigned_to = "LOGIN_PERSON_ID" AND date_time_closed IS NULL
+	WHERE agent_id = "LOGIN_AGENT_ID" AND assigned_to = "LOGIN_PERSON_ID" AND NOT ticket_closed(call_status)
 	ORDER BY call_id
 $$;
 
@@ -128,10 +129,10 @@ CREATE OR REPLACE FUNCTION sds_graph_ticket_summary("LOGIN_AGENT_ID" integer,
 	"LOGIN_CLIENT_ID" integer, "LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar)
 RETURNS TABLE ("X" integer, "Y" integer, "LABEL" varchar) LANGUAGE sql STABLE AS $$
 	SELECT 1, count(*)::integer, 'Outstanding'::varchar FROM ttcall
-	WHERE agent_id = "LOGIN_AGENT_ID" AND assigned_to = "LOGIN_PERSON_ID" AND date_time_closed IS NULL
+	WHERE agent_id = "LOGIN_AGENT_ID" AND assigned_to = "LOGIN_PERSON_ID" AND NOT ticket_closed(call_status)
 	UNION ALL
 	SELECT 2, count(*)::integer, 'New Assigned' FROM ttcall
-	WHERE agent_id = "LOGIN_AGENT_ID" AND assigned_to = "LOGIN_PERSON_ID" AND date_time_closed IS NULL
+	WHERE agent_id = "LOGIN_AGENT_ID" AND assigned_to = "LOGIN_PERSON_ID" AND NOT ticket_closed(call_status)
 		AND first_response_ts IS NULL
 	ORDER BY 1
 $$;
