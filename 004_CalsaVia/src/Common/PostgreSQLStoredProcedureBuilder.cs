@@ -342,8 +342,8 @@ namespace CalsaVia.Common
 							
 				foreach(IDataParameter param in this.parameters)
 				{					
-                    // A parameter with no value is sent as DBNull, so a missing value is passed
-                    // as an SQL NULL rather than left unset.
+                    // A parameter with no value is sent as DBNull, so a missing value is passed as
+                    // an SQL NULL rather than left unset (Npgsql refuses a null value).
                     if (param.Value == null)
                         param.Value = DBNull.Value;
                     cmdObject.Parameters.Add(param);
