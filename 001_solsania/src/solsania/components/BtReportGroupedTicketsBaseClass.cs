@@ -39,7 +39,7 @@ namespace solsania.components
             ReportTitle = "Tickets by Category " + StartDate.ToLongDateString() + " - " + EndDate.ToLongDateString();
             // The defaults match the category report. Each subclass overwrites every field after
             // calling base.OnInit.
-            ReportTitle += " [" + BtDropDownGeneric.LabelFromXmlFile("ReportStatusFilter.xml", StatusFilter) + "]";            ConfigFilePath = galraria.rma.Utils.ConfigPath + @"\TicketClassification.xml";
+            ReportTitle += " [" + BtDropDownGeneric.LabelFromXmlFile("ReportStatusFilter.xml", StatusFilter) + "]";            ConfigFilePath = galraria.rma.Utils.ConfigPath + Path.DirectorySeparatorChar + "TicketClassification.xml";
             OrgList = Organisation.ToString();
             CustList = Customer.ToString();
             GroupBy = "CATEGORY";

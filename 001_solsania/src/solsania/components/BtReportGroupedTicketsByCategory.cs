@@ -20,7 +20,7 @@ namespace solsania.components
             base.OnInit(e);
             ReportTitle = "Tickets by Category " + StartDate.ToLongDateString() + " - " + EndDate.ToLongDateString();
             ReportTitle += " [" + BtDropDownGeneric.LabelFromXmlFile("ReportStatusFilter.xml", StatusFilter) + "]";
-            ConfigFilePath = Utils.ConfigPath + @"\TicketClassification.xml";
+            ConfigFilePath = Utils.ConfigPath + System.IO.Path.DirectorySeparatorChar + "TicketClassification.xml";
             OrgList = Organisation.ToString();
             CustList = Customer.ToString();
             GroupBy = "CATEGORY";

@@ -16,7 +16,7 @@ namespace solsania.components
             base.OnInit(e);
             ReportTitle = "Tickets by Priority/Severity " + StartDate.ToLongDateString() + " - " + EndDate.ToLongDateString();
             ReportTitle += " [" + BtDropDownGeneric.LabelFromXmlFile("ReportStatusFilter.xml", StatusFilter) + "]";
-            ConfigFilePath = Utils.ConfigPath + @"\TicketPriority.xml";
+            ConfigFilePath = Utils.ConfigPath + System.IO.Path.DirectorySeparatorChar + "TicketPriority.xml";
             // Organisation, site and status filters are all ignored here, so every ticket in the
             // date range counts.
             OrgList = "ALL";

@@ -17,7 +17,7 @@ namespace solsania.components
             base.OnInit(e);
             ReportTitle = "Tickets by Status " + StartDate.ToLongDateString() + " - " + EndDate.ToLongDateString();
             ReportTitle += " [" + BtDropDownGeneric.LabelFromXmlFile("ReportStatusFilter.xml", StatusFilter) + "]";
-            ConfigFilePath = Utils.ConfigPath + @"\TicketStatus.xml";
+            ConfigFilePath = Utils.ConfigPath + System.IO.Path.DirectorySeparatorChar + "TicketStatus.xml";
             // All filters are forced to "ALL", because grouping by status would clash with a
             // status filter.
             OrgList = "ALL";

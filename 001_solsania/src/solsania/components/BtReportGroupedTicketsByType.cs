@@ -16,7 +16,7 @@ namespace solsania.components
             base.OnInit(e);
             ReportTitle = "Tickets by Type " + StartDate.ToLongDateString() + " - " + EndDate.ToLongDateString();
             ReportTitle += " [" + BtDropDownGeneric.LabelFromXmlFile("ReportStatusFilter.xml", StatusFilter) + "]";
-            ConfigFilePath = Utils.ConfigPath + @"\TicketType.xml";
+            ConfigFilePath = Utils.ConfigPath + System.IO.Path.DirectorySeparatorChar + "TicketType.xml";
             // Unlike the severity and status reports, this one keeps the organisation, site and
             // status filters.
             OrgList = Organisation.ToString();

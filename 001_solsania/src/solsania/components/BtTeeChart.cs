@@ -436,8 +436,12 @@ namespace solsania.components
                         a.Query();
 
                         // the query should populate our data sources so add them and rebind
-                        DataSeries.Add(a.ResultsOpen);
-                        DataSeries.Add(a.ResultsClosed);
+                        DataSeries d1 = new DataSeries("Open");
+                        DataSeries d2 = new DataSeries("Closed");
+                        d1.DataSource = a.ResultsOpen;
+                        d2.DataSource = a.ResultsClosed;
+                        DataSeries.Add(d1);
+                        DataSeries.Add(d2);
 
                         break;
                     }
@@ -449,8 +453,12 @@ namespace solsania.components
                         a.Query();
                         
                         // the query should populate our data sources so add them and rebind
-                        DataSeries.Add(a.ResultsOpen);
-                        DataSeries.Add(a.ResultsClosed);
+                        DataSeries d1 = new DataSeries("Open");
+                        DataSeries d2 = new DataSeries("Closed");
+                        d1.DataSource = a.ResultsOpen;
+                        d2.DataSource = a.ResultsClosed;
+                        DataSeries.Add(d1);
+                        DataSeries.Add(d2);
                         
                         break;
                     }
@@ -462,8 +470,12 @@ namespace solsania.components
                         a.Query();
                        
                         // the query should populate our data sources so add them and rebind
-                        DataSeries.Add(a.ResultsOpen);
-                        DataSeries.Add(a.ResultsClosed);
+                        DataSeries d1 = new DataSeries("Open");
+                        DataSeries d2 = new DataSeries("Closed");
+                        d1.DataSource = a.ResultsOpen;
+                        d2.DataSource = a.ResultsClosed;
+                        DataSeries.Add(d1);
+                        DataSeries.Add(d2);
 
                         break;
                     }

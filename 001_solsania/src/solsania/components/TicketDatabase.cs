@@ -766,9 +766,9 @@ namespace solsania.components
 				IDataParameter param2 = proc.AddINParameter("argStartDate", DbType.String);
 				// Dates are sent as formatted strings, not DateTime values, so the procedure must
 				// parse this exact pattern.
-				param2.Value = start.ToString("yyyyMMdd hh:mm");
+				param2.Value = start.ToString("yyyyMMdd HH:mm");
 				IDataParameter param3 = proc.AddINParameter("argEndDate", DbType.String);
-				param3.Value = end.ToString("yyyyMMdd hh:mm");
+				param3.Value = end.ToString("yyyyMMdd HH:mm");
 				// The client and site lists are passed as single strings; their delimiter format
 				// is set by the procedure.
 				IDataParameter param4 = proc.AddINParameter("argClientList", DbType.String);

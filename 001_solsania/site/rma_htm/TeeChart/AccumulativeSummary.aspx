@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.ReportTabCommon" %><%@ Register TagPrefix="bt" Namespace="solsania.components" Assembly="galraria.rma" %><bt:BtChartAccumulativeSummary id="chart" Width="400" Height="300" runat="server"/>
