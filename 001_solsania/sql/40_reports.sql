@@ -1,7 +1,8 @@
 -- Reports and charts of the Reports tab: the ticket reports, the billing breakdown, the access
 -- log, the agent report and the chart series. Tickets are reported when they were raised between
--- START_DATE and END_DATE; a ticket is active until it has a closing time. CLIENTS and SITES are a
--- comma list of ids, or ALL, 0 or empty for every one. Rows are those of the login's agent.
+-- START_DATE and END_DATE; a ticket is active while its status is not a closed one (ticket_closed).
+-- CLIENTS and SITES are a comma list of ids, or ALL, 0 or empty for every one. A login sees the
+-- tickets ticket_visible lets it see.
 
 -- The agent details a new-agent sign-up keeps (read by the agent report).
 ALTER TABLE agent ADD COLUMN IF NOT EXISTS referrer_path text NOT NULL DEFAULT '';
@@ -30,18 +31,15 @@ RETURNS boolean LANGUAGE sql IMMUTABLE AS $$
 		OR id::text = ANY (string_to_array(replace(list, ' ', ''), ','))
 $$;
 
--- The tickets of the agent the login may see (profile ORG: its organisation, SITE: its site,
--- SELF: those it raised) that were raised between the two times.
+-- The tickets the login may see that were raised between the two times.
 CREATE OR REPLACE FUNCTION report_tickets("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"START_DATE" timestamp, "END_DATE" timestamp)
 RETURNS SETOF ttcall LANGUAGE sql STABLE AS $$
 	SELECT * FROM ttcall t
-	WHERE t.agent_id = "LOGIN_AGENT_ID" AND t.creationts BETWEEN "START_DATE" AND "END_DATE"
-		AND (coalesce("USERAUTH", '') NOT IN ('ORG', 'SITE', 'SELF')
-			OR ("USERAUTH" = 'ORG' AND t.client_id = "LOGIN_CLIENT_ID")
-			OR ("USERAUTH" = 'SITE' AND t.site_id = "LOGIN_SITE_ID")
-			OR ("USERAUTH" = 'SELF' AND t.raised_by_person_id = "LOGIN_PERSON_ID"))
+	WHERE ticket_visible(t, "LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID",
+			"USERAUTH")
+		AND t.creationts BETWEEN "START_DATE" AND "END_DATE"
 $$;
 
 -- A report row of a ticket: its site, owner and age in days.
@@ -64,7 +62,7 @@ RETURNS SETOF report_ticket_row LANGUAGE sql STABLE AS $$
 	SELECT (report_ticket(t)).*
 	FROM report_tickets("LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID",
 		"USERAUTH", "START_DATE", "END_DATE") t
-	WHERE t.date_time_closed IS NULL AND report_in_list(t.client_id, "CLIENTS")
+	WHERE NOT ticket_closed(t.call_status) AND report_in_list(t.client_id, "CLIENTS")
 		AND report_in_list(t.site_id, "SITES") AND "ASSIGNED_TO" IN (0, t.assigned_to)
 	ORDER BY t.call_id
 $$;
@@ -165,7 +163,7 @@ CREATE OR REPLACE FUNCTION sds_graph_tickets_by_severity("LOGIN_AGENT_ID" intege
 RETURNS TABLE ("LABEL" text, "X" integer, "Y" integer) LANGUAGE sql STABLE AS $$
 	SELECT v.label, v.x, (SELECT count(*) FROM ttcall t
 			WHERE t.agent_id = "LOGIN_AGENT_ID" AND t.assigned_to = "LOGIN_PERSON_ID"
-				AND t.call_priority = v.code AND t.date_time_closed IS NULL
+				AND t.call_priority = v.code AND NOT ticket_closed(t.call_status)
 				AND "CLIENT_ID" IN (0, t.client_id) AND "SITE_ID" IN (0, t.site_id))::integer
 	FROM (VALUES ('Low', 1, '10'), ('Medium', 2, '20'), ('High', 3, '30')) v (label, x, code)
 	ORDER BY v.x
@@ -178,7 +176,7 @@ CREATE OR REPLACE FUNCTION sds_graph_raised_tickets_by_severity("LOGIN_AGENT_ID"
 RETURNS TABLE ("LABEL" text, "X" integer, "Y" integer) LANGUAGE sql STABLE AS $$
 	SELECT v.label, v.x, (SELECT count(*) FROM ttcall t
 			WHERE t.agent_id = "LOGIN_AGENT_ID" AND t.raised_by_person_id = "LOGIN_PERSON_ID"
-				AND t.call_priority = v.code AND t.date_time_closed IS NULL
+				AND t.call_priority = v.code AND NOT ticket_closed(t.call_status)
 				AND "CLIENT_ID" IN (0, t.client_id) AND "SITE_ID" IN (0, t.site_id))::integer
 	FROM (VALUES ('Low', 1, '10'), ('Medium', 2, '20'), ('High', 3, '30')) v (label, x, code)
 	ORDER BY v.x
