@@ -31,13 +31,13 @@ namespace Tests
 			return b;
 		}
 
-		/// <summary>Chooses a report (or chart) on the pane with the status filter and dates, and shows it.</summary>
+		/// <summary>Chooses a report (or chart) on the pane with the status filter and dates (else the pane's), and shows it.</summary>
 		public static string Show(SiteFixture site, Browser b, string report, string filter = "JOBS-ALL", string start = null, string end = null)
 		{
-			b.Get(At(site, Pane));
+			string page = b.Get(At(site, Pane));
 			return b.Post("ddlReport", report, "ddlFilter", filter,
-				"txtStart", start ?? DateTime.Now.AddDays(-1).ToString("G", new System.Globalization.CultureInfo("en-US")),
-				"txtEnd", end ?? DateTime.Now.AddDays(1).ToString("G", new System.Globalization.CultureInfo("en-US")), "btnShow", "Show");
+				"txtStart", start ?? HttpUtility.HtmlDecode(Regex.Match(page, "value=\"([^\"]*)\" name=\"txtStart\"").Groups[1].Value),
+				"txtEnd", end ?? HttpUtility.HtmlDecode(Regex.Match(page, "value=\"([^\"]*)\" name=\"txtEnd\"").Groups[1].Value), "btnShow", "Show");
 		}
 
 		/// <summary>Posts the last page's form and returns the response's bytes (a download).</summary>

@@ -1,8 +1,9 @@
 -- Reports and charts of the Reports tab: the ticket reports, the billing breakdown, the access
 -- log, the agent report and the chart series. Tickets are reported when they were raised between
--- START_DATE and END_DATE; a ticket is active while its status is not a closed one (ticket_closed).
--- CLIENTS and SITES are a comma list of ids, or ALL, 0 or empty for every one. A login sees the
--- tickets ticket_visible lets it see.
+-- START_DATE and END_DATE (to the end of its second: the pane's dates are in whole seconds); a
+-- ticket is active while its status is not a closed one (ticket_closed). CLIENTS and SITES are a
+-- comma list of ids, or ALL, 0 or empty for every one. A login sees the tickets ticket_visible
+-- lets it see.
 
 -- The agent details a new-agent sign-up keeps (read by the agent report).
 ALTER TABLE agent ADD COLUMN IF NOT EXISTS referrer_path text NOT NULL DEFAULT '';
@@ -39,7 +40,8 @@ RETURNS SETOF ttcall LANGUAGE sql STABLE AS $$
 	SELECT * FROM ttcall t
 	WHERE ticket_visible(t, "LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID",
 			"USERAUTH")
-		AND t.creationts BETWEEN "START_DATE" AND "END_DATE"
+		AND t.creationts >= "START_DATE"
+		AND t.creationts < date_trunc('second', "END_DATE") + interval '1 second'
 $$;
 
 -- A report row of a ticket: its site, owner and age in days.
@@ -109,7 +111,8 @@ LANGUAGE sql STABLE AS $$
 		LEFT JOIN person p ON p.person_id = t.raised_by_person_id
 		LEFT JOIN site s ON s.site_id = t.site_id
 	WHERE t.agent_id = "LOGIN_AGENT_ID" AND n.hrs_effort_to_add <> 0
-		AND n.created_date_time BETWEEN "START_DATE" AND "END_DATE"
+		AND n.created_date_time >= "START_DATE"
+		AND n.created_date_time < date_trunc('second', "END_DATE") + interval '1 second'
 		AND report_in_list(t.client_id, "CLIENTS") AND report_in_list(t.site_id, "SITES")
 		AND "ASSIGNED_TO" IN (0, t.assigned_to)
 	ORDER BY t.call_id, n.created_date_time
@@ -126,7 +129,8 @@ LANGUAGE sql STABLE AS $$
 		CASE WHEN person_id > 0 THEN 'Signed in' ELSE 'Refused' END
 	FROM access_log
 	WHERE agent_id = CASE WHEN "SPECIFIC_AGENT_ID" = 0 THEN "LOGIN_AGENT_ID" ELSE "SPECIFIC_AGENT_ID" END
-		AND access_time BETWEEN "START_DATE" AND "END_DATE"
+		AND access_time >= "START_DATE"
+		AND access_time < date_trunc('second', "END_DATE") + interval '1 second'
 	ORDER BY access_time
 $$;
 
@@ -224,6 +228,7 @@ LANGUAGE sql STABLE AS $$
 	SELECT agent_id, agent_name, agent_description, agent_livery, referrer_path, contact_name,
 		original_email, contact_phone, datetime_created
 	FROM agent
-	WHERE "SPECIFIC_AGENT_ID" IN (0, agent_id) AND datetime_created BETWEEN "START_DATE" AND "END_DATE"
+	WHERE "SPECIFIC_AGENT_ID" IN (0, agent_id) AND datetime_created >= "START_DATE"
+		AND datetime_created < date_trunc('second', "END_DATE") + interval '1 second'
 	ORDER BY agent_id
 $$;

@@ -49,8 +49,8 @@ namespace galraria.rma
 				ddlFilter.DataValueField = "value";
 				ddlFilter.DataBind();
 				CultureInfo us = new CultureInfo("en-US");
-				txtStart.Text = Request.QueryString["Start"] ?? DateTime.Now.AddMonths(-3).ToString("d", us);
-				txtEnd.Text = Request.QueryString["End"] ?? DateTime.Now.ToString("d", us);
+				txtStart.Text = Request.QueryString["Start"] ?? DateTime.Now.AddMonths(-3).ToString("G", us);
+				txtEnd.Text = Request.QueryString["End"] ?? DateTime.Now.ToString("G", us);
 				if (Request.QueryString["Report"] != null)
 					ddlReport.SelectedValue = Request.QueryString["Report"];
 				if (Request.QueryString["FILTER"] != null)
