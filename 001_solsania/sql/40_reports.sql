@@ -16,15 +16,6 @@ DROP TYPE IF EXISTS report_ticket_row CASCADE;
 CREATE TYPE report_ticket_row AS ("TICKET_NO" integer, "CUSTOMER_SITE" varchar, "ABSTRACT" text,
 	"TICKET_STATUS" varchar, "ASSIGNED_TO" text, "CATEGORY" varchar, "SEVERITY" varchar, "AGE" integer);
 
-DROP TYPE IF EXISTS customer_row CASCADE;
-CREATE TYPE customer_row AS ("SITE_ID" integer, "CLIENT_ID" integer, "SITE_NAME" varchar,
-	"CLIENT_NAME" varchar, "SITE_STATUS" varchar, "ADDRESS" text, "ADDRESS2" text, "ADDRESS3" text,
-	"POST_CODE" varchar, "SWITCHBOARD" varchar);
-
-DROP TYPE IF EXISTS supporter_row CASCADE;
-CREATE TYPE supporter_row AS ("PERSON_ID" integer, "CLIENT_ID" integer, "SITE_ID" integer,
-	"FORENAMES" varchar, "LAST_NAME" varchar, "USERNAME" varchar);
-
 -- Is the id one of a comma list of ids (ALL, 0 or empty: every id)?
 CREATE OR REPLACE FUNCTION report_in_list(id integer, list varchar)
 RETURNS boolean LANGUAGE sql IMMUTABLE AS $$
@@ -187,31 +178,16 @@ RETURNS TABLE ("LABEL" text, "X" integer, "Y" integer) LANGUAGE sql STABLE AS $$
 $$;
 
 -- also issue 9's
--- The customer sites of the agent: of the organisation SELECTED_CLIENT (0: every one), the site
--- SPECIFIC_SITE (0: every one), and the site EXTRA_SITE in any case.
-CREATE OR REPLACE FUNCTION sds_get_customers("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
-	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
-	"SELECTED_CLIENT" integer, "SPECIFIC_SITE" integer, "EXTRA_SITE" integer)
-RETURNS SETOF customer_row LANGUAGE sql STABLE AS $$
-	SELECT s.site_id, s.client_id, s.site_name, c.client_name, s.site_status, s.address,
-		s.address2, s.address3, s.post_code, s.switchboard
-	FROM site s JOIN client c ON c.client_id = s.client_id
-	WHERE c.agent_id = "LOGIN_AGENT_ID"
-		AND ((s.site_type = 'CUSTOMER' AND "SELECTED_CLIENT" IN (0, s.client_id)
-				AND "SPECIFIC_SITE" IN (0, s.site_id))
-			OR s.site_id = "EXTRA_SITE")
-	ORDER BY c.client_name, s.site_name
-$$;
-
--- also issue 9's
 -- The enabled support staff of the agent.
 CREATE OR REPLACE FUNCTION sds_report_valid_supporters("LOGIN_AGENT_ID" integer,
 	"LOGIN_CLIENT_ID" integer, "LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer,
 	"USERAUTH" varchar)
-RETURNS SETOF supporter_row LANGUAGE sql STABLE AS $$
+RETURNS TABLE ("PERSON_ID" integer, "CLIENT_ID" integer, "SITE_ID" integer, "FORENAMES" varchar,
+	"LAST_NAME" varchar, "USERNAME" varchar) LANGUAGE sql STABLE AS $$
 	SELECT p.person_id, p.client_id, p.site_id, p.forenames, p.last_name, p.username
 	FROM person p JOIN client c ON c.client_id = p.client_id
 	WHERE c.agent_id = "LOGIN_AGENT_ID" AND p.person_type_domain_code = 'SUPP'
+		AND p.access_level_domain_code <> 'NOLOGIN'
 		AND p.access_status_domain_code NOT IN ('DISABLED', 'DELETED')
 	ORDER BY p.last_name, p.forenames
 $$;
