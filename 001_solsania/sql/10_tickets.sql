@@ -239,8 +239,9 @@ BEGIN
 END
 $$;
 
--- Puts a ticket the login may see in another state; closing it stamps the closing time, and
--- the first change of a NEW ticket stamps its first response.
+-- Puts a ticket the login may see in another state (the same or no state changes nothing);
+-- closing it stamps the closing time, and the first change of a NEW ticket stamps its first
+-- response.
 CREATE OR REPLACE FUNCTION sds_update_state_tt("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar, "CALL_ID" integer,
 	"CALL_STATUS" varchar, OUT "ERRCODE" integer)
@@ -249,7 +250,7 @@ BEGIN
 	UPDATE ttcall t SET call_status = "CALL_STATUS", date_time_last_modified = now(),
 		date_time_closed = CASE WHEN ticket_closed("CALL_STATUS") THEN now() END,
 		first_response_ts = coalesce(t.first_response_ts, CASE WHEN "CALL_STATUS" <> 'NEW' THEN now() END)
-	WHERE t.call_id = "CALL_ID" AND coalesce("CALL_STATUS", '') <> ''
+	WHERE t.call_id = "CALL_ID" AND coalesce("CALL_STATUS", '') NOT IN ('', t.call_status)
 		AND ticket_visible(t, "LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID", "USERAUTH");
 	IF NOT FOUND THEN
 		"ERRCODE" := 1;
@@ -370,15 +371,15 @@ END
 $$;
 
 -- Response times of one ticket: for each note after it was raised (INFO notes left out) the
--- minutes since the ticket was raised or since the note before. LABEL is the note's time.
+-- days (Y) since the ticket was raised or since the note before. LABEL is the note's time.
 CREATE OR REPLACE FUNCTION sds_graph_response_times_single_tt("LOGIN_AGENT_ID" integer,
 	"LOGIN_CLIENT_ID" integer, "LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"CLIENT_ID" integer, "SITE_ID" integer, "CALL_ID" integer, "PERSON_ID" integer)
-RETURNS TABLE ("LABEL" text, "X" integer, "Y" integer) LANGUAGE sql STABLE AS $$
+RETURNS TABLE ("LABEL" text, "X" integer, "Y" double precision) LANGUAGE sql STABLE AS $$
 	SELECT to_char(n."CREATED_DATE_TIME", 'YYYY-MM-DD HH24:MI'),
 		(row_number() OVER (ORDER BY n."CREATED_DATE_TIME", n."NOTE_ID"))::integer,
 		(extract(epoch FROM n."CREATED_DATE_TIME" - coalesce(lag(n."CREATED_DATE_TIME")
-			OVER (ORDER BY n."CREATED_DATE_TIME", n."NOTE_ID"), t.creationts)) / 60)::integer
+			OVER (ORDER BY n."CREATED_DATE_TIME", n."NOTE_ID"), t.creationts)) / 86400)::double precision
 	FROM job_note_rows("LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID",
 		"USERAUTH", "CALL_ID") n JOIN ttcall t ON t.call_id = n."CALL_ID"
 	WHERE n."NOTE_TYPE" <> 'INFO'

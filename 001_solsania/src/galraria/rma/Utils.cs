@@ -1198,7 +1198,7 @@ namespace galraria.rma
 		/// <param name="CallId">call id to filter for</param>
 		static public void launchTicket(string CallId)
 		{
-			string url = HttpContext.Current.Request.ServerVariables["URL"].ToString();
+			string url = ((solsania.components.PageCommon)HttpContext.Current.Handler).SkinPath + "/tabpane.aspx";
 
 			// CallId is concatenated into the URL and into a JavaScript string without encoding,
 			// so it must already be URL- and script-safe.

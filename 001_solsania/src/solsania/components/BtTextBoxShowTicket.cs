@@ -71,6 +71,7 @@ namespace solsania.components
 		{
 			string key = "TT" + this.hideTicket.CommandArgument.ToString();
 			((PageCommon) this.Page).SetBrowserPreference(key,"H");
+			((PageCommon) this.Page).SaveBrowserPreferences();
 		}
 
 		// ------------------------------------------
@@ -78,6 +79,7 @@ namespace solsania.components
 		{
 			string key = "TT" + this.showTicket.CommandArgument.ToString();
 			((PageCommon) this.Page).SetBrowserPreference(key,"V");
+			((PageCommon) this.Page).SaveBrowserPreferences();
 		}
 		// ------------------------------------------
 		public void showTicket_Click( System.Object sender, System.EventArgs e )

@@ -79,7 +79,7 @@ namespace solsania.components
             string keyword = txtKwd != null ? txtKwd.Text : "";
             // The format string is shared by the whole column, so each row rewrites it; the
             // keyword is inserted as typed, without URL encoding.
-            this.DataNavigateUrlFormatString = DetailPageUrl + "?callId={0}&Kwd=" + keyword;
+            this.DataNavigateUrlFormatString = DetailPageUrl + "?Mode=Read&callId={0}&Kwd=" + keyword;
         }
         
 	}

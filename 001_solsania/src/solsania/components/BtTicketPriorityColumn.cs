@@ -105,7 +105,7 @@ namespace solsania.components
             // and the URL.
             string val = drView[DataField] as string;	// PRIORITY
             image.ToolTip = "Priority " 
-                + BtDropDownGeneric.LabelFromXmlFile("ticketpriority.xml", val);
+                + BtDropDownGeneric.LabelFromXmlFile("TicketPriority.xml", val);
             // The code names the icon file, so a value such as 1 loads icon_priority/1.gif under
             // the skin path.
             string imgUrl = (string)PageContext.SkinPathCommon + "icon_priority/" + val + ".gif";

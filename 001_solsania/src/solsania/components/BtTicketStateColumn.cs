@@ -92,7 +92,7 @@ namespace solsania.components
             DataRowView drView = (DataRowView)container.DataItem;
             string val = drView[DataField] as string;
             image.ToolTip = "Status " 
-                + BtDropDownGeneric.LabelFromXmlFile("ticketstatus.xml", val); 
+                + BtDropDownGeneric.LabelFromXmlFile("TicketStatus.xml", val); 
             string imgUrl = (string)PageContext.SkinPathCommon + "icon_status/";
             // A missing status leaves the URL pointing at the icon_status folder itself.
             if (val != null) 

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="galraria.rma.TicketingTabCommon" %><%@ Register TagPrefix="bt" Namespace="solsania.components" Assembly="galraria.rma" %><bt:BtChartResponseTimesSingleTT Width="380" Height="30" runat="server"/>
