@@ -31,12 +31,6 @@ namespace galraria.rma
 			return true;
 		}
 
-		protected override bool PageLoad_Insert()
-		{
-			SetTextBox(txtCallId, Mode.DbKeys.CallId.ToString());
-			return true;
-		}
-
 		private void LoadNote()
 		{
 			TicketDatabase db = new TicketDatabase();
@@ -63,6 +57,8 @@ namespace galraria.rma
 
 		protected override bool Command_ConfirmInsert()
 		{
+			// in Insert mode no box holds the ticket's number: it stays in the pane's address
+			Mode.DbKeys.CallId = Utils.ToInt(Request.QueryString["callid"]);
 			TicketDatabase db = new TicketDatabase();
 			using (db)
 			{

@@ -34,7 +34,6 @@ namespace solsania.components
         {
             try 
             {
-                base.InitializeCell(cell, columnIndex, liType);
                 Control c = null;
                 switch (liType) 
                 {
@@ -47,6 +46,9 @@ namespace solsania.components
                 {
                     c.DataBinding += new EventHandler(this.ItemDataBinding);
                 }
+                // Subscribed before the base column's own cell binding (Mono's HyperLinkColumn
+                // binds the link there), so the row's format string is set before the link is bound.
+                base.InitializeCell(cell, columnIndex, liType);
             }
             catch (System.Exception ex) 
             {

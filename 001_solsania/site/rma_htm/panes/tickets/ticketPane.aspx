@@ -13,9 +13,9 @@ function MM_goToURL() { var i, args = MM_goToURL.arguments; document.MM_returnVa
 <form id="frmTickets" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server">
 <bt:BtTableRow runat="server">
-<bt:BtDropDownGeneric id="ddlTicketFilter" Legend="StatusFilter" XmlDataSource="TicketFilter.xml" Qualifier="TT" SelectEntryText="false" EnableRegardless="TRUE" runat="server"/>
-<bt:BtDropDownGeneric id="ddlDateFilter" Legend="DateFilter" XmlDataSource="DateFilter.xml" SelectEntryText="false" EnableRegardless="TRUE" runat="server"/>
-<bt:BtTextBox id="txtKeyword" Legend="Keyword" EnableRegardless="TRUE" runat="server"/>
+<bt:BtDropDownGeneric id="ddlTicketFilter" PanelItemType="TableRow" Legend="StatusFilter" XmlDataSource="TicketFilter.xml" Qualifier="TT" SelectEntryText="false" EnableRegardless="TRUE" runat="server"/>
+<bt:BtDropDownGeneric id="ddlDateFilter" PanelItemType="TableRow" Legend="DateFilter" XmlDataSource="DateFilter.xml" SelectEntryText="false" EnableRegardless="TRUE" runat="server"/>
+<bt:BtTextBox id="txtKeyword" PanelItemType="TableRow" Legend="Keyword" EnableRegardless="TRUE" runat="server"/>
 </bt:BtTableRow>
 <asp:Button id="btnView" CssClass="Button" runat="server"/>
 <bt:BtAddTTButton id="btnAddTT" runat="server"/>
@@ -31,7 +31,7 @@ function MM_goToURL() { var i, args = MM_goToURL.arguments; document.MM_returnVa
 <bt:BtTicketDateTimeColumn DataField="DATE_TIME_RAISED" HeaderText="Raised"/>
 <bt:BtTicketAgeColumn DataField="TT_AGE" HeaderText="Age"/>
 <bt:BtTicketJeopardyColumn DataField="JEOPARDY" HeaderText="Jeopardy"/>
-<bt:BtTicketEditColumn DataNavigateUrlField="CALL_ID"/>
+<bt:BtTicketEditColumn DataNavigateUrlField="CALL_ID" Text="Edit"/>
 </Columns>
 </bt:BtTicketGrid>
 </form>

@@ -10,9 +10,9 @@
 <input type="hidden" id="inputPageMode" runat="server">
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("Note") %> <a href="viewTicketPane.aspx?Mode=Read&callid=<%= Mode.DbKeys.CallId %>"><%= Translate("Ticket") %> <%= Mode.DbKeys.CallId %></a></p>
 <bt:BtTableRow runat="server">
-<bt:BtTextBox id="txtCallId" Legend="TicketNo" ReadOnly="true" runat="server"/>
-<bt:BtTextBox id="txtNoticeId" Legend="NoteNo" ReadOnly="true" runat="server"/>
-<bt:BtTextBox id="txtNoteText" Legend="NoteText" TextMode="MultiLine" Rows="6" runat="server"/>
+<bt:BtTextBox id="txtCallId" PanelItemType="TableRow" Legend="TicketNo" ReadOnly="true" runat="server"/>
+<bt:BtTextBox id="txtNoticeId" PanelItemType="TableRow" Legend="NoteNo" ReadOnly="true" runat="server"/>
+<bt:BtTextBox id="txtNoteText" PanelItemType="TableRow" Legend="NoteText" TextMode="MultiLine" Rows="6" runat="server"/>
 </bt:BtTableRow>
 <% if (!PageIsRead) { %><p><%= Translate("Attachment") %> <input type="file" id="fileAttachment" runat="server"></p><% } %>
 <bt:BtCommandButton id="btnUpdateNote" Type="UPDATE" CssClass="Button" OnClick="btnUpdate_Click" runat="server"/>

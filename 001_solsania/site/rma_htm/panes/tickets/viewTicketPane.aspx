@@ -11,16 +11,16 @@
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("Ticket") %> <%= Mode.DbKeys.CallId %></p>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <bt:BtTableRow runat="server">
-<bt:BtTextBox id="txtCallId" Legend="TicketNo" ReadOnly="true" runat="server"/>
-<bt:BtTextBox id="txtShortDescription" Legend="Summary" runat="server"/>
-<bt:BtTextBox id="txtFullDescription" Legend="Detail" TextMode="MultiLine" Rows="6" runat="server"/>
-<bt:BtDropDownGeneric id="ddlPriority" Legend="Priority" XmlDataSource="TicketPriority.xml" SelectEntryText="false" runat="server"/>
-<bt:BtDropDownGeneric id="ddlClass" Legend="Classification" XmlDataSource="TicketClassification.xml" runat="server"/>
-<bt:BtDropDownCallStatus id="ddlStatus" Legend="Status" XmlDataSource="TicketStatus.xml" SelectEntryText="false" runat="server"/>
-<bt:BtTextBox id="txtRaisedBy" Legend="RaisedBy" ReadOnly="true" runat="server"/>
-<bt:BtTextBox id="txtSite" Legend="Site" ReadOnly="true" runat="server"/>
-<bt:BtTextBox id="txtRaised" Legend="Raised" ReadOnly="true" runat="server"/>
-<bt:BtTextBox id="txtModified" Legend="LastModified" ReadOnly="true" runat="server"/>
+<bt:BtTextBox id="txtCallId" PanelItemType="TableRow" Legend="TicketNo" ReadOnly="true" runat="server"/>
+<bt:BtTextBox id="txtShortDescription" PanelItemType="TableRow" Legend="Summary" runat="server"/>
+<bt:BtTextBox id="txtFullDescription" PanelItemType="TableRow" Legend="Detail" TextMode="MultiLine" Rows="6" runat="server"/>
+<bt:BtDropDownGeneric id="ddlPriority" PanelItemType="TableRow" Legend="Priority" XmlDataSource="TicketPriority.xml" SelectEntryText="false" runat="server"/>
+<bt:BtDropDownGeneric id="ddlClass" PanelItemType="TableRow" Legend="Classification" XmlDataSource="TicketClassification.xml" runat="server"/>
+<bt:BtDropDownCallStatus id="ddlStatus" PanelItemType="TableRow" Legend="Status" XmlDataSource="TicketStatus.xml" SelectEntryText="false" runat="server"/>
+<bt:BtTextBox id="txtRaisedBy" PanelItemType="TableRow" Legend="RaisedBy" ReadOnly="true" runat="server"/>
+<bt:BtTextBox id="txtSite" PanelItemType="TableRow" Legend="Site" ReadOnly="true" runat="server"/>
+<bt:BtTextBox id="txtRaised" PanelItemType="TableRow" Legend="Raised" ReadOnly="true" runat="server"/>
+<bt:BtTextBox id="txtModified" PanelItemType="TableRow" Legend="LastModified" ReadOnly="true" runat="server"/>
 <bt:BtTableRowImage id="imgResponseTimes" Legend="ResponseTimes" PanelItemType="TableRow" runat="server"/>
 </bt:BtTableRow>
 <bt:BtCommandButton id="btnUpdate" Type="UPDATE" CssClass="Button" OnClick="btnUpdate_Click" runat="server"/>

@@ -11,10 +11,10 @@
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("AddNewTicket") %></p>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <bt:BtTableRow runat="server">
-<bt:BtTextBox id="txtShortDescription" Legend="Summary" runat="server"/>
-<bt:BtTextBox id="txtFullDescription" Legend="Detail" TextMode="MultiLine" Rows="6" runat="server"/>
-<bt:BtDropDownGeneric id="ddlPriority" Legend="Priority" XmlDataSource="TicketPriority.xml" SelectEntryText="false" runat="server"/>
-<bt:BtDropDownGeneric id="ddlClass" Legend="Classification" XmlDataSource="TicketClassification.xml" runat="server"/>
+<bt:BtTextBox id="txtShortDescription" PanelItemType="TableRow" Legend="Summary" runat="server"/>
+<bt:BtTextBox id="txtFullDescription" PanelItemType="TableRow" Legend="Detail" TextMode="MultiLine" Rows="6" runat="server"/>
+<bt:BtDropDownGeneric id="ddlPriority" PanelItemType="TableRow" Legend="Priority" XmlDataSource="TicketPriority.xml" SelectEntryText="false" runat="server"/>
+<bt:BtDropDownGeneric id="ddlClass" PanelItemType="TableRow" Legend="Classification" XmlDataSource="TicketClassification.xml" runat="server"/>
 </bt:BtTableRow>
 <bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" CssClass="Button" OnClick="btnConfirmInsert_Click" runat="server"/>
 </form>
