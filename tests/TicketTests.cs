@@ -62,8 +62,7 @@ namespace Tests
 		void AddNote(Browser b, int id, string text, string file, byte[] content)
 		{
 			b.Get(Url("panes/tickets/viewJobNotePane.aspx?Mode=Insert&callid=" + id));
-			b.PostFile("fileAttachment", file, content, "inputPageMode", "Insert", "txtCallId", id.ToString(),
-				"txtNoteText", text, "btnConfirmInsertNote", "Apply");
+			b.PostFile("fileAttachment", file, content, "inputPageMode", "Insert", "txtNoteText", text, "btnConfirmInsertNote", "Apply");
 		}
 
 		/// <summary>The list row (tr) of a ticket</summary>
@@ -132,6 +131,38 @@ namespace Tests
 			Assert.Contains("Crash log attached", b.Page);
 			string link = Regex.Match(b.Page, "href='(\\.\\./tickets/downloadAttachment\\.aspx\\?AttachmentId=\\d+)'").Groups[1].Value;
 			Assert.Equal(file, b.GetBytes(new Uri(new Uri(b.Url), link).ToString()));
+		}
+
+		[Fact]
+		public void EditedNoteKeepsItsNewText()
+		{
+			Browser b = SignIn();
+			int id = Raise(b, "Monitor flickers", "The monitor flickers");
+			AddNote(b, id, "Cable checked", "d.txt", Encoding.ASCII.GetBytes("d"));
+			string edit = Regex.Match(b.Page, "href=\"(viewJobNotePane\\.aspx\\?Mode=Read[^\"]*&notice=(\\d+))\"").Groups[1].Value;
+			string note = Regex.Match(edit, "notice=(\\d+)").Groups[1].Value;
+			b.Get(new Uri(new Uri(b.Url), edit).ToString());
+			Assert.Contains("Cable checked", b.Page);
+			b.Post("inputPageMode", "Read", "txtCallId", id.ToString(), "txtNoticeId", note, "txtNoteText", "Cable checked", "btnUpdateNote", "Modify");
+			b.Post("inputPageMode", "Update", "txtCallId", id.ToString(), "txtNoticeId", note, "txtNoteText", "Cable replaced", "btnConfirmUpdateNote", "Apply");
+			string page = b.Get(Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
+			Assert.Contains("Cable replaced", page);
+			Assert.DoesNotContain("Cable checked", page);
+		}
+
+		[Fact]
+		public void HiddenTicketShowsOnlyItsHeadingUntilShownAgain()
+		{
+			Browser b = SignIn();
+			int id = Raise(b, "Phone dead", "The desk phone in room 4 is dead");
+			string one = Url("panes/tickets/ticketPane.aspx?Mode=Read&CallId=" + id);
+			b.Get(one);
+			b.Post("inputPageMode", "Read", Regex.Match(b.Page, "name=\"([^\"]*hideTicket)\"").Groups[1].Value, "Hide");
+			string page = b.Get(one);
+			Assert.Contains("Phone dead", page);
+			Assert.DoesNotContain("room 4 is dead", page);
+			b.Post("inputPageMode", "Read", Regex.Match(page, "name=\"([^\"]*showTicket)\"").Groups[1].Value, "Show");
+			Assert.Contains("room 4 is dead", b.Get(one));
 		}
 
 		[Fact]

@@ -9,7 +9,12 @@
 -- minutes; JEOPARDY in NOTIFY_UNIT: for PERCENT the share of the resolution target (RES_TARGET,
 -- minutes) used so far, for DAYS the days left to it; 0 when the ticket has no target.
 CREATE OR REPLACE VIEW ticket_view AS
-	SELECT t.*,
+	SELECT t.call_id, t.agent_id, t.client_id, t.site_id, t.raised_by_person_id, t.assigned_to,
+		t.call_type, t.call_class, t.call_status, t.call_priority, t.short_description,
+		t.full_description, t.our_ref, t.cust_ref, t.serial_numbers, t.reference, t.ip_address,
+		t.referrer, t.email_from, t.contract_id, t.service_element_id, t.creationts,
+		t.date_time_last_modified, t.date_time_closed, t.first_response_ts, t.notify_unit, t.notify_a,
+		t.notify_b, t.ir_target, t.res_target,
 		coalesce(trim(r.forenames || ' ' || r.last_name), '') AS salutation,
 		coalesce(s.site_name, '') AS location_name,
 		coalesce(c.client_name, '') AS organisation,
@@ -46,7 +51,17 @@ $$;
 -- Copies a ticket as it now is into its history.
 CREATE OR REPLACE FUNCTION ticket_history_add(a_call integer, a_person integer)
 RETURNS void LANGUAGE sql AS $$
-	INSERT INTO ttcall_history SELECT nextval('ttcall_history_historic_call_id_seq'), a_person, now(), t.*
+	INSERT INTO ttcall_history (changed_by, call_id, agent_id, client_id, site_id, raised_by_person_id,
+		assigned_to, call_type, call_class, call_status, call_priority, short_description,
+		full_description, our_ref, cust_ref, serial_numbers, reference, ip_address, referrer, email_from,
+		contract_id, service_element_id, creationts, date_time_last_modified, date_time_closed,
+		first_response_ts, notify_unit, notify_a, notify_b, ir_target, res_target)
+	SELECT a_person, t.call_id, t.agent_id, t.client_id, t.site_id, t.raised_by_person_id,
+		t.assigned_to, t.call_type, t.call_class, t.call_status, t.call_priority, t.short_description,
+		t.full_description, t.our_ref, t.cust_ref, t.serial_numbers, t.reference, t.ip_address,
+		t.referrer, t.email_from, t.contract_id, t.service_element_id, t.creationts,
+		t.date_time_last_modified, t.date_time_closed, t.first_response_ts, t.notify_unit, t.notify_a,
+		t.notify_b, t.ir_target, t.res_target
 	FROM ttcall t WHERE t.call_id = a_call
 $$;
 
