@@ -9,7 +9,12 @@
 -- minutes; JEOPARDY in NOTIFY_UNIT: for PERCENT the share of the resolution target (RES_TARGET,
 -- minutes) used so far, for DAYS the days left to it; 0 when the ticket has no target.
 CREATE OR REPLACE VIEW ticket_view AS
-	SELECT t.*,
+	SELECT t.call_id, t.agent_id, t.client_id, t.site_id, t.raised_by_person_id, t.assigned_to,
+		t.call_type, t.call_class, t.call_status, t.call_priority, t.short_description,
+		t.full_description, t.our_ref, t.cust_ref, t.serial_numbers, t.reference, t.ip_address,
+		t.referrer, t.email_from, t.contract_id, t.service_element_id, t.creationts,
+		t.date_time_last_modified, t.date_time_closed, t.first_response_ts, t.notify_unit, t.notify_a,
+		t.notify_b, t.ir_target, t.res_target,
 		coalesce(trim(r.forenames || ' ' || r.last_name), '') AS salutation,
 		coalesce(s.site_name, '') AS location_name,
 		coalesce(c.client_name, '') AS organisation,
@@ -46,7 +51,17 @@ $$;
 -- Copies a ticket as it now is into its history.
 CREATE OR REPLACE FUNCTION ticket_history_add(a_call integer, a_person integer)
 RETURNS void LANGUAGE sql AS $$
-	INSERT INTO ttcall_history SELECT nextval('ttcall_history_historic_call_id_seq'), a_person, now(), t.*
+	INSERT INTO ttcall_history (changed_by, call_id, agent_id, client_id, site_id, raised_by_person_id,
+		assigned_to, call_type, call_class, call_status, call_priority, short_description,
+		full_description, our_ref, cust_ref, serial_numbers, reference, ip_address, referrer, email_from,
+		contract_id, service_element_id, creationts, date_time_last_modified, date_time_closed,
+		first_response_ts, notify_unit, notify_a, notify_b, ir_target, res_target)
+	SELECT a_person, t.call_id, t.agent_id, t.client_id, t.site_id, t.raised_by_person_id,
+		t.assigned_to, t.call_type, t.call_class, t.call_status, t.call_priority, t.short_description,
+		t.full_description, t.our_ref, t.cust_ref, t.serial_numbers, t.reference, t.ip_address,
+		t.referrer, t.email_from, t.contract_id, t.service_element_id, t.creationts,
+		t.date_time_last_modified, t.date_time_closed, t.first_response_ts, t.notify_unit, t.notify_a,
+		t.notify_b, t.ir_target, t.res_target
 	FROM ttcall t WHERE t.call_id = a_call
 $$;
 
@@ -239,8 +254,9 @@ BEGIN
 END
 $$;
 
--- Puts a ticket the login may see in another state; closing it stamps the closing time, and
--- the first change of a NEW ticket stamps its first response.
+-- Puts a ticket the login may see in another state (the same or no state changes nothing);
+-- closing it stamps the closing time, and the first change of a NEW ticket stamps its first
+-- response.
 CREATE OR REPLACE FUNCTION sds_update_state_tt("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar, "CALL_ID" integer,
 	"CALL_STATUS" varchar, OUT "ERRCODE" integer)
@@ -249,7 +265,7 @@ BEGIN
 	UPDATE ttcall t SET call_status = "CALL_STATUS", date_time_last_modified = now(),
 		date_time_closed = CASE WHEN ticket_closed("CALL_STATUS") THEN now() END,
 		first_response_ts = coalesce(t.first_response_ts, CASE WHEN "CALL_STATUS" <> 'NEW' THEN now() END)
-	WHERE t.call_id = "CALL_ID" AND coalesce("CALL_STATUS", '') <> ''
+	WHERE t.call_id = "CALL_ID" AND coalesce("CALL_STATUS", '') NOT IN ('', t.call_status)
 		AND ticket_visible(t, "LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID", "USERAUTH");
 	IF NOT FOUND THEN
 		"ERRCODE" := 1;
@@ -370,15 +386,15 @@ END
 $$;
 
 -- Response times of one ticket: for each note after it was raised (INFO notes left out) the
--- minutes since the ticket was raised or since the note before. LABEL is the note's time.
+-- days (Y) since the ticket was raised or since the note before. LABEL is the note's time.
 CREATE OR REPLACE FUNCTION sds_graph_response_times_single_tt("LOGIN_AGENT_ID" integer,
 	"LOGIN_CLIENT_ID" integer, "LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"CLIENT_ID" integer, "SITE_ID" integer, "CALL_ID" integer, "PERSON_ID" integer)
-RETURNS TABLE ("LABEL" text, "X" integer, "Y" integer) LANGUAGE sql STABLE AS $$
+RETURNS TABLE ("LABEL" text, "X" integer, "Y" double precision) LANGUAGE sql STABLE AS $$
 	SELECT to_char(n."CREATED_DATE_TIME", 'YYYY-MM-DD HH24:MI'),
 		(row_number() OVER (ORDER BY n."CREATED_DATE_TIME", n."NOTE_ID"))::integer,
 		(extract(epoch FROM n."CREATED_DATE_TIME" - coalesce(lag(n."CREATED_DATE_TIME")
-			OVER (ORDER BY n."CREATED_DATE_TIME", n."NOTE_ID"), t.creationts)) / 60)::integer
+			OVER (ORDER BY n."CREATED_DATE_TIME", n."NOTE_ID"), t.creationts)) / 86400)::double precision
 	FROM job_note_rows("LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "LOGIN_PERSON_ID",
 		"USERAUTH", "CALL_ID") n JOIN ttcall t ON t.call_id = n."CALL_ID"
 	WHERE n."NOTE_TYPE" <> 'INFO'
