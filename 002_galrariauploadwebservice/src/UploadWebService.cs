@@ -140,6 +140,9 @@ namespace galraria.upload.webservice
 			try
 			{
                 he = Leases[""+username] as HandleEncryptor;
+                // a user who pressed the upload tool button holds a lease in the database
+                if (null == he && LoggedInDetails.AttemptLogin(Agent.EstablishAgentId(), username, password, Context.Request.UserHostAddress))
+                    he = LeaseFromDatabase(LoggedInDetails.CurrentLogin);
 
                 if (null == he)
                 {
@@ -163,6 +166,23 @@ namespace galraria.upload.webservice
 				"UploadWebService::Logon() could not verify credentials");
 			return null;
 		}
+
+        // The user's upload lease from the database (taken from there) as a handle for the release
+        private HandleEncryptor LeaseFromDatabase(LoggedInDetails login)
+        {
+            HandleEncryptor he = null;
+            DownloadsDatabase dd = new DownloadsDatabase();
+            dd.OpenDatabase();
+            DataTable leases = dd.GetUserUploadLeases(login).Tables[0];
+            if (leases.Rows.Count > 0)
+            {
+                he = new HandleEncryptor(login, leases.Rows[0]["RELEASE_STRING"] as string, leases.Rows[0]["CLASSIFICATION"] as string,
+                    dd.DownloadFtpServer, dd.DownloadFtpUsername, dd.DownloadFtpPassword);
+                dd.DeleteUserUploadLease(login);
+            }
+            dd.CloseDatabase();
+            return he;
+        }
 
         [WebMethod]
         public string RenewHandle(string oldHandle)
@@ -527,7 +547,7 @@ namespace galraria.upload.webservice
         [WebMethod(EnableSession=true)]
         public bool Login(byte[] loginHandle)
         {
-            if (null != solsania.components.LoggedInDetails.CurrentLogin)
+            if (null != solsania.components.LoggedInDetails.CurrentLogin && solsania.components.LoggedInDetails.CurrentLogin.IsLoggedIn)
                 return false;
             string[] splits = System.Text.Encoding.Unicode.GetString(loginHandle).Split(("@").ToCharArray());
             return LoggedInDetails.AttemptLogin(100, splits[0],
@@ -580,7 +600,7 @@ namespace galraria.upload.webservice
                             colour = System.Drawing.Color.Green;
 
                         graphGenerator.Legend.AddItem(colour, dr["LABEL"] as string);
-                        graphGenerator.Bars.AddItem(colour, dr["LABEL"] as string, 100);
+                        graphGenerator.Bars.AddItem(colour, dr["LABEL"] as string, System.Convert.ToInt32(dr["Y"]));
                     }
                     graphGenerator.Bars.Build(myGraphics);
                     graphGenerator.Legend.Build(110, 0, myGraphics);
