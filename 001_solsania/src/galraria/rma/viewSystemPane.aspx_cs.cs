@@ -14,7 +14,6 @@ namespace galraria.rma
 	public class ViewSystemPane : ConfigTabCommon
 	{
 		protected TextBox txtLicenceKey;
-		protected Label lblErrorMessage;
 
 		protected override bool PageLoad_Read()
 		{
