@@ -1,5 +1,6 @@
 -- Configuration: people and supporters, system parameters and globals, organisations and their
 -- sites (customers, factories, supporting organisations), service elements and support contracts.
+-- sds_get_clients and sds_get_customers return the columns 30_rma.sql and 50_uploads.sql give them.
 -- Procedures a page fills with its own fields (SDS_INSERT_*, SDS_UPDATE_*) take every field as an
 -- argument DEFAULT NULL: on update NULL keeps the stored value. Inserts return the new id as NEW_ID.
 -- What a login sees: its agent; profile (USERAUTH) ORG only its organisation, SITE and SELF only
@@ -306,19 +307,14 @@ $$;
 ---------------------------------------------------------------------------------------------------
 -- Organisations
 
-DROP TYPE IF EXISTS client_row CASCADE;
-CREATE TYPE client_row AS ("CLIENT_ID" integer, "CLIENT_NAME" varchar, "TYPE" varchar,
-	"STATUS" varchar, "CLIENT_LANGUAGE" varchar, "CLIENT_TIMEZONE" integer, "CLIENT_LOGO" text,
-	"CLIENT_SKIN" varchar, "CLIENT_OPTIONS" text);
-
 -- Organisations the login sees: SPECIFIC_CLIENT alone when not 0; FILTER CUSTOMER or MANUF those
 -- of that type or with such sites (ALL or '' every one); EXTRA_CLIENT always.
 CREATE OR REPLACE FUNCTION sds_get_clients("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"SPECIFIC_CLIENT" integer, "EXTRA_CLIENT" integer, "FILTER" varchar)
-RETURNS SETOF client_row LANGUAGE sql STABLE AS $$
-	SELECT c.client_id, c.client_name, c.type, c.status, c.client_language, c.client_timezone,
-		c.client_logo, c.client_skin, c.client_options
+RETURNS TABLE ("CLIENT_ID" integer, "CLIENT_NAME" varchar, "STATUS" varchar, "TYPE" varchar)
+LANGUAGE sql STABLE AS $$
+	SELECT c.client_id, c.client_name, c.status, c.type
 	FROM client c
 	WHERE c.agent_id = "LOGIN_AGENT_ID" AND (c.client_id = "EXTRA_CLIENT"
 		OR ("SPECIFIC_CLIENT" IN (0, c.client_id)
@@ -406,9 +402,14 @@ $$;
 CREATE OR REPLACE FUNCTION sds_get_customers("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"SELECTED_CLIENT" integer, "SPECIFIC_SITE" integer, "EXTRA_SITE" integer)
-RETURNS SETOF site_row LANGUAGE sql STABLE AS $$
+RETURNS TABLE ("SITE_ID" integer, "CLIENT_ID" integer, "SITE_NAME" varchar, "CLIENT_NAME" varchar,
+	"SITE_STATUS" varchar, "ADDRESS" text, "ADDRESS2" text, "ADDRESS3" text, "POST_CODE" varchar,
+	"SWITCHBOARD" varchar)
+LANGUAGE sql STABLE AS $$
 	-- one site asked by id is read whatever its type (letterheads, customer key values)
-	SELECT * FROM config_sites("LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "USERAUTH",
+	SELECT "SITE_ID", "CLIENT_ID", "SITE_NAME", "CLIENT_NAME", "SITE_STATUS", "ADDRESS", "ADDRESS2",
+		"ADDRESS3", "POST_CODE", "SWITCHBOARD"
+	FROM config_sites("LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "USERAUTH",
 		CASE WHEN "SPECIFIC_SITE" = 0 THEN 'CUSTOMER' END, "SELECTED_CLIENT", "SPECIFIC_SITE", "EXTRA_SITE")
 $$;
 
