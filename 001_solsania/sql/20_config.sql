@@ -220,20 +220,6 @@ RETURNS TABLE ("AGENT_ID" integer, "AGENT_NAME" varchar, "AGENT_DESCRIPTION" var
 	SELECT agent_id, agent_name, agent_description, agent_logo, agent_livery FROM agent ORDER BY agent_id
 $$;
 
--- Agents created between START_DATE and END_DATE (SPECIFIC_AGENT_ID 0 = all).
-CREATE OR REPLACE FUNCTION sds_get_agent_report("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
-	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
-	"START_DATE" timestamp, "END_DATE" timestamp, "SPECIFIC_AGENT_ID" integer)
-RETURNS TABLE ("AGENT_ID" integer, "AgentName" varchar, "AgentDescription" varchar,
-	"AgentLivery" varchar, "REFERRER_PATH" text, "CONTACT_NAME" text, "ORIGINAL_EMAIL" text,
-	"CONTACT_PHONE" text, "DATETIME_CREATED" timestamp) LANGUAGE sql STABLE AS $$
-	SELECT agent_id, agent_name, agent_description, agent_livery, referrer_path, contact_name,
-		original_email, contact_phone, datetime_created
-	FROM agent
-	WHERE datetime_created BETWEEN "START_DATE" AND "END_DATE" AND "SPECIFIC_AGENT_ID" IN (0, agent_id)
-	ORDER BY datetime_created
-$$;
-
 -- Enabled support staff the login sees.
 CREATE OR REPLACE FUNCTION sds_report_valid_supporters("LOGIN_AGENT_ID" integer,
 	"LOGIN_CLIENT_ID" integer, "LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar)

@@ -118,41 +118,6 @@ CREATE TYPE uploaded_element_row AS ("UNIQUE_ID" integer, "UPLOAD_ID" integer, "
 	"RMA_ID" integer, "ELEMENT_NAME" varchar, "PRODUCT_CODE" varchar, "SERIAL_NUMBER" varchar,
 	"IMIE" varchar, "STATUS" varchar, "COMMITTED_TS" timestamp);
 
--- also issue 9's
--- Organisations of the login's agent: FILTER CUSTOMER or MANUF those of that type, ALL or ''
--- every one; SPECIFIC_CLIENT (not 0) only that one; EXTRA_CLIENT always.
-CREATE OR REPLACE FUNCTION sds_get_clients("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
-	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
-	"SPECIFIC_CLIENT" integer, "EXTRA_CLIENT" integer, "FILTER" varchar)
-RETURNS TABLE ("CLIENT_ID" integer, "CLIENT_NAME" varchar, "STATUS" varchar, "TYPE" varchar)
-LANGUAGE sql STABLE AS $$
-	SELECT client_id, client_name, status, type
-	FROM client
-	WHERE agent_id = "LOGIN_AGENT_ID"
-		AND ((("FILTER" IN ('', 'ALL') OR type = "FILTER") AND "SPECIFIC_CLIENT" IN (0, client_id))
-			OR client_id = "EXTRA_CLIENT")
-	ORDER BY client_name
-$$;
-
--- also issue 9's
--- Customer sites of the organisation SELECTED_CLIENT (0 = all of the agent); SPECIFIC_SITE (not 0)
--- only that one; EXTRA_SITE always.
-CREATE OR REPLACE FUNCTION sds_get_customers("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
-	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
-	"SELECTED_CLIENT" integer, "SPECIFIC_SITE" integer, "EXTRA_SITE" integer)
-RETURNS TABLE ("SITE_ID" integer, "CLIENT_ID" integer, "SITE_NAME" varchar, "CLIENT_NAME" varchar,
-	"SITE_STATUS" varchar, "ADDRESS" text, "ADDRESS2" text, "ADDRESS3" text, "POST_CODE" varchar,
-	"SWITCHBOARD" varchar)
-LANGUAGE sql STABLE AS $$
-	SELECT s.site_id, s.client_id, s.site_name, c.client_name, s.site_status, s.address, s.address2,
-		s.address3, s.post_code, s.switchboard
-	FROM site s JOIN client c ON c.client_id = s.client_id
-	WHERE c.agent_id = "LOGIN_AGENT_ID"
-		AND ((s.site_type = 'CUSTOMER' AND "SELECTED_CLIENT" IN (0, s.client_id)
-			AND "SPECIFIC_SITE" IN (0, s.site_id)) OR s.site_id = "EXTRA_SITE")
-	ORDER BY s.site_name
-$$;
-
 -- RMA tickets the login may see (ticket_visible): one by SPECIFIC_CALL_ID or CallId, else those
 -- of the organisation CLIENT_ID and site SITE_ID (0 = any) or the one SPECIFIC_RMA (0 = all).
 CREATE OR REPLACE FUNCTION sds_get_rma_ticket("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,

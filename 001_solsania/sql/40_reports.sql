@@ -177,22 +177,6 @@ RETURNS TABLE ("LABEL" text, "X" integer, "Y" integer) LANGUAGE sql STABLE AS $$
 	ORDER BY v.x
 $$;
 
--- also issue 9's
--- The enabled support staff of the agent.
-CREATE OR REPLACE FUNCTION sds_report_valid_supporters("LOGIN_AGENT_ID" integer,
-	"LOGIN_CLIENT_ID" integer, "LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer,
-	"USERAUTH" varchar)
-RETURNS TABLE ("PERSON_ID" integer, "CLIENT_ID" integer, "SITE_ID" integer, "FORENAMES" varchar,
-	"LAST_NAME" varchar, "USERNAME" varchar) LANGUAGE sql STABLE AS $$
-	SELECT p.person_id, p.client_id, p.site_id, p.forenames, p.last_name, p.username
-	FROM person p JOIN client c ON c.client_id = p.client_id
-	WHERE c.agent_id = "LOGIN_AGENT_ID" AND p.person_type_domain_code = 'SUPP'
-		AND p.access_level_domain_code <> 'NOLOGIN'
-		AND p.access_status_domain_code NOT IN ('DISABLED', 'DELETED')
-	ORDER BY p.last_name, p.forenames
-$$;
-
--- also issue 9's
 -- The agents created between the two times (SPECIFIC_AGENT_ID 0: every one).
 CREATE OR REPLACE FUNCTION sds_get_agent_report("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,

@@ -359,21 +359,3 @@ BEGIN
 END
 $$;
 
--- also issue 9's
--- Customer sites of the login's agent with their organisation (SELECTED_CLIENT, SPECIFIC_SITE
--- 0 = all), and the site EXTRA_SITE besides.
-CREATE OR REPLACE FUNCTION sds_get_customers("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
-	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
-	"SELECTED_CLIENT" integer, "SPECIFIC_SITE" integer, "EXTRA_SITE" integer)
-RETURNS TABLE ("SITE_ID" integer, "CLIENT_ID" integer, "SITE_NAME" varchar, "CLIENT_NAME" varchar,
-	"SITE_STATUS" varchar, "ADDRESS" text, "ADDRESS2" text, "ADDRESS3" text, "POST_CODE" varchar,
-	"SWITCHBOARD" varchar)
-LANGUAGE sql STABLE AS $$
-	SELECT s.site_id, s.client_id, s.site_name, c.client_name, s.site_status, s.address,
-		s.address2, s.address3, s.post_code, s.switchboard
-	FROM site s JOIN client c ON c.client_id = s.client_id
-	WHERE c.agent_id = "LOGIN_AGENT_ID" AND ((s.site_type = 'CUSTOMER'
-			AND "SELECTED_CLIENT" IN (0, s.client_id) AND "SPECIFIC_SITE" IN (0, s.site_id))
-		OR s.site_id = "EXTRA_SITE")
-	ORDER BY c.client_name, s.site_name
-$$;
