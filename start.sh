@@ -18,7 +18,10 @@ DB_NAME=helpdesk
 stop() {
 	for p in nginx fcgi; do
 		if [ -f "$STATE_DIR/$p.pid" ]; then
-			kill "$(cat "$STATE_DIR/$p.pid")" 2>/dev/null || true
+			pid=$(cat "$STATE_DIR/$p.pid")
+			kill "$pid" 2>/dev/null || true
+			# its port is free once it has gone
+			for i in $(seq 1 20); do kill -0 "$pid" 2>/dev/null || break; sleep 0.5; done
 			rm -f "$STATE_DIR/$p.pid"
 		fi
 	done
