@@ -391,6 +391,19 @@ namespace solsania.components
             }
         }
 
+        /// <summary>The open and closed results of an accumulation as the Open and Closed series</summary>
+        private void AddOpenAndClosed(System.Data.DataView open, System.Data.DataView closed)
+        {
+            DataSeries d1 = new DataSeries("Open");
+            DataSeries d2 = new DataSeries("Closed");
+
+            d1.DataSource = open;
+            d2.DataSource = closed;
+
+            DataSeries.Add(d1);
+            DataSeries.Add(d2);
+        }
+
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
@@ -417,14 +430,7 @@ namespace solsania.components
                         a.Query();
                         
                         // the query should populate our data sources so add them and rebind
-                        DataSeries d1 = new DataSeries("Open");
-                        DataSeries d2 = new DataSeries("Closed");
-
-                        d1.DataSource = a.ResultsOpen;
-                        d2.DataSource = a.ResultsClosed;
-
-                        DataSeries.Add(d1);
-                        DataSeries.Add(d2);
+                        AddOpenAndClosed(a.ResultsOpen, a.ResultsClosed);
 
                         break;
                     }
@@ -436,12 +442,7 @@ namespace solsania.components
                         a.Query();
 
                         // the query should populate our data sources so add them and rebind
-                        DataSeries d1 = new DataSeries("Open");
-                        DataSeries d2 = new DataSeries("Closed");
-                        d1.DataSource = a.ResultsOpen;
-                        d2.DataSource = a.ResultsClosed;
-                        DataSeries.Add(d1);
-                        DataSeries.Add(d2);
+                        AddOpenAndClosed(a.ResultsOpen, a.ResultsClosed);
 
                         break;
                     }
@@ -453,12 +454,7 @@ namespace solsania.components
                         a.Query();
                         
                         // the query should populate our data sources so add them and rebind
-                        DataSeries d1 = new DataSeries("Open");
-                        DataSeries d2 = new DataSeries("Closed");
-                        d1.DataSource = a.ResultsOpen;
-                        d2.DataSource = a.ResultsClosed;
-                        DataSeries.Add(d1);
-                        DataSeries.Add(d2);
+                        AddOpenAndClosed(a.ResultsOpen, a.ResultsClosed);
                         
                         break;
                     }
@@ -470,12 +466,7 @@ namespace solsania.components
                         a.Query();
                        
                         // the query should populate our data sources so add them and rebind
-                        DataSeries d1 = new DataSeries("Open");
-                        DataSeries d2 = new DataSeries("Closed");
-                        d1.DataSource = a.ResultsOpen;
-                        d2.DataSource = a.ResultsClosed;
-                        DataSeries.Add(d1);
-                        DataSeries.Add(d2);
+                        AddOpenAndClosed(a.ResultsOpen, a.ResultsClosed);
 
                         break;
                     }
