@@ -30,9 +30,7 @@ namespace Tests
 
 		Browser SignIn(string user, string password)
 		{
-			Browser b = new Browser();
-			b.Get(site.TabPage);
-			b.Post("txtUserName", user, "txtPassword", password, "btnLogin", "Sign in");
+			Browser b = site.SignIn(user, password);
 			Assert.True(!b.Page.Contains("name=\"txtPassword\""), Regex.Match(b.Page, "<span id=\"lblMessage\"[^>]*>([^<]*)").Groups[1].Value);
 			return b;
 		}

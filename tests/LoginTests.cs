@@ -26,10 +26,8 @@ namespace Tests
 		}
 
 		/// <summary>An ASP.NET application of its own: its own web.config, licence state and registry folder.</summary>
-		public class Site : MarshalByRefObject
+		public class Site : TestApplication
 		{
-			public AppDomain Domain { get { return AppDomain.CurrentDomain; } }
-
 			/// <summary>Signs in to agent 100 as the sign-in page does, inside a request with a session.</summary>
 			public string SignIn(string user, string password)
 			{
@@ -61,28 +59,7 @@ namespace Tests
 
 		string Run(Func<Site, string> job)
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "logintests-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			Process.Start("ln", "-s " + AppDomain.CurrentDomain.BaseDirectory + " " + Path.Combine(dir, "bin")).WaitForExit();
-			File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration><appSettings>"
-				+ "<add key=\"DATABASE_TYPE\" value=\"PostgreSQL\"/>"
-				+ "<add key=\"DATABASE_CXN_STRING\" value=\"" + SecurityElement.Escape(connection) + "\"/>"
-				+ "<add key=\"EventLogPath\" value=\"" + dir + "/\"/>"
-				+ "</appSettings></configuration>");
-			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
-			// the application's registry (HKEY_CLASSES_ROOT too) lives in this run's folder
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
-			Site site = (Site)ApplicationHost.CreateApplicationHost(typeof(Site), "/helpdesk", dir);
-			try
-			{
-				return job(site);
-			}
-			finally
-			{
-				AppDomain.Unload(site.Domain);
-				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
-				Directory.Delete(dir, true);
-			}
+			return TestApplication.Run(connection, "", job);
 		}
 
 		[Fact]
@@ -108,6 +85,40 @@ namespace Tests
 		public void TrialInstalledYesterdayGivesReserveLogins()
 		{
 			Assert.Equal("trial=True valid=True max=0 reserve=2", Run(s => s.TrialFigures(DateTime.Now.AddDays(-1).Ticks)));
+		}
+	}
+
+	/// <summary>An ASP.NET application of its own in the test process: its own web.config, licence state and registry folder.</summary>
+	public abstract class TestApplication : MarshalByRefObject
+	{
+		public AppDomain Domain { get { return AppDomain.CurrentDomain; } }
+
+		/// <summary>Runs a job in a new application of type A on the database, with more settings in its web.config</summary>
+		public static R Run<A, R>(string connection, string settings, Func<A, R> job) where A : TestApplication
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "testapp-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			Process.Start("ln", "-s " + AppDomain.CurrentDomain.BaseDirectory + " " + Path.Combine(dir, "bin")).WaitForExit();
+			File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration><appSettings>"
+				+ "<add key=\"DATABASE_TYPE\" value=\"PostgreSQL\"/>"
+				+ "<add key=\"DATABASE_CXN_STRING\" value=\"" + SecurityElement.Escape(connection) + "\"/>"
+				+ "<add key=\"EventLogPath\" value=\"" + dir + "/\"/>"
+				+ settings
+				+ "</appSettings></configuration>");
+			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
+			// the application's registry (HKEY_CLASSES_ROOT too) lives in this run's folder
+			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
+			A app = (A)ApplicationHost.CreateApplicationHost(typeof(A), "/helpdesk", dir);
+			try
+			{
+				return job(app);
+			}
+			finally
+			{
+				AppDomain.Unload(app.Domain);
+				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
+				Directory.Delete(dir, true);
+			}
 		}
 	}
 }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Security;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -188,10 +187,8 @@ namespace Tests
 		}
 
 		/// <summary>An ASP.NET application of its own, started as Global starts the site.</summary>
-		public class App : MarshalByRefObject
+		public class App : TestApplication
 		{
-			public AppDomain Domain { get { return AppDomain.CurrentDomain; } }
-
 			public App()
 			{
 				new LanguageLoader();
@@ -285,30 +282,9 @@ namespace Tests
 
 		T Run<T>(Func<App, T> job)
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "mailtests-app-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			Process.Start("ln", "-s " + AppDomain.CurrentDomain.BaseDirectory + " " + Path.Combine(dir, "bin")).WaitForExit();
 			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_solsania/site/solsania.xml");
-			File.WriteAllText(Path.Combine(dir, "web.config"), "<configuration><appSettings>"
-				+ "<add key=\"DATABASE_TYPE\" value=\"PostgreSQL\"/>"
-				+ "<add key=\"DATABASE_CXN_STRING\" value=\"" + SecurityElement.Escape(site.ConnectionString) + "\"/>"
-				+ "<add key=\"EventLogPath\" value=\"" + dir + "/\"/>"
-				+ "<add key=\"ConfigPath\" value=\"" + Path.GetFullPath(config) + "\"/>"
-				+ site.Mail.Settings
-				+ "</appSettings></configuration>");
-			string registry = Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH");
-			Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", dir);
-			App app = (App)ApplicationHost.CreateApplicationHost(typeof(App), "/helpdesk", dir);
-			try
-			{
-				return job(app);
-			}
-			finally
-			{
-				AppDomain.Unload(app.Domain);
-				Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
-				Directory.Delete(dir, true);
-			}
+			return TestApplication.Run(site.ConnectionString, "<add key=\"ConfigPath\" value=\"" + Path.GetFullPath(config) + "\"/>"
+				+ site.Mail.Settings, job);
 		}
 
 		object Query(string sql, params object[] args)

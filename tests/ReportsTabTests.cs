@@ -23,14 +23,6 @@ namespace Tests
 			return new Uri(new Uri(site.TabPage), HttpUtility.HtmlDecode(path)).ToString();
 		}
 
-		public static Browser SignIn(SiteFixture site)
-		{
-			Browser b = new Browser();
-			b.Get(site.TabPage);
-			b.Post("txtUserName", "admin", "txtPassword", "admin", "btnLogin", "Sign in");
-			return b;
-		}
-
 		/// <summary>Chooses a report (or chart) on the pane with the status filter and dates (else the pane's), and shows it.</summary>
 		public static string Show(SiteFixture site, Browser b, string report, string filter = "JOBS-ALL", string start = null, string end = null)
 		{
@@ -119,7 +111,7 @@ namespace Tests
 			ReportsTab.AddTicket(site, org, "Old printer " + report, "CLOSED", "20", "HW");
 			site.Sql("INSERT INTO support_call_notes (call_id, note_text, hrs_effort_to_add, priority_when_noted) SELECT call_id, 'Replaced the disk', 90, '30' FROM ttcall WHERE short_description = 'Disk failed " + report + "'");
 
-			string page = ReportsTab.Show(site, ReportsTab.SignIn(site), report);
+			string page = ReportsTab.Show(site, site.SignIn(), report);
 			Assert.Contains(heading, page);
 			Assert.Contains("Disk failed " + report, page);
 			if (report == "BillingBreakdown")
@@ -133,7 +125,7 @@ namespace Tests
 		[Fact]
 		public void AccessLogAndAgentReportListTheirRows()
 		{
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			Assert.Matches("<td>admin</td><td>[^<]*</td><td>1</td><td>Signed in</td>", ReportsTab.Flat(ReportsTab.Show(site, b, "AccessLog")));
 			Assert.Contains("<td>100</td><td>Helpdesk</td>", ReportsTab.Flat(ReportsTab.Show(site, b, "AgentReport")));
 		}
@@ -143,7 +135,7 @@ namespace Tests
 		{
 			ReportsTab.AddSite(site, "Org-Pdf");
 			ReportsTab.AddTicket(site, "Org-Pdf", "Keyboard stuck Pdf", "ESC", "20", "HW");
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			ReportsTab.Show(site, b, "GeneralTicketReport");
 			byte[] pdf = ReportsTab.PostBytes(b, "btnPdf", "PDF");
 
@@ -156,7 +148,7 @@ namespace Tests
 		[Fact]
 		public void ChartPngIsDrawnFromTheTickets()
 		{
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			string page = ReportsTab.Show(site, b, "GenericRaisedBySeverity");
 			string src = Regex.Match(page, "<img src=\"([^\"]*/TeeChart/GenericRaisedBySeverity.aspx[^\"]*)\"").Groups[1].Value;
 			byte[] before = b.GetBytes(ReportsTab.At(site, src));
@@ -179,7 +171,7 @@ namespace Tests
 		[Fact]
 		public void CsvExportHoldsTheLastChartsData()
 		{
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			string[] before = ChartCsv(b, "GenericAssignedBySeverity");
 			ReportsTab.AddSite(site, "Org-Csv");
 			ReportsTab.AddTicket(site, "Org-Csv", "Screen dark Csv", "OPEN", "30", "HW");
@@ -197,7 +189,7 @@ namespace Tests
 		[Fact]
 		public void StaticGraphIsServedAsAPng()
 		{
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			string page = b.Get(ReportsTab.At(site, "/helpdesk/rma_htm/panes/reports/staticGraph.aspx"));
 			string src = Regex.Match(page, "<img [^>]*src=\"([^\"]*)\"").Groups[1].Value;
 			Assert.EndsWith("staticGraph.aspx?image=staticImageGraph", src);
@@ -211,7 +203,7 @@ namespace Tests
 			ReportsTab.AddTicket(site, "Org-Filter", "Open one Filter", "OPEN", "10", "SW");
 			ReportsTab.AddTicket(site, "Org-Filter", "Escalated one Filter", "ESC", "10", "SW");
 			ReportsTab.AddTicket(site, "Org-Filter", "Closed one Filter", "CLOSED", "10", "SW");
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 
 			string active = ReportsTab.Show(site, b, "GeneralTicketReport", "JOBS-ACTIV");
 			Assert.Contains("[Active tickets]", active);
@@ -229,7 +221,7 @@ namespace Tests
 		public void GroupedReportCountsEachGroupsTickets()
 		{
 			ReportsTab.AddSite(site, "Org-Group");
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			// from a second after the tickets of the other tests
 			System.Threading.Thread.Sleep(1100);
 			string start = DateTime.Now.ToString("G", new System.Globalization.CultureInfo("en-US"));
@@ -250,7 +242,7 @@ namespace Tests
 		[Fact]
 		public void DateRangeWithoutTicketsShowsTheTitleAlone()
 		{
-			string page = ReportsTab.Show(site, ReportsTab.SignIn(site), "GeneralTicketReport", "JOBS-ALL", "1/1/2001", "1/31/2001");
+			string page = ReportsTab.Show(site, site.SignIn(), "GeneralTicketReport", "JOBS-ALL", "1/1/2001", "1/31/2001");
 			Assert.Matches("Ticket report [^<]*January 2001 - [^<]*January 2001 \\[All tickets\\]", page);
 			Assert.DoesNotContain("ReportHeader", page);
 		}
@@ -302,7 +294,7 @@ namespace Tests
 			ReportsTab.AddTicket(site, "Org-Flash", "Flash two", "NEW", "10", "HW");
 			ReportsTab.AddTicket(site, "Org-Flash", "Flash three", "CLOSED", "10", "HW");
 			ReportsTab.AddTicket(site, "Org-Flash", "Flash RMA", "RMAOPEN", "10", "HW", "RM");
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			string page = ReportsTab.Show(site, b, "AccumulativeSummaryTT");
 			string data = HttpUtility.UrlDecode(Regex.Match(page, "<PARAM NAME=\"FlashVars\" VALUE=\"DataPath=([^&\"]*)").Groups[1].Value);
 
@@ -327,7 +319,7 @@ namespace Tests
 		[Fact]
 		public void ReportsPaneGoesToRestrictedAccess()
 		{
-			Browser b = ReportsTab.SignIn(site);
+			Browser b = site.SignIn();
 			Assert.Contains("Access to this page is restricted.", b.Get(ReportsTab.At(site, ReportsTab.Pane)));
 			Assert.EndsWith("/panes/common/restrictedaccess.aspx", b.Url);
 		}

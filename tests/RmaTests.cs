@@ -18,10 +18,8 @@ namespace Tests
 		/// <summary>Signs in and opens a pane (a path under rma_htm/panes/)</summary>
 		Browser Open(string pane)
 		{
-			Browser b = new Browser();
-			b.Get(site.TabPage);
-			b.Post("txtUserName", "admin", "txtPassword", "admin", "btnLogin", "Sign in");
-			b.Get(new Uri(new Uri(site.TabPage), "../../panes/" + pane).ToString());
+			Browser b = site.SignIn();
+			b.Get(site.Url("panes/" + pane));
 			return b;
 		}
 

@@ -71,6 +71,21 @@ namespace Tests
 			Exec("psql", "-h 127.0.0.1 -p " + pgPort + " -U postgres -d helpdesk -v ON_ERROR_STOP=1 -c \"" + command + "\"");
 		}
 
+		/// <summary>A new browser signed in on the tab page (the administrator unless named)</summary>
+		internal Browser SignIn(string user = "admin", string password = "admin")
+		{
+			Browser b = new Browser();
+			b.Get(TabPage);
+			b.Post("txtUserName", user, "txtPassword", password, "btnLogin", "Sign in");
+			return b;
+		}
+
+		/// <summary>A page of the instance by its path under rma_htm/</summary>
+		public string Url(string path)
+		{
+			return new Uri(new Uri(TabPage), "../../" + path).ToString();
+		}
+
 		/// <summary>The instance's state folder (logs, attachments, uploads)</summary>
 		public string StateDir
 		{
@@ -233,14 +248,6 @@ namespace Tests
 			this.site = site;
 		}
 
-		Browser SignIn(string user, string password)
-		{
-			Browser b = new Browser();
-			b.Get(site.TabPage);
-			b.Post("txtUserName", user, "txtPassword", password, "btnLogin", "Sign in");
-			return b;
-		}
-
 		[Fact]
 		public void TabPageShowsSignInForm()
 		{
@@ -252,7 +259,7 @@ namespace Tests
 		[Fact]
 		public void AdministratorSeesTheTabsOfSysadm()
 		{
-			string page = SignIn(AdminUser, AdminPassword).Page;
+			string page = site.SignIn(AdminUser, AdminPassword).Page;
 			Assert.DoesNotContain("name=\"txtPassword\"", page);
 			foreach (string tab in new[] { "Welcome", "Tickets", "RMA", "Orders", "Shipments", "Uploads", "Reports", "Configuration" })
 				Assert.Contains("name=\"tab_sel\" value=\"" + tab + "\"", page);
@@ -261,7 +268,7 @@ namespace Tests
 		[Fact]
 		public void WrongPasswordIsRefused()
 		{
-			string page = SignIn(AdminUser, "wrong").Page;
+			string page = site.SignIn(AdminUser, "wrong").Page;
 			Assert.Contains("Unable to find the username or password", page);
 			Assert.Contains("name=\"txtPassword\"", page);
 		}
@@ -270,7 +277,7 @@ namespace Tests
 		public void WelcomePaneListsNotice()
 		{
 			site.Sql("INSERT INTO sticky_notes (agent_id, type, message, date_time_expires) VALUES (100, 'BCAST', 'Notice from the site test', now() + interval '1 day')");
-			Browser b = SignIn(AdminUser, AdminPassword);
+			Browser b = site.SignIn(AdminUser, AdminPassword);
 			string pane = Regex.Match(b.Page, "<iframe name=\"detailFrame\"[^>]* src=\"([^\"]*)\"").Groups[1].Value;
 			// with the trial run out the code links to http://localhost/helpdesk (port 80): keep the path on this instance's port
 			string path = new Uri(new Uri(site.TabPage), HttpUtility.HtmlDecode(pane)).PathAndQuery;
@@ -280,7 +287,7 @@ namespace Tests
 		[Fact]
 		public void SignOutReturnsToSignInForm()
 		{
-			Browser b = SignIn(AdminUser, AdminPassword);
+			Browser b = site.SignIn(AdminUser, AdminPassword);
 			Assert.Contains("name=\"txtPassword\"", b.Post("btnLogout", "Sign out"));
 		}
 	}

@@ -20,24 +20,10 @@ namespace Tests
 			this.site = site;
 		}
 
-		Browser SignIn()
-		{
-			Browser b = new Browser();
-			b.Get(site.TabPage);
-			b.Post("txtUserName", "admin", "txtPassword", "admin", "btnLogin", "Sign in");
-			return b;
-		}
-
-		/// <summary>A page of the site by its path under rma_htm/</summary>
-		string Url(string path)
-		{
-			return new Uri(new Uri(site.TabPage), "../../" + path).ToString();
-		}
-
 		/// <summary>Raises a ticket through the new-ticket pane; its number</summary>
 		int Raise(Browser b, string summary, string detail)
 		{
-			b.Get(Url("panes/tickets/viewTicketPane_Standard.aspx?Mode=Insert&organisation=1&customer=1&person=1"));
+			b.Get(site.Url("panes/tickets/viewTicketPane_Standard.aspx?Mode=Insert&organisation=1&customer=1&person=1"));
 			b.Post("inputPageMode", "Insert", "txtShortDescription", summary, "txtFullDescription", detail,
 				"ddlPriority", "20", "ddlClass", "HW", "btnConfirmInsert", "Apply");
 			return int.Parse(Regex.Match(b.Url, "callid=(\\d+)").Groups[1].Value);
@@ -46,14 +32,14 @@ namespace Tests
 		/// <summary>The ticket list with a status filter, a date filter and a keyword</summary>
 		string List(Browser b, string filter, string days, string keyword)
 		{
-			b.Get(Url("panes/tickets/ticketPane.aspx?Mode=Read"));
+			b.Get(site.Url("panes/tickets/ticketPane.aspx?Mode=Read"));
 			return b.Post("inputPageMode", "Read", "ddlTicketFilter", filter, "ddlDateFilter", days, "txtKeyword", keyword, "btnView", "View");
 		}
 
 		/// <summary>Saves the ticket's update pane with a summary and a state</summary>
 		void Update(Browser b, int id, string summary, string status)
 		{
-			b.Get(Url("panes/tickets/viewTicketPane.aspx?Mode=Update&callId=" + id));
+			b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Update&callId=" + id));
 			b.Post("inputPageMode", "Update", "txtCallId", id.ToString(), "txtShortDescription", summary,
 				"txtFullDescription", "detail", "ddlPriority", "30", "ddlClass", "SW", "ddlStatus", status, "btnConfirmUpdate", "Apply");
 		}
@@ -61,7 +47,7 @@ namespace Tests
 		/// <summary>Adds a note with an attached file through the note pane</summary>
 		void AddNote(Browser b, int id, string text, string file, byte[] content)
 		{
-			b.Get(Url("panes/tickets/viewJobNotePane.aspx?Mode=Insert&callid=" + id));
+			b.Get(site.Url("panes/tickets/viewJobNotePane.aspx?Mode=Insert&callid=" + id));
 			b.PostFile("fileAttachment", file, content, "inputPageMode", "Insert", "txtNoteText", text, "btnConfirmInsertNote", "Apply");
 		}
 
@@ -74,7 +60,7 @@ namespace Tests
 		[Fact]
 		public void RaisedTicketIsListedAndFoundByAKeywordOfItsDetail()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Printer jams", "The printer on floor two jams on duplex pages");
 			Assert.Contains("Printer jams", b.Page);
 			Assert.Contains("Printer jams", List(b, "JOBS-ACTIV", "0", ""));
@@ -86,8 +72,8 @@ namespace Tests
 		[Fact]
 		public void TicketWithoutSummaryIsRefused()
 		{
-			Browser b = SignIn();
-			b.Get(Url("panes/tickets/viewTicketPane_Standard.aspx?Mode=Insert"));
+			Browser b = site.SignIn();
+			b.Get(site.Url("panes/tickets/viewTicketPane_Standard.aspx?Mode=Insert"));
 			b.Post("inputPageMode", "Insert", "txtShortDescription", "", "txtFullDescription", "Nobody said what", "btnConfirmInsert", "Apply");
 			Assert.Contains("Some errors have been detected", b.Page);
 			Assert.DoesNotContain("Nobody said what", List(b, "JOBS-ALL", "0", ""));
@@ -96,13 +82,13 @@ namespace Tests
 		[Fact]
 		public void OpenedTicketShowsItsFieldsAndKeepsAnUpdate()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Mail is slow", "Mail takes an hour to arrive");
-			string page = b.Get(Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
+			string page = b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
 			Assert.Contains("value=\"Mail is slow\"", page);
 			Assert.Contains("Mail takes an hour to arrive", page);
 			Update(b, id, "Mail is very slow", "OPEN");
-			page = b.Get(Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
+			page = b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
 			Assert.Contains("value=\"Mail is very slow\"", page);
 			Assert.Contains("<option selected=\"selected\" value=\"30\">", page);
 		}
@@ -110,12 +96,12 @@ namespace Tests
 		[Fact]
 		public void StateChangeShowsInTheListAndInTheHistory()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Disk full", "The shared disk is full");
 			Update(b, id, "Disk full", "CLOSED");
 			Assert.Equal("", Row(List(b, "JOBS-ACTIV", "0", ""), id));
 			Assert.NotEqual("", Row(List(b, "JOBS-CLOSE", "0", ""), id));
-			string page = b.Get(Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
+			string page = b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
 			string history = page.Substring(page.IndexOf("id=\"grdHistory\""));
 			Assert.Matches("<td>CLOSED</td>(.|\\n)*<td>NEW</td>", history);
 		}
@@ -123,7 +109,7 @@ namespace Tests
 		[Fact]
 		public void NoteWithAnAttachmentIsListedAndTheFileDownloadsUnchanged()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Crash on start", "The client crashes on start");
 			byte[] file = new byte[3000];
 			new Random(8).NextBytes(file);
@@ -136,7 +122,7 @@ namespace Tests
 		[Fact]
 		public void EditedNoteKeepsItsNewText()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Monitor flickers", "The monitor flickers");
 			AddNote(b, id, "Cable checked", "d.txt", Encoding.ASCII.GetBytes("d"));
 			string edit = Regex.Match(b.Page, "href=\"(viewJobNotePane\\.aspx\\?Mode=Read[^\"]*&notice=(\\d+))\"").Groups[1].Value;
@@ -145,7 +131,7 @@ namespace Tests
 			Assert.Contains("Cable checked", b.Page);
 			b.Post("inputPageMode", "Read", "txtCallId", id.ToString(), "txtNoticeId", note, "txtNoteText", "Cable checked", "btnUpdateNote", "Modify");
 			b.Post("inputPageMode", "Update", "txtCallId", id.ToString(), "txtNoticeId", note, "txtNoteText", "Cable replaced", "btnConfirmUpdateNote", "Apply");
-			string page = b.Get(Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
+			string page = b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
 			Assert.Contains("Cable replaced", page);
 			Assert.DoesNotContain("Cable checked", page);
 		}
@@ -153,9 +139,9 @@ namespace Tests
 		[Fact]
 		public void HiddenTicketShowsOnlyItsHeadingUntilShownAgain()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Phone dead", "The desk phone in room 4 is dead");
-			string one = Url("panes/tickets/ticketPane.aspx?Mode=Read&CallId=" + id);
+			string one = site.Url("panes/tickets/ticketPane.aspx?Mode=Read&CallId=" + id);
 			b.Get(one);
 			b.Post("inputPageMode", "Read", Regex.Match(b.Page, "name=\"([^\"]*hideTicket)\"").Groups[1].Value, "Hide");
 			string page = b.Get(one);
@@ -168,7 +154,7 @@ namespace Tests
 		[Fact]
 		public void SummaryDownloadHoldsTheTicketsFieldsAndNotes()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "VPN drops", "The VPN drops every ten minutes");
 			AddNote(b, id, "Router firmware updated", "none.txt", Encoding.ASCII.GetBytes("x"));
 			string summary = b.Post("inputPageMode", "Read", "txtCallId", id.ToString(), "btnDownloadSummary", "Download summary");
@@ -180,10 +166,10 @@ namespace Tests
 		[Fact]
 		public void TicketNumberInTheJumpBoxOpensTheTicket()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Badge reader broken", "The badge reader at the door is broken");
 			Raise(b, "Another ticket", "Another ticket");
-			b.Get(Url("panes/tickets/ticketPane.aspx?Mode=Read"));
+			b.Get(site.Url("panes/tickets/ticketPane.aspx?Mode=Read"));
 			string script = b.Post("inputPageMode", "Read", "txtTicketNo", id.ToString(), "btnGetTicket", "Go to ticket");
 			string top = Regex.Match(script, "self.top.location=\"([^\"]*)\"").Groups[1].Value;
 			Assert.Contains("tabpane.aspx?tab_sel=Tickets&CallId=" + id, top);
@@ -197,7 +183,7 @@ namespace Tests
 		[Fact]
 		public void ResponseChartIsAnImageOfTheTicketsNotes()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int id = Raise(b, "Slow screen", "The screen redraws slowly");
 			AddNote(b, id, "Looking at it", "a.txt", Encoding.ASCII.GetBytes("a"));
 			AddNote(b, id, "Driver replaced", "b.txt", Encoding.ASCII.GetBytes("b"));
@@ -212,13 +198,13 @@ namespace Tests
 		public void PostedTicketIsListed()
 		{
 			site.Sql("SELECT * FROM sds_post_tt(100, 0, 0, 0, '', 'Posted from the web form', 'Form detail', 'ref', '10.0.0.1', 'http://example.com/form')");
-			Assert.Contains("Posted from the web form", List(SignIn(), "JOBS-NEW", "0", ""));
+			Assert.Contains("Posted from the web form", List(site.SignIn(), "JOBS-NEW", "0", ""));
 		}
 
 		[Fact]
 		public void FiltersSelectTicketsByStateAgeAndNoteText()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int old = Raise(b, "Old request", "An old request");
 			int fresh = Raise(b, "Fresh request", "A fresh request");
 			site.Sql("UPDATE ttcall SET creationts = now() - interval '10 days' WHERE call_id = " + old);
@@ -239,7 +225,7 @@ namespace Tests
 		[Fact]
 		public void RowsAreColouredByStateAndJeopardy()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			int late = Raise(b, "Late", "Past its target");
 			int near = Raise(b, "Near", "Close to its target");
 			int due = Raise(b, "Due", "Due in a week");

@@ -33,14 +33,6 @@ namespace Tests
 			this.site = site;
 		}
 
-		Browser SignIn()
-		{
-			Browser b = new Browser();
-			b.Get(site.TabPage);
-			b.Post("txtUserName", "admin", "txtPassword", "admin", "btnLogin", "Sign in");
-			return b;
-		}
-
 		string Url(string path)
 		{
 			return new Uri(new Uri(site.TabPage), "/helpdesk/" + path).ToString();
@@ -111,7 +103,7 @@ namespace Tests
 		{
 			int id = Release("2.7.1.8", "tree.zip");
 
-			string tree = SignIn().Get(Pane("uploadsPane.aspx?Mode=Read"));
+			string tree = site.SignIn().Get(Pane("uploadsPane.aspx?Mode=Read"));
 			Assert.Contains("2.7.1.8", tree);
 			Assert.Contains("viewSoftwareDetails.aspx?Mode=Read&amp;ID=" + id, tree);
 			Assert.Contains("tree.zip", tree);
@@ -121,7 +113,7 @@ namespace Tests
 		[Fact]
 		public void NewReleaseEntryAppearsInTreeAndDetails()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			// a new release under its number offers the element slots of UploadTypes.xml
 			Assert.Contains("name=\"slot_BINARIES\"", b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=3.1.4.1&CLASSIFICATION=SOFTWARE&Mode=Insert")));
 			Assert.Contains("The release has been saved.", b.Post("txtReleaseString", "3.1.4.1", "txtTitle", "Pi release", "txtSubject", "", "txtSummary", "",
@@ -143,7 +135,7 @@ namespace Tests
 			Release("4.4.4.4", "perm.zip");
 			object entry = Scalar("SELECT id FROM releases WHERE release_string = '4.4.4.4' AND category = 'PERMISSIONS'");
 
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			b.Get(Pane("viewUploadDetails.aspx?Mode=Read&ID=" + entry));
 			b.Post("btnUpdate", "Modify");
 			b.Post("lstPermissions$allowed", siteId.ToString(), "btnConfirmUpdate", "Apply");
@@ -162,7 +154,7 @@ namespace Tests
 			Directory.CreateDirectory(dir);
 			File.WriteAllBytes(Path.Combine(dir, "payload.zip"), file);
 
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			b.Get(Pane("viewSoftwareDetails.aspx?Mode=Read&ID=" + id));
 			b.Post("btnDownload", "Download");
 			Assert.EndsWith("/testdownload.aspx", b.Url);
@@ -177,7 +169,7 @@ namespace Tests
 		[Fact]
 		public void UploadToolButtonRecordsLeaseAndSendsToTheTool()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=6.1.2.3&CLASSIFICATION=Software&Mode=Read"));
 			using (HttpWebResponse res = PostNoRedirect(b, "btnUploadTool", "Upload tool"))
 			{
@@ -191,7 +183,7 @@ namespace Tests
 		public void UploadServiceAddsTheReleaseInformationOfALease()
 		{
 			Release("7.2.0.1", "first.zip");
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=7.2.0.1&CLASSIFICATION=Software&Mode=Read"));
 			PostNoRedirect(b, "btnUploadTool", "Upload tool").Close();
 
@@ -213,10 +205,10 @@ namespace Tests
 		{
 			Scalar("INSERT INTO client (agent_id, client_name) VALUES (100, 'Kpi Corp')");
 			Scalar("INSERT INTO site (client_id, site_name) VALUES ((SELECT max(client_id) FROM client), 'Kpi Plant')");
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			b.Get(Pane("viewKpiDetails.aspx?Mode=Insert&CLASSIFICATION=kpi&"));
-			string site = Regex.Match(b.Page, "<option value=\"([0-9,]+)\">Kpi Corp / Kpi Plant").Groups[1].Value;
-			Assert.Contains("The token has been saved.", b.Post("ddlSite", site, "txtToken", "token-77", "btnConfirmInsert", "Apply"));
+			string kpiSite = Regex.Match(b.Page, "<option value=\"([0-9,]+)\">Kpi Corp / Kpi Plant").Groups[1].Value;
+			Assert.Contains("The token has been saved.", b.Post("ddlSite", kpiSite, "txtToken", "token-77", "btnConfirmInsert", "Apply"));
 
 			string posted = Soap("KpiUpload.asmx", "PostKpiAsString", "<kpiHandle>token-77</kpiHandle><fileName>week.csv</fileName><uuencodedFile>"
 				+ Convert.ToBase64String(Encoding.ASCII.GetBytes("a,b\n1,2\n")) + "</uuencodedFile>");
@@ -233,7 +225,7 @@ namespace Tests
 		public void NodeIsDeletedAndRestored()
 		{
 			Release("8.1.1.1", "gone.zip");
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			b.Get(Pane("deleteRestoreNode.aspx?&Mode=Delete&CLASSIFICATION=SOFTWARE"));
 			Assert.Contains("The release has been deleted.", b.Post("txtNode", "8.1.1.1", "btnConfirmDelete", "Delete"));
 			Assert.Contains("8.1.1.1&nbspBINARIES &nbsp;<font color=gray>Deleted</font>", b.Get(Pane("uploadsPane.aspx?Mode=Read")));

@@ -20,83 +20,69 @@ namespace Tests
 			this.site = site;
 		}
 
-		/// <summary>A page of this instance by its path under rma_htm/ (the code's links name port 80)</summary>
-		string Url(string path)
-		{
-			return new Uri(new Uri(site.TabPage), "../../" + path).ToString();
-		}
-
 		/// <summary>This instance's page for a link the code wrote as http://localhost/helpdesk/rma_htm/...</summary>
 		string Local(string link)
 		{
-			return Url(new Uri(link).PathAndQuery.Substring("/helpdesk/rma_htm/".Length));
-		}
-
-		Browser SignIn()
-		{
-			Browser b = new Browser();
-			b.Get(site.TabPage);
-			b.Post("txtUserName", "admin", "txtPassword", "admin", "btnLogin", "Sign in");
-			return b;
+			return site.Url(new Uri(link).PathAndQuery.Substring("/helpdesk/rma_htm/".Length));
 		}
 
 		/// <summary>Posts a notice from the Welcome pane's add-notice link; returns the page it leads to</summary>
 		string PostNotice(Browser b, string type, string text)
 		{
-			string welcome = b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read"));
+			string welcome = b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read"));
 			string add = HttpUtility.HtmlDecode(Regex.Match(welcome, "<a href=\"([^\"]*viewNoticePane.aspx\\?Mode=Insert[^\"]*)\"").Groups[1].Value);
-			b.Get(Url("panes/welcome/" + add));
+			b.Get(site.Url("panes/welcome/" + add));
 			return b.Post("ddlNoticeType", type, "txtMessage", text, "btnConfirmInsert", "Post notice");
 		}
 
 		[Fact]
 		public void NoticePostedFromTheWelcomeTabIsListedUpdatedAndHidden()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			string read = PostNotice(b, "ORG", "Notice of the organisation");
 			string id = Regex.Match(b.Url, "notice=(\\d+)").Groups[1].Value;
 			Assert.Contains("Notice of the organisation", read);
-			Assert.Contains("Organisation notice", b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read")));
+			Assert.Contains("Organisation notice", b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read")));
 
-			b.Get(Url("panes/welcome/viewNoticePane.aspx?Mode=Update&notice=" + id));
+			b.Get(site.Url("panes/welcome/viewNoticePane.aspx?Mode=Update&notice=" + id));
 			b.Post("txtNoticeId", id, "ddlNoticeType", "ORG", "txtMessage", "Notice updated", "btnConfirmUpdate", "Save notice");
-			string welcome = b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read"));
+			string welcome = b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read"));
 			Assert.Contains("Notice updated", welcome);
 			Assert.DoesNotContain("Notice of the organisation", welcome);
 
 			// Hide folds that notice, and only that one, to one line with a Show button, in this browser's RazorPrefs cookie
 			PostNotice(b, "BCAST", "Another notice");
-			welcome = b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read"));
+			welcome = b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read"));
 			string hide = Regex.Match(welcome, "Notice updated.*?name=\"([^\"]*btnHide)\"", RegexOptions.Singleline).Groups[1].Value;
 			b.Post(hide, "Hide");
-			welcome = b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read"));
+			welcome = b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read"));
 			Assert.Matches("Notice updated</td><td><input type=\"submit\" name=\"[^\"]*btnUnHide\"", welcome);
 			Assert.Contains("<br><br> Another notice", welcome);
-			Assert.Contains("<br><br> Notice updated", SignIn().Get(Url("panes/welcome/welcomePane.aspx?Mode=Read")));
+			Assert.Contains("<br><br> Notice updated", site.SignIn().Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read")));
 		}
 
 		[Fact]
 		public void NoticeWithNoTextIsPostedAndListed()
 		{
-			Browser b = SignIn();
-			string before = Regex.Match(b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read")), "You have (\\w+) notice").Groups[1].Value;
+			Browser b = site.SignIn();
+			string before = Regex.Match(b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read")), "You have (\\w+) notice").Groups[1].Value;
 			PostNotice(b, "BCAST", "");
 			Assert.Matches("Mode=Read&notice=\\d+", b.Url);
-			string after = Regex.Match(b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read")), "You have (\\w+) notice").Groups[1].Value;
+			string after = Regex.Match(b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read")), "You have (\\w+) notice").Groups[1].Value;
 			Assert.Equal(before == "no" ? 1 : int.Parse(before) + 1, int.Parse(after));
 		}
 
 		/// <summary>The tree of the General forum (1) as the forum pane shows it once that forum is chosen</summary>
 		string ForumTree(Browser b)
 		{
-			b.Get(Url("panes/btforum/helpPopup.aspx"));
+			b.Get(site.Url("panes/btforum/helpPopup.aspx"));
 			return b.Post("ddlForumId", "1", "btnView", "Forum");
 		}
 
 		/// <summary>Posts a topic (parent "") or reply from the message frame; returns the new message's id</summary>
 		string PostMessage(Browser b, string parent, string subject, string text)
 		{
-			b.Get(Url("panes/btforum/viewForumMessage.aspx?Mode=Insert&forumId=1&forumMessageId=" + parent));
+			b.Get(site.Url("panes/btforum/viewForumMessage.aspx?Mode=Insert&forumId=1&forumMessageId=" + parent));
 			b.Post("ddlForumId", "1", "ddlForumMessageId", parent, "txtSubject", subject, "txtMessage", text, "btnConfirmInsert", "Post");
 			return Regex.Match(b.Url, "forumMessageId=([\\d.]+)").Groups[1].Value;
 		}
@@ -104,13 +90,13 @@ namespace Tests
 		[Fact]
 		public void ForumTopicReplyAndEditShowInTheTree()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			string topic = PostMessage(b, "", "Printer question", "Which printer?");
 			Assert.Contains("Which printer?", b.Page);
 			string reply = PostMessage(b, topic, "Re: printer", "The one upstairs");
 			Assert.Equal(topic + ".1", reply);
 
-			b.Get(Url("panes/btforum/viewForumMessage.aspx?Mode=Update&forumId=1&forumMessageId=" + topic));
+			b.Get(site.Url("panes/btforum/viewForumMessage.aspx?Mode=Update&forumId=1&forumMessageId=" + topic));
 			b.Post("ddlForumId", "1", "ddlForumMessageId", topic, "txtType", "FORUM", "txtSubject", "Printer question edited",
 				"txtMessage", "Which printer, please?", "btnConfirmUpdate", "Save");
 			Assert.Contains("Which printer, please?", b.Page);
@@ -124,7 +110,7 @@ namespace Tests
 		[Fact]
 		public void RepliesAreNumberedUnderTheirMessageAndListedInThreadOrder()
 		{
-			Browser b = SignIn();
+			Browser b = site.SignIn();
 			string first = PostMessage(b, "", "First thread", "one");
 			string second = PostMessage(b, "", "Second thread", "two");
 			Assert.Equal(int.Parse(first) + 1, int.Parse(second));
@@ -143,13 +129,13 @@ namespace Tests
 		[Fact]
 		public void HelpButtonOpensTheHelpTreeAndItsMessage()
 		{
-			Browser b = SignIn();
-			string welcome = b.Get(Url("panes/welcome/welcomePane.aspx?Mode=Read"));
+			Browser b = site.SignIn();
+			string welcome = b.Get(site.Url("panes/welcome/welcomePane.aspx?Mode=Read"));
 			string frame = Regex.Match(welcome, "id=\"btnHelp\"[^>]*window.open\\(&#39;([^&]*)&#39;").Groups[1].Value;
 			string popup = Regex.Match(b.Get(Local(frame)), "<iframe src=\"([^\"]*)\"").Groups[1].Value;
 			string tree = b.Get(Local(HttpUtility.HtmlDecode(popup)));
 			string help = HttpUtility.HtmlDecode(Regex.Match(tree, "href=\"(viewHelpMessage.aspx[^\"]*)\" target=\"viewForumMessageFrame\"").Groups[1].Value);
-			Assert.Contains("The Welcome tab lists the notices meant for you", b.Get(Url("panes/btforum/" + help)));
+			Assert.Contains("The Welcome tab lists the notices meant for you", b.Get(site.Url("panes/btforum/" + help)));
 		}
 
 		/// <summary>Calls a WatchDog web method over SOAP 1.1; returns its result element's text</summary>
@@ -191,7 +177,7 @@ namespace Tests
 			site.Sql("INSERT INTO ttcall (agent_id, assigned_to, call_status, short_description, first_response_ts, date_time_closed) VALUES "
 				+ "(100, 1, 'NEW', 'WatchDog new', NULL, NULL), (100, 1, 'OPEN', 'WatchDog answered', now(), NULL), "
 				+ "(100, 1, 'CLOSED', 'WatchDog closed', now(), now()), (100, 2, 'NEW', 'WatchDog other', NULL, NULL)");
-			string url = Url("../WebServices/WatchDog.asmx");
+			string url = site.Url("../WebServices/WatchDog.asmx");
 			CookieContainer session = new CookieContainer();
 			Assert.Equal("true", Soap(session, url, "Login", LoginHandle("admin", "admin")));
 			Assert.Equal("2", Soap(session, url, "GetNewJobCount", ""));
@@ -203,7 +189,7 @@ namespace Tests
 		[Fact]
 		public void WatchDogRefusesAWrongPassword()
 		{
-			string url = Url("../WebServices/WatchDog.asmx");
+			string url = site.Url("../WebServices/WatchDog.asmx");
 			CookieContainer session = new CookieContainer();
 			Assert.Contains("Unable to find the username or password", Soap(session, url, "Login", LoginHandle("admin", "wrong")));
 			// the refused caller counts no one's tickets
