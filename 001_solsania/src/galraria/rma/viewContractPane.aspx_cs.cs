@@ -56,7 +56,7 @@ namespace galraria.rma
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
 			Mode.DbKeys.Contract = Convert.ToInt32(newId.Value);
-			RefreshPage("viewContractPane.aspx");
+			RefreshPage();
 			return true;
 		}
 
@@ -71,7 +71,7 @@ namespace galraria.rma
 			AddFields(cmd);
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
-			RefreshPage("viewContractPane.aspx");
+			RefreshPage();
 			return true;
 		}
 	}

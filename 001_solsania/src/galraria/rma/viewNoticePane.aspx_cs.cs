@@ -72,7 +72,7 @@ namespace galraria.rma
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
 			Mode.DbKeys.Notice = Convert.ToInt32(noteId.Value);
-			RefreshPage("viewNoticePane.aspx");
+			RefreshPage();
 			return true;
 		}
 
@@ -85,7 +85,7 @@ namespace galraria.rma
 			cmd.AddINParameter("MESSAGE", DbType.String).Value = GetTextBoxChar("txtMessage");
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
-			RefreshPage("viewNoticePane.aspx");
+			RefreshPage();
 			return true;
 		}
 	}

@@ -51,7 +51,7 @@ namespace galraria.rma
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
 			Mode.DbKeys.Organisation = Convert.ToInt32(newId.Value);
-			RefreshPage("viewOrganisationPane.aspx");
+			RefreshPage();
 			return true;
 		}
 
@@ -68,7 +68,7 @@ namespace galraria.rma
 			AddField(cmd, "ddlStatus");
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
-			RefreshPage("viewOrganisationPane.aspx");
+			RefreshPage();
 			return true;
 		}
 	}

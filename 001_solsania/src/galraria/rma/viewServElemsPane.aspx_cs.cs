@@ -50,7 +50,7 @@ namespace galraria.rma
 		void Refresh(int servElem)
 		{
 			Mode.DbKeys.ServElem = servElem;
-			RefreshPage("viewServElemsPane.aspx");
+			RefreshPage();
 		}
 
 		protected override bool Command_ConfirmInsert()

@@ -83,7 +83,7 @@ namespace galraria.rma
 			db.ExecuteStoredProcedure(spb);
 			db.CloseDatabase();
 			Mode.DbKeys.GenericId = Convert.ToInt32(newId.Value);
-			RefreshPage(Request.FilePath);
+			RefreshPage();
 			return true;
 		}
 

@@ -51,14 +51,14 @@ namespace galraria.rma
 			cmd.AddINParameter("SUPPORT_PHONE", DbType.String).Value = GetTextBoxChar("SUPPORT_PHONE");
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
-			RefreshPage("viewSystemPane.aspx");
+			RefreshPage();
 			return true;
 		}
 
 		protected void btnFactoryReset_Click(object sender, EventArgs e)
 		{
 			Agent.ResetFactoryDefaults();
-			RefreshPage("viewSystemPane.aspx");
+			RefreshPage();
 		}
 
 		/*
@@ -84,7 +84,7 @@ namespace galraria.rma
 			db.ExecuteStoredProcedure(cmd);
 			db.CloseDatabase();
 			ResetLicences();
-			RefreshPage("viewSystemPane.aspx");
+			RefreshPage();
 		}
 	}
 }

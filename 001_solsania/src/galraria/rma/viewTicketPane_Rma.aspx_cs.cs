@@ -91,7 +91,7 @@ namespace galraria.rma
 			db.ExecuteStoredProcedure(spb);
 			db.CloseDatabase();
 			Mode.DbKeys.CallId = Convert.ToInt32(newId.Value);
-			RefreshPage(Request.FilePath);
+			RefreshPage();
 			return true;
 		}
 

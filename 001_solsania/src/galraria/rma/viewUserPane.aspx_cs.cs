@@ -60,7 +60,7 @@ namespace galraria.rma
 			Mode.DbKeys.Factory = QueryKey("factory");
 			Mode.DbKeys.SupportingOrg = QueryKey("supportingOrg");
 			Mode.DbKeys.Person = person;
-			RefreshPage("viewUserPane.aspx");
+			RefreshPage();
 		}
 
 		protected override bool Command_ConfirmInsert()

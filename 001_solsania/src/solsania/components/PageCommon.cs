@@ -685,8 +685,9 @@ namespace solsania.components
 		// commands - assumes that you are either framed or part of a file
 		protected void RefreshPage()
 		{
-			string uri = Mode.PageName + ".aspx";
-			RefreshPage(uri);
+			// the page's own path as requested: PageName is upper case, which a case-sensitive
+			// file system does not find
+			RefreshPage(Request.FilePath);
 		}
 
 		protected void RefreshPage(string pageName)
