@@ -19,6 +19,7 @@ namespace galraria.rma
 		protected BtDropDownGeneric ddlPriority;
 		protected BtDropDownGeneric ddlClass;
 		protected BtDropDownCallStatus ddlStatus;
+		protected BtDropDownUser ddlOwner;
 		protected BtJobNoteGrid grdNotes;
 		protected DataGrid grdHistory;
 		protected BtTableRowImage imgResponseTimes;
@@ -107,6 +108,7 @@ namespace galraria.rma
 			proc.AddINParameter("FULL_DESCRIPTION", DbType.String).Value = txtFullDescription.Text;
 			proc.AddINParameter("CALL_PRIORITY", DbType.String).Value = ddlPriority.SelectedValue;
 			proc.AddINParameter("CALL_CLASS", DbType.String).Value = ddlClass.SelectedValue;
+			proc.AddINParameter("ASSIGNED_TO", DbType.Int32).Value = ddlOwner.SelectedValueAsInt();
 		}
 	}
 }

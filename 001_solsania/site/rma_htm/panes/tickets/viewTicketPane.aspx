@@ -17,6 +17,7 @@
 <bt:BtDropDownGeneric id="ddlPriority" PanelItemType="TableRow" Legend="Priority" XmlDataSource="TicketPriority.xml" SelectEntryText="false" runat="server"/>
 <bt:BtDropDownGeneric id="ddlClass" PanelItemType="TableRow" Legend="Classification" XmlDataSource="TicketClassification.xml" runat="server"/>
 <bt:BtDropDownCallStatus id="ddlStatus" PanelItemType="TableRow" Legend="Status" XmlDataSource="TicketStatus.xml" SelectEntryText="false" runat="server"/>
+<bt:BtDropDownUser id="ddlOwner" PanelItemType="TableRow" Legend="Owner" Instruction="SupportingOrgUsers" runat="server"/>
 <bt:BtTextBox id="txtRaisedBy" PanelItemType="TableRow" Legend="RaisedBy" ReadOnly="true" runat="server"/>
 <bt:BtTextBox id="txtSite" PanelItemType="TableRow" Legend="Site" ReadOnly="true" runat="server"/>
 <bt:BtTextBox id="txtRaised" PanelItemType="TableRow" Legend="Raised" ReadOnly="true" runat="server"/>

@@ -15,6 +15,7 @@
 <bt:BtTextBox id="txtFullDescription" PanelItemType="TableRow" Legend="Detail" TextMode="MultiLine" Rows="6" runat="server"/>
 <bt:BtDropDownGeneric id="ddlPriority" PanelItemType="TableRow" Legend="Priority" XmlDataSource="TicketPriority.xml" SelectEntryText="false" runat="server"/>
 <bt:BtDropDownGeneric id="ddlClass" PanelItemType="TableRow" Legend="Classification" XmlDataSource="TicketClassification.xml" runat="server"/>
+<bt:BtDropDownUser id="ddlOwner" PanelItemType="TableRow" Legend="Owner" Instruction="SupportingOrgUsers" DefaultValue="Owner" runat="server"/>
 </bt:BtTableRow>
 <bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" CssClass="Button" OnClick="btnConfirmInsert_Click" runat="server"/>
 </form>
