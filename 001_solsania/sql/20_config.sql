@@ -1,6 +1,7 @@
 -- Configuration: people and supporters, system parameters and globals, organisations and their
 -- sites (customers, factories, supporting organisations), service elements and support contracts.
--- sds_get_clients and sds_get_customers return the columns 30_rma.sql and 50_uploads.sql give them.
+-- sds_get_clients and sds_get_customers return the columns 30_rma.sql and 50_uploads.sql give them
+-- (customers also their default ticket owner).
 -- Procedures a page fills with its own fields (SDS_INSERT_*, SDS_UPDATE_*) take every field as an
 -- argument DEFAULT NULL: on update NULL keeps the stored value. Inserts return the new id as NEW_ID.
 -- What a login sees: its agent; profile (USERAUTH) ORG only its organisation, SITE and SELF only
@@ -385,16 +386,17 @@ RETURNS SETOF site_row LANGUAGE sql STABLE AS $$
 	ORDER BY c.client_name, s.site_name
 $$;
 
+DROP FUNCTION IF EXISTS sds_get_customers(integer, integer, integer, integer, varchar, integer, integer, integer);
 CREATE OR REPLACE FUNCTION sds_get_customers("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar,
 	"SELECTED_CLIENT" integer, "SPECIFIC_SITE" integer, "EXTRA_SITE" integer)
 RETURNS TABLE ("SITE_ID" integer, "CLIENT_ID" integer, "SITE_NAME" varchar, "CLIENT_NAME" varchar,
 	"SITE_STATUS" varchar, "ADDRESS" text, "ADDRESS2" text, "ADDRESS3" text, "POST_CODE" varchar,
-	"SWITCHBOARD" varchar)
+	"SWITCHBOARD" varchar, "DEFAULT_ADVOCATE" integer)
 LANGUAGE sql STABLE AS $$
 	-- one site asked by id is read whatever its type (letterheads, customer key values)
 	SELECT "SITE_ID", "CLIENT_ID", "SITE_NAME", "CLIENT_NAME", "SITE_STATUS", "ADDRESS", "ADDRESS2",
-		"ADDRESS3", "POST_CODE", "SWITCHBOARD"
+		"ADDRESS3", "POST_CODE", "SWITCHBOARD", "DEFAULT_ADVOCATE"
 	FROM config_sites("LOGIN_AGENT_ID", "LOGIN_CLIENT_ID", "LOGIN_SITE_ID", "USERAUTH",
 		CASE WHEN "SPECIFIC_SITE" = 0 THEN 'CUSTOMER' END, "SELECTED_CLIENT", "SPECIFIC_SITE", "EXTRA_SITE")
 $$;

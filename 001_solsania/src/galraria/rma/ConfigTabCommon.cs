@@ -52,7 +52,7 @@ namespace galraria.rma
 			if (Mode.IsRead(ctrl) || !Mode.IsVisible(ctrl))
 				return;
 			string field = GuiLoader.GetDataField(this, ctrl);
-			if (ctrl is BtDropDownTimeZones)
+			if (ctrl is BtDropDownTimeZones || ctrl is BtDropDownUser)
 				cmd.AddINParameter(field, DbType.Int32).Value = GetDDlSelectionAsInt(id);
 			else if (ctrl is BtDropDownList)
 				cmd.AddINParameter(field, DbType.String).Value = GetDdlSelection(id);

@@ -52,6 +52,9 @@ namespace galraria.rma
 			AddField(cmd, "txtAddress");
 			AddField(cmd, "txtPostCode");
 			AddField(cmd, "txtSwitchboard");
+			// the default ticket owner of a customer site
+			if (FindControl("ddlDefaultOwner") != null)
+				AddField(cmd, "ddlDefaultOwner");
 		}
 
 		void Refresh(int organisation, int site)
