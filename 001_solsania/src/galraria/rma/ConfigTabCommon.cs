@@ -22,6 +22,14 @@ namespace galraria.rma
 		protected void Page_Load(object sender, System.EventArgs e)
 		{
 			base.Page_Load(sender, e);
+			// on a postback DatabaseKeys reads the keys from the pane's drop-downs: a pane without
+			// them keeps its keys in its address (the ticket list buttons read them)
+			if (IsPostBack && FindControl("ddlOrganisation") == null)
+			{
+				Mode.DbKeys.Organisation = QueryKey("organisation");
+				Mode.DbKeys.Customer = QueryKey("customer");
+				Mode.DbKeys.Person = QueryKey("person");
+			}
 			if (CheckLogin())
 			{
 				string rip = Request.ServerVariables["REMOTE_ADDR"].ToString(); 

@@ -34,7 +34,9 @@ namespace galraria.rma
 			using (db)
 			{
 				db.OpenDatabase();
-				gridTickets.DataSource = db.GetTicketList(CurrentLogin, Mode.DbKeys.CallId, 0, 0, 0, 0, filter, "SORT-DATE",
+				// the organisation, customer, person (raised by) and owner of the tab page's address
+				gridTickets.DataSource = db.GetTicketList(CurrentLogin, Mode.DbKeys.CallId, Mode.DbKeys.Owner, Mode.DbKeys.Person,
+					Mode.DbKeys.Customer, Mode.DbKeys.Organisation, filter, "SORT-DATE",
 					none, days > 0 ? DateTime.Now.AddDays(-days) : none, none, none, "", "", "", "", "", "TT,", txtKeyword.Text);
 				gridTickets.DataBind();
 				db.CloseDatabase();

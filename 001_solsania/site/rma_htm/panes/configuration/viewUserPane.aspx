@@ -25,6 +25,8 @@
 <bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" OnClick="btnConfirmInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmUpdate" Type="UPDATECONFIRM" OnClick="btnConfirmUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnAbort" Type="ABORT" OnClick="btnAbort_Click" runat="server"/>
+<% if (PageIsRead) { %><asp:Button id="btnGetTicketsWithOrganisation" CssClass="Button" Text="Tickets" OnClick="btnGetTicketsWithOrganisation_Click" runat="server"/><% } %>
+<% if (PageIsRead) { %><asp:Button id="btnGetAssignedTicketsWithOrganisation" CssClass="Button" Text="Assigned tickets" OnClick="btnGetAssignedTicketsWithOrganisation_Click" runat="server"/><% } %>
 </div>
 </form>
 </body>

@@ -18,6 +18,7 @@
 <bt:BtCommandButton id="btnUpdateNote" Type="UPDATE" CssClass="Button" OnClick="btnUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmInsertNote" Type="INSERTCONFIRM" CssClass="Button" OnClick="btnConfirmInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmUpdateNote" Type="UPDATECONFIRM" CssClass="Button" OnClick="btnConfirmUpdate_Click" runat="server"/>
+<% if (!PageIsInsert) { %><asp:Button id="btnReturnToTicket" CssClass="Button" Text="Return to ticket" OnClick="btnReturnToTicket_Click" runat="server"/><% } %>
 </form>
 </body>
 </html>
