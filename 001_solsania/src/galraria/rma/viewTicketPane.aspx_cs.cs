@@ -89,6 +89,11 @@ namespace galraria.rma
 
 		protected override bool Command_ConfirmUpdate()
 		{
+			if (txtShortDescription.Text.Trim() == "")
+			{
+				RecordError("txtShortDescription", "summaryrequired");
+				return false;
+			}
 			TicketDatabase db = new TicketDatabase();
 			using (db)
 			{
@@ -99,6 +104,7 @@ namespace galraria.rma
 				db.ExecuteStoredProcedure(db.ChangeStateTicket(CurrentLogin, Mode.DbKeys.CallId, ddlStatus.SelectedValue));
 				db.CloseDatabase();
 			}
+			RefreshPage();
 			return true;
 		}
 
