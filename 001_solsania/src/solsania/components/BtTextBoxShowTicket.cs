@@ -101,7 +101,7 @@ namespace solsania.components
 
 			TicketId = this.GetField("CALL_ID").Replace(" ","&nbsp;");
 			ShortDescription = this.GetField("SHORT_DESCRIPTION").Replace("\r","<br>");
-			FullDescription = this.GetField("FULL_DESCRIPTION").Replace("\r","<br>");
+			FullDescription = System.Web.HttpUtility.HtmlEncode(this.GetField("FULL_DESCRIPTION")).Replace("\r","<br>");
 			OpenedBy = this.GetField("SALUTATION").Replace(" ","&nbsp;");
 			SiteName = this.GetField("LOCATION_NAME").Replace(" ","&nbsp;");
 			OrgName = "";
