@@ -1,5 +1,7 @@
 using System;
+using System.Net;
 using System.Text;
+using System.Threading;
 using System.Text.RegularExpressions;
 using System.Web;
 using Xunit;
@@ -20,12 +22,12 @@ namespace Tests
 			this.site = site;
 		}
 
-		/// <summary>Raises a ticket through the new-ticket pane; its number</summary>
-		int Raise(Browser b, string summary, string detail)
+		/// <summary>Raises a ticket through the new-ticket pane, with an owner (person id) or none; its number</summary>
+		int Raise(Browser b, string summary, string detail, string owner = "0")
 		{
 			b.Get(site.Url("panes/tickets/viewTicketPane_Standard.aspx?Mode=Insert&organisation=1&customer=1&person=1"));
 			b.Post("inputPageMode", "Insert", "txtShortDescription", summary, "txtFullDescription", detail,
-				"ddlPriority", "20", "ddlClass", "HW", "btnConfirmInsert", "Apply");
+				"ddlPriority", "20", "ddlClass", "HW", "ddlOwner", owner, "btnConfirmInsert", "Apply");
 			return int.Parse(Regex.Match(b.Url, "callid=(\\d+)").Groups[1].Value);
 		}
 
@@ -49,6 +51,21 @@ namespace Tests
 		{
 			b.Get(site.Url("panes/tickets/viewJobNotePane.aspx?Mode=Insert&callid=" + id));
 			b.PostFile("fileAttachment", file, content, "inputPageMode", "Insert", "txtNoteText", text, "btnConfirmInsertNote", "Apply");
+		}
+
+		/// <summary>Follows a pane's script to the tab page; the pane of its detail frame</summary>
+		string DetailPane(Browser b, string script)
+		{
+			string top = Regex.Match(script, "self.top.location=\"([^\"]*)\"").Groups[1].Value;
+			b.Get(new Uri(new Uri(b.Url), top).ToString());
+			string pane = HttpUtility.HtmlDecode(Regex.Match(b.Page, "<iframe name=\"detailFrame\"[^>]* src=\"([^\"]*)\"").Groups[1].Value);
+			return b.Get(new Uri(new Uri(site.TabPage), new Uri(new Uri(site.TabPage), pane).PathAndQuery).ToString());
+		}
+
+		/// <summary>The last modified time a ticket pane shows</summary>
+		static string Modified(string page)
+		{
+			return Regex.Match(Regex.Match(page, "<input[^>]*name=\"txtModified\"[^>]*>").Value, "value=\"([^\"]*)\"").Groups[1].Value;
 		}
 
 		/// <summary>The list row (tr) of a ticket</summary>
@@ -87,10 +104,49 @@ namespace Tests
 			string page = b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
 			Assert.Contains("value=\"Mail is slow\"", page);
 			Assert.Contains("Mail takes an hour to arrive", page);
+			string modified = Modified(page);
+			Thread.Sleep(1100);
 			Update(b, id, "Mail is very slow", "OPEN");
+			// the pane shown after Apply has the ticket as it is now stored
+			Assert.NotEqual(modified, Modified(b.Page));
 			page = b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id));
 			Assert.Contains("value=\"Mail is very slow\"", page);
 			Assert.Contains("<option selected=\"selected\" value=\"30\">", page);
+			// an update without a summary is refused as a new ticket without one is
+			Update(b, id, "", "OPEN");
+			Assert.Contains("Some errors have been detected", b.Page);
+			Assert.Contains("value=\"Mail is very slow\"", b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + id)));
+		}
+
+		[Fact]
+		public void TicketRaisedWithAnOwnerIsAllocatedToThemAndCountedByWatchDog()
+		{
+			Browser b = site.SignIn();
+			string watchDog = site.Url("../WebServices/WatchDog.asmx");
+			CookieContainer session = new CookieContainer();
+			Assert.Equal("true", WelcomeForumWatchDogTests.Soap(session, watchDog, "Login", WelcomeForumWatchDogTests.LoginHandle("admin", "admin")));
+			int before = int.Parse(WelcomeForumWatchDogTests.Soap(session, watchDog, "GetNewJobCount", ""));
+			// admin is person 1
+			int mine = Raise(b, "Projector bulb dead", "The projector bulb is dead", "1");
+			Assert.Contains("<option selected=\"selected\" value=\"1\">", b.Get(site.Url("panes/tickets/viewTicketPane.aspx?Mode=Read&callid=" + mine)));
+			Assert.NotEqual("", Row(List(b, "JOBS-ALLOC", "0", ""), mine));
+			Assert.Equal(before + 1, int.Parse(WelcomeForumWatchDogTests.Soap(session, watchDog, "GetNewJobCount", "")));
+			// a closed ticket is no longer counted
+			Update(b, mine, "Projector bulb dead", "CLOSED");
+			Assert.Equal(before, int.Parse(WelcomeForumWatchDogTests.Soap(session, watchDog, "GetNewJobCount", "")));
+		}
+
+		[Fact]
+		public void OrganisationsTicketsButtonListsOnlyItsTickets()
+		{
+			Browser b = site.SignIn();
+			int own = Raise(b, "Kettle broken", "The kettle in the kitchen is broken");
+			site.Sql("SELECT * FROM sds_post_tt(100, 0, 0, 0, '', 'Posted by a visitor', 'No organisation', 'ref', '10.0.0.2', 'http://example.com/form')");
+			// the administrator's organisation
+			b.Get(site.Url("panes/configuration/viewOrganisationPane.aspx?Mode=Read&organisation=1"));
+			string list = DetailPane(b, b.Post("inputPageMode", "Read", "btnGetTicketsWithOrganisation", "Tickets"));
+			Assert.NotEqual("", Row(list, own));
+			Assert.DoesNotContain("Posted by a visitor", list);
 		}
 
 		[Fact]
@@ -171,11 +227,8 @@ namespace Tests
 			Raise(b, "Another ticket", "Another ticket");
 			b.Get(site.Url("panes/tickets/ticketPane.aspx?Mode=Read"));
 			string script = b.Post("inputPageMode", "Read", "txtTicketNo", id.ToString(), "btnGetTicket", "Go to ticket");
-			string top = Regex.Match(script, "self.top.location=\"([^\"]*)\"").Groups[1].Value;
-			Assert.Contains("tabpane.aspx?tab_sel=Tickets&CallId=" + id, top);
-			b.Get(new Uri(new Uri(b.Url), top).ToString());
-			string pane = HttpUtility.HtmlDecode(Regex.Match(b.Page, "<iframe name=\"detailFrame\"[^>]* src=\"([^\"]*)\"").Groups[1].Value);
-			string list = b.Get(new Uri(new Uri(site.TabPage), new Uri(new Uri(site.TabPage), pane).PathAndQuery).ToString());
+			Assert.Contains("tabpane.aspx?tab_sel=Tickets&CallId=" + id, script);
+			string list = DetailPane(b, script);
 			Assert.Contains("Badge reader broken", list);
 			Assert.DoesNotContain("Another ticket", list);
 		}
@@ -214,7 +267,8 @@ namespace Tests
 			string week = List(b, "JOBS-ALL", "7", "");
 			Assert.Equal("", Row(week, old));
 			Assert.NotEqual("", Row(week, fresh));
-			Assert.NotEqual("", Row(List(b, "JOBS-ALL", "31", ""), old));
+			// a page lists 20 tickets: the keyword keeps the oldest ticket on it
+			Assert.NotEqual("", Row(List(b, "JOBS-ALL", "31", "Old request"), old));
 			Assert.Equal("", Row(List(b, "JOBS-NEW", "0", ""), fresh));
 			Assert.NotEqual("", Row(List(b, "JOBS-ESC", "0", ""), fresh));
 			string found = List(b, "JOBS-ACTIV", "0", "fuser");
@@ -238,7 +292,7 @@ namespace Tests
 
 			string page = List(b, "JOBS-ALL", "0", "");
 			Assert.Contains("class=\"TtRowJ100\"", Row(page, late));
-			Assert.Contains("class=\"TtRowJ90\"", Row(page, near));
+			Assert.Contains("class=\"TtRowJ90\"", Row(List(b, "JOBS-ALL", "0", "Close to its target"), near));
 			Assert.Contains("class=\"TtRowJ80\"", Row(page, due));
 			Assert.Contains("class=\"TtRowClosed\"", Row(page, closed));
 		}

@@ -139,7 +139,7 @@ namespace Tests
 		}
 
 		/// <summary>Calls a WatchDog web method over SOAP 1.1; returns its result element's text</summary>
-		static string Soap(CookieContainer session, string url, string method, string body)
+		internal static string Soap(CookieContainer session, string url, string method, string body)
 		{
 			HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
 			req.CookieContainer = session;
@@ -165,22 +165,18 @@ namespace Tests
 			return reply.GetElementsByTagName(method + "Result")[0].InnerText;
 		}
 
-		static string LoginHandle(string user, string password)
+		internal static string LoginHandle(string user, string password)
 		{
 			return "<loginHandle>" + Convert.ToBase64String(Encoding.Unicode.GetBytes(user + "@" + password)) + "</loginHandle>";
 		}
 
 		[Fact]
-		public void WatchDogLogsInCountsTheOpenTicketsOfTheUserAndDrawsThemAsPng()
+		public void WatchDogLogsInAndDrawsTheUsersTicketsAsPng()
 		{
-			// admin (person 1): two open, one closed; person 2: one open
-			site.Sql("INSERT INTO ttcall (agent_id, assigned_to, call_status, short_description, first_response_ts, date_time_closed) VALUES "
-				+ "(100, 1, 'NEW', 'WatchDog new', NULL, NULL), (100, 1, 'OPEN', 'WatchDog answered', now(), NULL), "
-				+ "(100, 1, 'CLOSED', 'WatchDog closed', now(), now()), (100, 2, 'NEW', 'WatchDog other', NULL, NULL)");
+			// the count of the user's tickets: TicketTests, where tickets are raised with an owner
 			string url = site.Url("../WebServices/WatchDog.asmx");
 			CookieContainer session = new CookieContainer();
 			Assert.Equal("true", Soap(session, url, "Login", LoginHandle("admin", "admin")));
-			Assert.Equal("2", Soap(session, url, "GetNewJobCount", ""));
 
 			byte[] png = Convert.FromBase64String(Soap(session, url, "GetGraph", ""));
 			Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, new[] { png[0], png[1], png[2], png[3] });
