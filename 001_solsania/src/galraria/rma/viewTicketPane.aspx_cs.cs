@@ -19,6 +19,7 @@ namespace galraria.rma
 		protected BtDropDownGeneric ddlPriority;
 		protected BtDropDownGeneric ddlClass;
 		protected BtDropDownCallStatus ddlStatus;
+		protected BtDropDownUser ddlOwner;
 		protected BtJobNoteGrid grdNotes;
 		protected DataGrid grdHistory;
 		protected BtTableRowImage imgResponseTimes;
@@ -88,6 +89,11 @@ namespace galraria.rma
 
 		protected override bool Command_ConfirmUpdate()
 		{
+			if (txtShortDescription.Text.Trim() == "")
+			{
+				RecordError("txtShortDescription", "summaryrequired");
+				return false;
+			}
 			TicketDatabase db = new TicketDatabase();
 			using (db)
 			{
@@ -98,6 +104,7 @@ namespace galraria.rma
 				db.ExecuteStoredProcedure(db.ChangeStateTicket(CurrentLogin, Mode.DbKeys.CallId, ddlStatus.SelectedValue));
 				db.CloseDatabase();
 			}
+			RefreshPage();
 			return true;
 		}
 
@@ -107,6 +114,7 @@ namespace galraria.rma
 			proc.AddINParameter("FULL_DESCRIPTION", DbType.String).Value = txtFullDescription.Text;
 			proc.AddINParameter("CALL_PRIORITY", DbType.String).Value = ddlPriority.SelectedValue;
 			proc.AddINParameter("CALL_CLASS", DbType.String).Value = ddlClass.SelectedValue;
+			proc.AddINParameter("ASSIGNED_TO", DbType.Int32).Value = ddlOwner.SelectedValueAsInt();
 		}
 	}
 }

@@ -15,12 +15,14 @@
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtPostCode" Legend="PostCode" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtSwitchboard" Legend="Switchboard" runat="server"/></bt:BtTableRow>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
+<bt:BtTableRow runat="server"><bt:BtDropDownUser id="ddlDefaultOwner" PanelItemType="TableRow" Legend="DefaultOwner" Instruction="SupportingOrgUsers" runat="server"/></bt:BtTableRow>
 <div>
 <bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnUpdate" Type="UPDATE" OnClick="btnUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmInsert" Type="INSERTCONFIRM" OnClick="btnConfirmInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmUpdate" Type="UPDATECONFIRM" OnClick="btnConfirmUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnAbort" Type="ABORT" OnClick="btnAbort_Click" runat="server"/>
+<% if (PageIsRead) { %><asp:Button id="btnGetTicketsWithOrganisation" CssClass="Button" Text="Tickets" OnClick="btnGetTicketsWithOrganisation_Click" runat="server"/><% } %>
 </div>
 </form>
 </body>
