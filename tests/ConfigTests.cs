@@ -121,6 +121,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EveryFieldOfTheConfigAndSystemPanesHasItsLegend()
+		{
+			Browser b = SignIn("admin", "admin");
+			foreach (string page in new string[] { "viewOrganisationPane.aspx?Mode=Insert", "viewCustomerPane.aspx?Mode=Insert&Organisation=1",
+				"viewFactoryPane.aspx?Mode=Insert&client=1", "viewSupportingOrgPane.aspx?Mode=Insert&client=1",
+				"viewUserPane.aspx?Mode=Insert&Context=SupportingOrg&organisation=1&supportingOrg=1", "viewServElemsPane.aspx?Mode=Insert&organisation=1",
+				"viewContractPane.aspx?Mode=Insert", "viewSystemPane.aspx?Mode=Update" })
+			{
+				string form = b.Get(Pane(page));
+				form = form.Substring(0, form.IndexOf("type=\"submit\""));
+				MatchCollection fields = Regex.Matches(form, "<(input|select)(?![^>]*type=\"hidden\")[^>]* id=\"([^\"]*)\"");
+				Assert.True(fields.Count > 2, page);
+				foreach (Match field in fields)
+					Assert.Matches("class=\"Legend\">&nbsp;\\w[^<]*</td>\\s*<td[^>]*>\\s*<" + field.Groups[1].Value + "[^>]* id=\"" + field.Groups[2].Value + "\"", form);
+			}
+		}
+
+		[Fact]
 		public void OrganisationIsCreatedUpdatedAndShownInTheTree()
 		{
 			Browser b = SignIn("admin", "admin");

@@ -9,9 +9,9 @@
 <form id="frmViewContractPane" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("Contract") %></p>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtContractName" Legend="Name" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtDescription" Legend="Description" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtContractName" PanelItemType="TableRow" Legend="Name" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtDescription" PanelItemType="TableRow" Legend="Description" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" PanelItemType="TableRow" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <div>
 <bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>

@@ -9,11 +9,11 @@
 <form id="frmViewFactoryPane" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("Factory") %></p>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSiteName" Legend="Name" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtAddress" Legend="Address" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtPostCode" Legend="PostCode" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSwitchboard" Legend="Switchboard" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSiteName" PanelItemType="TableRow" Legend="Name" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" PanelItemType="TableRow" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtAddress" PanelItemType="TableRow" Legend="Address" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtPostCode" PanelItemType="TableRow" Legend="PostCode" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSwitchboard" PanelItemType="TableRow" Legend="Switchboard" runat="server"/></bt:BtTableRow>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <div>
 <bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>

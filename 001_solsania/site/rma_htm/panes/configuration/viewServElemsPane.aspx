@@ -9,12 +9,12 @@
 <form id="frmViewServElemsPane" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("ServElem") %></p>
-<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Key="Yes" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtServElemName" Legend="Name" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtDescription" Legend="Description" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtMemory" Legend="Memory" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtOperatingSystem" Legend="OperatingSystem" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" PanelItemType="TableRow" Key="Yes" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtServElemName" PanelItemType="TableRow" Legend="Name" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlStatus" PanelItemType="TableRow" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtDescription" PanelItemType="TableRow" Legend="Description" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtMemory" PanelItemType="TableRow" Legend="Memory" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtOperatingSystem" PanelItemType="TableRow" Legend="OperatingSystem" runat="server"/></bt:BtTableRow>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <div>
 <bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>

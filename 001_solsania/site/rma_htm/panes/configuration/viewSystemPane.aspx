@@ -9,14 +9,14 @@
 <form id="frmViewSystemPane" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("SystemParameters") %></p>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="DefaultLanguage" Legend="DefaultLanguage" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="ServerTimeZone" Legend="ServerTimeZone" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="DefaultTicketClass" Legend="DefaultTicketClass" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="DefaultTicketType" Legend="DefaultTicketType" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="DefaultLanguage" PanelItemType="TableRow" Legend="DefaultLanguage" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="ServerTimeZone" PanelItemType="TableRow" Legend="ServerTimeZone" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="DefaultTicketClass" PanelItemType="TableRow" Legend="DefaultTicketClass" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="DefaultTicketType" PanelItemType="TableRow" Legend="DefaultTicketType" runat="server"/></bt:BtTableRow>
 <asp:Panel id="pnlGlobals" runat="server">
-<bt:BtTableRow runat="server"><bt:BtTextBox id="AGENT_NAME" Legend="AgentName" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="SUPPORT_EMAIL" Legend="SupportEmail" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="SUPPORT_PHONE" Legend="SupportPhone" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="AGENT_NAME" PanelItemType="TableRow" Legend="AgentName" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="SUPPORT_EMAIL" PanelItemType="TableRow" Legend="SupportEmail" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="SUPPORT_PHONE" PanelItemType="TableRow" Legend="SupportPhone" runat="server"/></bt:BtTableRow>
 </asp:Panel>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <div>

@@ -9,15 +9,15 @@
 <form id="frmViewUserPane" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="<%= Mode.HeaderCssClass() %>"><%= Translate("User") %></p>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtUserName" Legend="UserName" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBoxPassword id="txtPassword" Legend="Password" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtForenames" Legend="Forenames" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtLastName" Legend="LastName" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtTextBox id="txtEmail" Legend="Email" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownUserAuth id="ddlAccessLevel" Legend="AccessLevel" SelectEntryText="false" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownUserProfile id="ddlProfile" Legend="Profile" SelectEntryText="false" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlAccessStatus" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownTimeZones id="ddlTimeZone" Legend="TimeZone" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtUserName" PanelItemType="TableRow" Legend="UserName" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBoxPassword id="txtPassword" PanelItemType="TableRow" Legend="Password" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtForenames" PanelItemType="TableRow" Legend="Forenames" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtLastName" PanelItemType="TableRow" Legend="LastName" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtEmail" PanelItemType="TableRow" Legend="Email" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownUserAuth id="ddlAccessLevel" PanelItemType="TableRow" Legend="AccessLevel" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownUserProfile id="ddlProfile" PanelItemType="TableRow" Legend="Profile" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlAccessStatus" PanelItemType="TableRow" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownTimeZones id="ddlTimeZone" PanelItemType="TableRow" Legend="TimeZone" runat="server"/></bt:BtTableRow>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <div>
 <bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
