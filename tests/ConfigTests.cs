@@ -265,6 +265,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void UserLanguageAndLiveryAreKept()
+		{
+			Browser b = SignIn("admin", "admin");
+			b.Get(Pane("viewUserPane.aspx?Mode=Insert&Context=SupportingOrg&organisation=1&supportingOrg=1"));
+			Submit(b, "txtUserName", "ann", "ddlLanguage", "en", "txtLivery", "Skin_A", "btnConfirmInsert", "Apply");
+			Assert.Contains("Mode=Read", b.Url);
+			Assert.Contains("<option selected=\"selected\" value=\"en\">", b.Page);
+			Assert.Equal("Skin_A", Field(b.Page, "txtLivery"));
+		}
+
+		[Fact]
 		public void GuiConfigKeepsSupportersToReading()
 		{
 			Browser admin = SignIn("admin", "admin");

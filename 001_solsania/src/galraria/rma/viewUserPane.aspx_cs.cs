@@ -44,6 +44,8 @@ namespace galraria.rma
 			AddField(cmd, "ddlProfile");
 			AddField(cmd, "ddlAccessStatus");
 			AddField(cmd, "ddlTimeZone");
+			AddField(cmd, "ddlLanguage");
+			AddField(cmd, "txtLivery");
 		}
 
 		bool Validate()

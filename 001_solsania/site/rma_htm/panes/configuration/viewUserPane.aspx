@@ -18,6 +18,8 @@
 <bt:BtTableRow runat="server"><bt:BtDropDownUserProfile id="ddlProfile" PanelItemType="TableRow" Legend="Profile" SelectEntryText="false" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtDropDownGeneric id="ddlAccessStatus" PanelItemType="TableRow" Legend="Status" XmlDataSource="RecordStatus.xml" SelectEntryText="false" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtDropDownTimeZones id="ddlTimeZone" PanelItemType="TableRow" Legend="TimeZone" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownLanguage id="ddlLanguage" PanelItemType="TableRow" Legend="Language" SelectEntryText="false" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtLivery" PanelItemType="TableRow" Legend="Livery" runat="server"/></bt:BtTableRow>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <div>
 <bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
