@@ -199,6 +199,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ServiceElementNodeListsItsComponents()
+		{
+			Browser b = SignIn("admin", "admin");
+			int org = NewOrganisation(b, "Org Five");
+			b.Get(Pane("viewServElemsPane.aspx?Mode=Insert&organisation=" + org));
+			Submit(b, "txtServElemName", "PC-43", "txtMemory", "32GB", "btnConfirmInsert", "Apply");
+			string tree = Tree(b);
+			int at = tree.IndexOf("PC-43");
+			string node = tree.Substring(at, tree.IndexOf("+ Add new service element", at) - at);
+			Assert.Matches(new Regex(">Computer</a>.*<b>Memory</b> : 32GB</a>.*>CPU</a>.*>Printers</a>", RegexOptions.Singleline), node);
+		}
+
+		[Fact]
 		public void ServiceElementNeedsItsOrganisationKey()
 		{
 			// KeysSatisfied: Apply stays disabled while the key drop-down has no organisation

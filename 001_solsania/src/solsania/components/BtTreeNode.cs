@@ -55,7 +55,8 @@ namespace solsania.components
         }
         public PageCommon PageContext
         {
-            get { return _pageContext; }
+            // a node built without its page (a service element's components) takes the page of the request
+            get { return _pageContext ?? HttpContext.Current.Handler as PageCommon; }
             set { _pageContext = value; }
         }
         public DatabaseKeys Keys
