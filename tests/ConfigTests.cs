@@ -205,10 +205,11 @@ namespace Tests
 			int org = NewOrganisation(b, "Org Five");
 			b.Get(Pane("viewServElemsPane.aspx?Mode=Insert&organisation=" + org));
 			Submit(b, "txtServElemName", "PC-43", "txtMemory", "32GB", "btnConfirmInsert", "Apply");
-			string tree = Tree(b);
-			int at = tree.IndexOf("PC-43");
-			string node = tree.Substring(at, tree.IndexOf("+ Add new service element", at) - at);
-			Assert.Matches(new Regex(">Computer</a>.*<b>Memory</b> : 32GB</a>.*>CPU</a>.*>Printers</a>", RegexOptions.Singleline), node);
+			Func<string, string> node = page => { string tree = HttpUtility.HtmlDecode(page); int at = tree.IndexOf("PC-43"); return tree.Substring(at, tree.IndexOf("+ Add new service element", at) - at); };
+			b.Get(Pane("configListPane.aspx?Mode=Read"));
+			Assert.Matches(new Regex(">Computer</a>.*<b>Memory</b> : 32GB</a>.*>Printers</a>", RegexOptions.Singleline), node(b.Page));
+			// the tree posted back, as a save's redraw does
+			Assert.Matches(new Regex(">Computer</a>.*>CPU</a>.*>Printers</a>", RegexOptions.Singleline), node(b.Post()));
 		}
 
 		[Fact]

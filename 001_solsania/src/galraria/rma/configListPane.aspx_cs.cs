@@ -53,7 +53,11 @@ namespace galraria.rma
 			foreach (DbDataRecord r in (System.Collections.IEnumerable)data)
 			{
 				keys.ServElem = Convert.ToInt32(r["SERVICE_ELEMENT_ID"]);
-				org.ChildNodes.Add(new BtTreeNodeServElem(this, keys, r, r["SERVICE_ELEMENT_NAME"].ToString(), "servElem", r["STATUS"].ToString()));
+				// its components are loaded when it is built, as an organisation or customer node loads its children
+				BtTreeNodeServElem servElem = new BtTreeNodeServElem(this, keys, r, r["SERVICE_ELEMENT_NAME"].ToString(), "servElem", r["STATUS"].ToString());
+				servElem.PopulateNodes();
+				servElem.Expanded = servElem.IsExpanded;
+				org.ChildNodes.Add(servElem);
 			}
 			data.Close();
 			db.CloseDatabase();
