@@ -121,6 +121,24 @@ namespace Tests
 		}
 
 		[Fact]
+		public void EveryFieldOfTheConfigAndSystemPanesHasItsLegend()
+		{
+			Browser b = SignIn("admin", "admin");
+			foreach (string page in new string[] { "viewOrganisationPane.aspx?Mode=Insert", "viewCustomerPane.aspx?Mode=Insert&Organisation=1",
+				"viewFactoryPane.aspx?Mode=Insert&client=1", "viewSupportingOrgPane.aspx?Mode=Insert&client=1",
+				"viewUserPane.aspx?Mode=Insert&Context=SupportingOrg&organisation=1&supportingOrg=1", "viewServElemsPane.aspx?Mode=Insert&organisation=1",
+				"viewContractPane.aspx?Mode=Insert", "viewSystemPane.aspx?Mode=Update" })
+			{
+				string form = b.Get(Pane(page));
+				form = form.Substring(0, form.IndexOf("type=\"submit\""));
+				MatchCollection fields = Regex.Matches(form, "<(input|select)(?![^>]*type=\"hidden\")[^>]* id=\"([^\"]*)\"");
+				Assert.True(fields.Count > 2, page);
+				foreach (Match field in fields)
+					Assert.Matches("class=\"Legend\">&nbsp;\\w[^<]*</td>\\s*<td[^>]*>\\s*<" + field.Groups[1].Value + "[^>]* id=\"" + field.Groups[2].Value + "\"", form);
+			}
+		}
+
+		[Fact]
 		public void OrganisationIsCreatedUpdatedAndShownInTheTree()
 		{
 			Browser b = SignIn("admin", "admin");
@@ -178,6 +196,20 @@ namespace Tests
 			int org = NewOrganisation(b, "Org Four");
 			CreateAndUpdate(b, "viewServElemsPane.aspx?Mode=Insert&organisation=" + org, "txtServElemName", "PC-42", "txtMemory", "16GB");
 			Assert.Contains("PC-42", Tree(b));
+		}
+
+		[Fact]
+		public void ServiceElementNodeListsItsComponents()
+		{
+			Browser b = SignIn("admin", "admin");
+			int org = NewOrganisation(b, "Org Five");
+			b.Get(Pane("viewServElemsPane.aspx?Mode=Insert&organisation=" + org));
+			Submit(b, "txtServElemName", "PC-43", "txtMemory", "32GB", "btnConfirmInsert", "Apply");
+			Func<string, string> node = page => { string tree = HttpUtility.HtmlDecode(page); int at = tree.IndexOf("PC-43"); return tree.Substring(at, tree.IndexOf("+ Add new service element", at) - at); };
+			b.Get(Pane("configListPane.aspx?Mode=Read"));
+			Assert.Matches(new Regex(">Computer</a>.*<b>Memory</b> : 32GB</a>.*>Printers</a>", RegexOptions.Singleline), node(b.Page));
+			// the tree posted back, as a save's redraw does
+			Assert.Matches(new Regex(">Computer</a>.*>CPU</a>.*>Printers</a>", RegexOptions.Singleline), node(b.Post()));
 		}
 
 		[Fact]
@@ -244,6 +276,17 @@ namespace Tests
 			Submit(admin, "txtUserName", "KIM", "btnConfirmInsert", "Apply");
 			Assert.Contains("Mode=Insert", admin.Url);
 			Assert.Contains("Error at control:txtUserName", admin.Page);
+		}
+
+		[Fact]
+		public void UserLanguageAndLiveryAreKept()
+		{
+			Browser b = SignIn("admin", "admin");
+			b.Get(Pane("viewUserPane.aspx?Mode=Insert&Context=SupportingOrg&organisation=1&supportingOrg=1"));
+			Submit(b, "txtUserName", "ann", "ddlLanguage", "en", "txtLivery", "Skin_A", "btnConfirmInsert", "Apply");
+			Assert.Contains("Mode=Read", b.Url);
+			Assert.Contains("<option selected=\"selected\" value=\"en\">", b.Page);
+			Assert.Equal("Skin_A", Field(b.Page, "txtLivery"));
 		}
 
 		[Fact]
