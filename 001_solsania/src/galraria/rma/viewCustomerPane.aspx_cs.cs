@@ -53,8 +53,7 @@ namespace galraria.rma
 			AddField(cmd, "txtPostCode");
 			AddField(cmd, "txtSwitchboard");
 			// the default ticket owner of a customer site
-			if (FindControl("ddlDefaultOwner") != null)
-				AddField(cmd, "ddlDefaultOwner");
+			AddField(cmd, "ddlDefaultOwner");
 		}
 
 		void Refresh(int organisation, int site)

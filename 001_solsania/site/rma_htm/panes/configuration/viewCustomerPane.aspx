@@ -14,8 +14,8 @@
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtAddress" PanelItemType="TableRow" Legend="Address" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtPostCode" PanelItemType="TableRow" Legend="PostCode" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtSwitchboard" PanelItemType="TableRow" Legend="Switchboard" runat="server"/></bt:BtTableRow>
-<asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <bt:BtTableRow runat="server"><bt:BtDropDownUser id="ddlDefaultOwner" PanelItemType="TableRow" Legend="DefaultOwner" Instruction="SupportingOrgUsers" runat="server"/></bt:BtTableRow>
+<asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <div>
 <bt:BtCommandButton id="btnInsert" Type="INSERT" OnClick="btnInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnUpdate" Type="UPDATE" OnClick="btnUpdate_Click" runat="server"/>
