@@ -290,5 +290,23 @@ namespace Tests
 			Browser b = site.SignIn(AdminUser, AdminPassword);
 			Assert.Contains("name=\"txtPassword\"", b.Post("btnLogout", "Sign out"));
 		}
+
+		[Fact]
+		public void UserRefusedForWantOfLoginsOpensNoPaneAndSignsInOnceOneIsFree()
+		{
+			site.Sql("INSERT INTO person (client_id, site_id, username, password, forenames, last_name, access_level_domain_code, profile_domain_code, person_type_domain_code) "
+				+ "VALUES (1, 1, 'vic', 'pw-vic', 'Vic', 'Tester', 'SUPP', 'ALL', 'SUPP')");
+			string welcome = site.Url("panes/welcome/welcomePane.aspx?Mode=Read"), ended = "Your session has ended";
+			// without a trial the only login is the one kept for the administrator, taken by the pane
+			Browser admin = site.SignIn(AdminUser, AdminPassword);
+			admin.GetBytes(welcome);
+			Browser b = site.SignIn("vic", "pw-vic");
+			Assert.Contains("not enough logins available", b.Page);
+			Assert.Contains(ended, Encoding.UTF8.GetString(b.GetBytes(welcome)));
+			admin.Post("btnLogout", "Sign out");
+			Assert.Contains("Welcome Vic Tester (vic)", b.Post("txtUserName", "vic", "txtPassword", "pw-vic", "btnLogin", "Sign in"));
+			Assert.DoesNotContain(ended, Encoding.UTF8.GetString(b.GetBytes(welcome)));
+			b.Post("btnLogout", "Sign out");
+		}
 	}
 }

@@ -396,6 +396,8 @@ namespace solsania.components
 					}
 					else
 					{
+						// GetLoginDetails has put the user into the session: a refused user stays signed out
+						System.Web.HttpContext.Current.Session["LoggedInDetails"] = oldDetails;
 						throw new Exception("Sorry but there are not enough logins available at present, please try later.");
 					}
 				}
