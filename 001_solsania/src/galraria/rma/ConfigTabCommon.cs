@@ -25,7 +25,11 @@ namespace galraria.rma
 			if (CheckLogin())
 			{
 				string rip = Request.ServerVariables["REMOTE_ADDR"].ToString(); 
-				solsania.components.LoginLease.RegisterOrUpdateLogin(Convert.ToInt32(AgentId), CurrentLogin.RealName, CurrentLogin.UserName, rip, CurrentLogin.AccessLevel, CurrentLogin.PersonId);
+				if (!solsania.components.LoginLease.RegisterOrUpdateLogin(Convert.ToInt32(AgentId), CurrentLogin.RealName, CurrentLogin.UserName, rip, CurrentLogin.AccessLevel, CurrentLogin.PersonId) && !IsRestrictedAccess)
+				{
+					Session.Abandon(); // no login free for this user: signed out, as at a refused sign-in
+					HttpContext.Current.Response.Redirect("../common/session.aspx");
+				}
 			}
 			else
 			{

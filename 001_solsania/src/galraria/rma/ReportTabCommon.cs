@@ -32,14 +32,18 @@ namespace galraria.rma
                 string myAddress = Request.ServerVariables["REMOTE_ADDR"].ToString();
                 // Each page load renews the lease for this agent and user, which keeps an active
                 // session visible.
-                LoginLease.RegisterOrUpdateLogin(
+                if (!LoginLease.RegisterOrUpdateLogin(
                         Convert.ToInt32(AgentId),
                         CurrentLogin.RealName,
                         CurrentLogin.UserName,
                         myAddress,
                         CurrentLogin.AccessLevel,
                         CurrentLogin.PersonId
-                    );
+                    ))
+                {
+                    Session.Abandon(); // no login free for this user: signed out, as at a refused sign-in
+                    HttpContext.Current.Response.Redirect("../common/session.aspx");
+                }
             }
             else
             {

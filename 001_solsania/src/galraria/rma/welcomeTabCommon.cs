@@ -44,9 +44,13 @@ namespace galraria.rma
             if (CheckLogin())
             {
                 string ip_address = Request.ServerVariables["REMOTE_ADDR"].ToString();
-                LoginLease.RegisterOrUpdateLogin(System.Convert.ToInt32(AgentId),
+                if (!LoginLease.RegisterOrUpdateLogin(System.Convert.ToInt32(AgentId),
                                       CurrentLogin.RealName, CurrentLogin.UserName, ip_address,
-                                      CurrentLogin.AccessLevel, CurrentLogin.PersonId);
+                                      CurrentLogin.AccessLevel, CurrentLogin.PersonId) && !IsRestrictedAccess)
+                {
+                    Session.Abandon(); // no login free for this user: signed out, as at a refused sign-in
+                    System.Web.HttpContext.Current.Response.Redirect("../common/session.aspx");
+                }
             }
             else
             {
