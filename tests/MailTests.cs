@@ -442,7 +442,10 @@ namespace Tests
 			string agent = Query("SELECT max(agent_id) FROM agent WHERE agent_name = 'Gina Ltd'").ToString();
 			Assert.Equal("http://shop.example/welcome?from=signup&AgentId=" + agent + "&Name=Gina Applicant&Email=gina@shop.example&Option=Gold", location);
 			Assert.Equal("advert,Gold,-,-", Query("SELECT referrer_path FROM agent WHERE agent_id = @p0", int.Parse(agent)));
-			Assert.Contains("your account is ready (You selected Option Gold", site.Mail.Sent("gina@shop.example", "User name gina, password pw-gina"));
+			string mail = site.Mail.Sent("gina@shop.example", "User name gina, password pw-gina");
+			Assert.Contains("your account is ready (You selected Option Gold", mail);
+			// no EmailIntegration posted
+			Assert.DoesNotContain("inbound email integration", mail);
 		}
 
 		[Fact]

@@ -73,7 +73,7 @@ namespace galraria.rma
 				if (AgentID <= 0) { throw new Exception("Unable to create account for " + UserName + " AgentId=" + AgentID);}
 				tangdb.CloseDatabase();
 				string comments = "You selected Option " + Option;
-				if (Email!="") { comments+= "\nYou have requested optional inbound email integration"; }
+				if (Email!="-") { comments+= "\nYou have requested optional inbound email integration"; }
 				solsania.components.Agent.SendNewAgentConfirmation2(AgentID, Name, comments, EmailAddress, UserName, PassWord);
 				solsania.components.Agent.SendNewAgentConfirmation2(AgentID, Name, comments, "info@vendor.example", UserName, PassWord);
 			}
