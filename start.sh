@@ -115,6 +115,8 @@ http {
       fastcgi_param SCRIPT_FILENAME $STATE_DIR/site\$1;
       fastcgi_param PATH_INFO "";
     }
+    # TabSet names the host's /transparent.gif
+    location = /transparent.gif { alias $STATE_DIR/site/transparent.gif; }
   }
 }
 EOF
