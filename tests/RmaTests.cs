@@ -61,6 +61,16 @@ namespace Tests
 		}
 
 		[Fact]
+		public void RmaWithoutItsSiteCannotBeApplied()
+		{
+			// KeysSatisfied reads the key drop-downs of the pane's rows
+			Customer(509, "Siteless customer");
+			string disabled = "<input type=\"submit\" name=\"btnConfirmInsert\"[^>]* disabled=";
+			Assert.Matches(disabled, Open("tickets/viewTicketPane_Rma.aspx?Mode=Insert&organisation=509").Page);
+			Assert.DoesNotMatch(disabled, Open("tickets/viewTicketPane_Rma.aspx?Mode=Insert&organisation=509&customer=509").Page);
+		}
+
+		[Fact]
 		public void SerialFileBecomesPendingElementsThatAreCorrectedAndCommitted()
 		{
 			string callId;

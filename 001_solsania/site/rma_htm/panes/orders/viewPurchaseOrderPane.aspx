@@ -9,13 +9,11 @@
 <form id="frmPurchaseOrder" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("PurchaseOrder") %></p>
-<bt:BtTableRow id="rowPurchaseOrder" runat="server">
-<bt:BtTextBox id="txtId" Legend="PurchaseOrder" runat="server"/>
-<bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" runat="server"/>
-<bt:BtTextBox id="txtStatus" Legend="Status" runat="server"/>
-<bt:BtTextBox id="txtCreated" Legend="Created" runat="server"/>
-<bt:BtTextBox id="txtModified" Legend="Modified" runat="server"/>
-</bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtId" Legend="PurchaseOrder" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtStatus" Legend="Status" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtCreated" Legend="Created" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtModified" Legend="Modified" runat="server"/></bt:BtTableRow>
 <bt:BtCommandButton id="btnUpdate" Type="Update" OnClick="btnUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmInsert" Type="InsertConfirm" OnClick="btnConfirmInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmUpdate" Type="UpdateConfirm" OnClick="btnConfirmUpdate_Click" runat="server"/>

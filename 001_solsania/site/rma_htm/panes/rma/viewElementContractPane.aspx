@@ -9,12 +9,10 @@
 <form id="frmElementContract" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("WarrantyContracts") %></p>
-<bt:BtTableRow id="rowContract" runat="server">
-<bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" runat="server"/>
-<bt:BtDropDownElement id="ddlElement" runat="server"/>
-<bt:BtTextBox id="txtContractName" Legend="ContractName" runat="server"/>
-<bt:BtDropDownWaranteePeriod id="ddlWaranteePeriod" runat="server"/>
-</bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownElement id="ddlElement" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtContractName" Legend="ContractName" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownWaranteePeriod id="ddlWaranteePeriod" runat="server"/></bt:BtTableRow>
 <bt:BtCommandButton id="btnInsert" Type="Insert" OnClick="btnInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmInsert" Type="InsertConfirm" OnClick="btnConfirmInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnAbort" Type="Abort" OnClick="btnAbort_Click" runat="server"/>

@@ -9,17 +9,13 @@
 <form id="frmShipment" method="post" enctype="multipart/form-data" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("Shipment") %></p>
-<bt:BtTableRow id="rowKeys" runat="server">
-<bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" runat="server"/>
-<bt:BtDropDownCustomer id="ddlCustomer" runat="server"/>
-</bt:BtTableRow>
-<bt:BtTableRow id="rowShipment" runat="server">
-<bt:BtTextBox id="txtId" Legend="Shipment" runat="server"/>
-<bt:BtTextBox id="txtPoId" Legend="PurchaseOrder" runat="server"/>
-<bt:BtTextBox id="txtReference" Legend="Reference" runat="server"/>
-<bt:BtTextBox id="txtStatus" Legend="Status" runat="server"/>
-<bt:BtTextBox id="txtShipped" Legend="Shipped" runat="server"/>
-</bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownCustomer id="ddlCustomer" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtId" Legend="Shipment" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtPoId" Legend="PurchaseOrder" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtReference" Legend="Reference" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtStatus" Legend="Status" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtShipped" Legend="Shipped" runat="server"/></bt:BtTableRow>
 <bt:BtCommandButton id="btnUpdate" Type="Update" OnClick="btnUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmInsert" Type="InsertConfirm" OnClick="btnConfirmInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmUpdate" Type="UpdateConfirm" OnClick="btnConfirmUpdate_Click" runat="server"/>

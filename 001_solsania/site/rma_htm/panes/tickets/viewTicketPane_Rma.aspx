@@ -10,18 +10,14 @@
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("RMA") %></p>
 <asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
-<bt:BtTableRow id="rowKeys" runat="server">
-<bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" runat="server"/>
-<bt:BtDropDownCustomer id="ddlCustomer" runat="server"/>
-</bt:BtTableRow>
-<bt:BtTableRow id="rowTicket" runat="server">
-<bt:BtTextBox id="txtCallId" Legend="RmaNumber" runat="server"/>
-<bt:BtTextBox id="txtSummary" Legend="Summary" runat="server"/>
-<bt:BtTextBox id="txtDetail" Legend="Detail" TextMode="MultiLine" Rows="4" runat="server"/>
-<bt:BtTextBox id="txtSerials" Legend="SerialNumbers" runat="server"/>
-<bt:BtTextBox id="txtCustRef" Legend="CustRef" runat="server"/>
-<bt:BtTextBox id="txtStatus" Legend="Status" runat="server"/>
-</bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownCustomer id="ddlCustomer" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtCallId" Legend="RmaNumber" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSummary" Legend="Summary" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtDetail" Legend="Detail" TextMode="MultiLine" Rows="4" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtSerials" Legend="SerialNumbers" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtCustRef" Legend="CustRef" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtTextBox id="txtStatus" Legend="Status" runat="server"/></bt:BtTableRow>
 <bt:BtCommandButton id="btnUpdate" Type="Update" OnClick="btnUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmInsert" Type="InsertConfirm" OnClick="btnConfirmInsert_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmUpdate" Type="UpdateConfirm" OnClick="btnConfirmUpdate_Click" runat="server"/>
