@@ -121,7 +121,31 @@ namespace Tests
 			Assert.Contains("<option value=\"504\">Warranty customer</option>", b.Page);
 			b.Post("inputPageMode", "Insert", "ddlOrganisation", "504", "ddlElement", "2", "txtContractName", "Base station cover",
 				"ddlWaranteePeriod", "18", "btnConfirmInsert", "Apply");
-			Assert.Contains("<td>Warranty customer</td><td>Base station</td><td>Base station cover</td><td>18</td>", b.Page);
+			Assert.Matches("<td>Warranty customer</td><td>Base station</td><td><a [^>]*>Base station cover</a></td><td>18</td>", b.Page);
+		}
+
+		[Fact]
+		public void ProductCodeAndWarrantyContractAreUpdated()
+		{
+			site.Sql("INSERT INTO productcode (element_id, product_code, manuf_code) VALUES (1, 'HS-300', 'MF1')");
+			Browser b = Open("rma/viewProductCodePane.aspx?Mode=Read");
+			string code = Regex.Match(b.Page, "value=\"([0-9]+)\">Handset-HS-300 MF1<").Groups[1].Value;
+			b.Post("inputPageMode", "Read", "ddlProductCode", code, "btnUpdate", "Modify");
+			Assert.Contains("value=\"HS-300\"", b.Page);
+			b.Post("inputPageMode", "Update", "ddlElement", "2", "txtProductCode", "BS-310", "txtManufCode", "MF1", "ddlProductCode", code, "btnConfirmUpdate", "Apply");
+			Assert.Contains("value=\"" + code + "\">Base station-BS-310 MF1<", Open("rma/viewProductCodePane.aspx?Mode=Read").Page);
+
+			Customer(510, "Cover customer");
+			b = Open("rma/viewElementContractPane.aspx?Mode=Insert&organisation=510");
+			b.Post("inputPageMode", "Insert", "ddlOrganisation", "510", "ddlElement", "1", "txtContractName", "Handset cover", "ddlWaranteePeriod", "6", "btnConfirmInsert", "Apply");
+			string contract = Regex.Match(b.Page, "contractId=([0-9]+)\">Handset cover<").Groups[1].Value;
+			b = Open("rma/viewElementContractPane.aspx?Mode=Read&contractId=" + contract);
+			b.Post("inputPageMode", "Read", "btnUpdate", "Modify");
+			Assert.Contains("value=\"Handset cover\"", b.Page);
+			b.Post("inputPageMode", "Update", "ddlOrganisation", "510", "ddlElement", "1", "txtContractName", "Handset cover plus", "ddlWaranteePeriod", "24", "btnConfirmUpdate", "Apply");
+			string page = Open("rma/viewElementContractPane.aspx?Mode=Read&contractId=" + contract).Page;
+			Assert.Contains("value=\"Handset cover plus\"", page);
+			Assert.Contains("<option selected=\"selected\" value=\"24\">", page);
 		}
 
 		[Fact]

@@ -27,8 +27,12 @@ namespace solsania.components
             }
 
             // The items are rebuilt on every render, after Legend is set and before the base
-            // renders.
+            // renders; the period chosen or read stays selected.
+            string months = this.SelectedValue;
             this.PopulateKey();
+            ListItem chosen = this.Items.FindByValue(months);
+            if (chosen != null)
+                chosen.Selected = true;
 
             base.Render(output);
 

@@ -395,6 +395,7 @@ namespace solsania.components
             InitDatabaseKey(p, "callid", "txtCallId");
             InitDatabaseKey(p, "callhistoryid", "txtCallHistoryId");
             InitDatabaseKey(p, "servElem", "ddlServElem");
+            InitDatabaseKey(p, "productcode", "ddlProductCode");
             InitDatabaseKey(p, "id", "txtId");
             InitDatabaseKey(p, "forumId", "ddlForumId");
             // Uses the string path so a message id that is not numeric survives; it does not enter

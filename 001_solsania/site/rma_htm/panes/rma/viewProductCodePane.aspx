@@ -16,7 +16,9 @@
 <bt:BtDropDownProductCode id="ddlProductCode" EnableRegardless="TRUE" runat="server"/>
 </bt:BtTableRow>
 <bt:BtCommandButton id="btnInsert" Type="Insert" OnClick="btnInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnUpdate" Type="Update" OnClick="btnUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnConfirmInsert" Type="InsertConfirm" OnClick="btnConfirmInsert_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmUpdate" Type="UpdateConfirm" OnClick="btnConfirmUpdate_Click" runat="server"/>
 <bt:BtCommandButton id="btnAbort" Type="Abort" OnClick="btnAbort_Click" runat="server"/>
 <p class="Header"><%= Translate("Elements") %></p>
 <bt:BtDataGrid id="grdElements" AutoGenerateColumns="false" runat="server">
