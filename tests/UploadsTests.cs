@@ -222,6 +222,26 @@ namespace Tests
 		}
 
 		[Fact]
+		public void KpiPermissionsAreSetAndReadBack()
+		{
+			Scalar("INSERT INTO client (agent_id, client_name) VALUES (100, 'Kpi Watch')");
+			int first = (int)Scalar("INSERT INTO site (client_id, site_name) VALUES ((SELECT max(client_id) FROM client), 'Kpi Watch Plant') RETURNING site_id");
+			int second = (int)Scalar("INSERT INTO site (client_id, site_name) VALUES ((SELECT max(client_id) FROM client), 'Kpi Watch Annex') RETURNING site_id");
+			int kpi = (int)Scalar("INSERT INTO key_performance_indicator (client_id, site_id, token, category, permissions) SELECT client_id, site_id, 'token-88', 'PERMISSIONS', site_id FROM site WHERE site_id = " + first + " RETURNING id");
+
+			Browser b = site.SignIn();
+			string node = "viewUploadDetails.aspx?Mode=Read&CLASSIFICATION=kpi&ID=" + kpi;
+			Assert.Contains(HttpUtility.HtmlEncode(node), b.Get(Pane("uploadsPane.aspx?Mode=Read")));
+			b.Get(Pane(node));
+			b.Post("btnUpdate", "Modify");
+			b.Post("lstPermissions$allowed", second.ToString(), "btnConfirmUpdate", "Apply");
+
+			string allowed = Regex.Match(b.Get(Pane(node)), "<select name=\"lstPermissions\\$allowed\".*?</select>", RegexOptions.Singleline).Value;
+			Assert.Contains("<option value=\"" + second + "\">Kpi Watch Annex</option>", allowed);
+			Assert.DoesNotContain("Kpi Watch Plant", allowed);
+		}
+
+		[Fact]
 		public void NodeIsDeletedAndRestored()
 		{
 			Release("8.1.1.1", "gone.zip");

@@ -351,10 +351,16 @@ CREATE OR REPLACE FUNCTION insert_key_performance_indicator("SiteId" integer, "C
 	"Classification" varchar, "Category" varchar, "Permissions" varchar, OUT "ERRCODE" integer)
 LANGUAGE plpgsql AS $$
 BEGIN
-	INSERT INTO key_performance_indicator (client_id, site_id, content_type, file, token, dated,
-		named, classification, category, permissions)
-	VALUES ("ClientId", "SiteId", "ContentType", "File", "Token", "Dated", "Named",
-		"Classification", "Category", "Permissions");
+	-- a site has one PERMISSIONS row: posting it again replaces its token and permissions
+	UPDATE key_performance_indicator SET token = "Token", dated = "Dated", permissions = "Permissions"
+	WHERE "Category" = 'PERMISSIONS' AND category = 'PERMISSIONS' AND client_id = "ClientId"
+		AND site_id = "SiteId";
+	IF NOT FOUND THEN
+		INSERT INTO key_performance_indicator (client_id, site_id, content_type, file, token, dated,
+			named, classification, category, permissions)
+		VALUES ("ClientId", "SiteId", "ContentType", "File", "Token", "Dated", "Named",
+			"Classification", "Category", "Permissions");
+	END IF;
 	"ERRCODE" := 0;
 END
 $$;

@@ -5646,6 +5646,7 @@ public class ReleaseSpecifier
 			release[1] = r["SITE_NAME"] as string;
 			description = "permissions";
 			dated = Convert.ToDateTime(r["POSTED_DATE"]);
+			id = Convert.ToInt32(r["ID"]);
 		}
 
 		/// <summary>
@@ -5744,7 +5745,7 @@ public class ReleaseSpecifier
 		{
 			get 
 			{
-				return "viewUploadDetails.aspx";
+				return "viewUploadDetails.aspx?Mode=Read&CLASSIFICATION=kpi&ID=" + id;
 			}
 		}
 	} // end KpiPermissionsSpecifier class
