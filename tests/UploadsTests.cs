@@ -242,6 +242,13 @@ namespace Tests
 		}
 
 		[Fact]
+		public void MakeHandleGivesAHandleForTheUser()
+		{
+			string handle = Regex.Match(Soap("SoftwareUpload.asmx", "MakeHandle", "<userName>admin</userName>"), "<MakeHandleResult>([^<]+)</MakeHandleResult>").Groups[1].Value;
+			Assert.Equal("admin", HandleEncryptor.FromSerialize(handle).UserName);
+		}
+
+		[Fact]
 		public void NodeIsDeletedAndRestored()
 		{
 			Release("8.1.1.1", "gone.zip");

@@ -122,7 +122,7 @@ namespace galraria.upload.webservice
 			}
 		}
 
-        [WebMethod]
+        [WebMethod(EnableSession = true)]
         public string MakeHandle(string userName)
         {
             HandleEncryptor he =
