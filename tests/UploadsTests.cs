@@ -128,6 +128,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ReleaseTitleIsEditedAndAnUploadedFileMadeVisible()
+		{
+			Release("3.2.7.1", "seen.zip");
+			int file = (int)Scalar("INSERT INTO releases (release_string, classification, category, sub_category, status, file_name, file_path) VALUES ('3.2.7.1', 'Software', 'RELEASE.NOTES', 'pdf', 'succeeded', 'notes.pdf', 'software/3/2/7/1/') RETURNING id");
+			Browser b = site.SignIn();
+			b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=3.2.7.1&CLASSIFICATION=Software&Mode=Insert"));
+			Assert.Contains("The release has been saved.", b.Post("txtReleaseString", "3.2.7.1", "txtTitle", "Edited title", "txtSubject", "", "txtSummary", "", "btnConfirmInsert", "Apply"));
+			Assert.Contains("value=\"Edited title\"", b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=3.2.7.1&CLASSIFICATION=Software&Mode=Read")));
+
+			b.Get(Pane("viewSoftwareDetails.aspx?Mode=Read&ID=" + file));
+			b.Post("btnUpdate", "Modify");
+			b.Post("ddlStatus", "visible", "btnConfirmUpdate", "Apply");
+			Assert.Contains("3.2.7.1&nbspRELEASE.NOTES &nbsp;<font color=darkgreen>Visible</font>", b.Get(Pane("uploadsPane.aspx?Mode=Read")));
+		}
+
+		[Fact]
 		public void PermissionsSetForASiteAreReadBack()
 		{
 			Scalar("INSERT INTO client (agent_id, client_name) VALUES (100, 'Permitted Ltd')");

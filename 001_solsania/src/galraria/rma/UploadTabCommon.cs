@@ -35,6 +35,32 @@ namespace galraria.rma
 			}
 		}
 
+		// the release row of ID as a descriptor (without its file name, which an update then keeps)
+		protected UploadElementDescriptor Entry(DownloadsDatabase dd)
+		{
+			System.Data.IDataReader r = dd.GetReleaseInfo(CurrentLogin, ReleaseId);
+			UploadElementDescriptor desc = new UploadElementDescriptor();
+			if (r.Read())
+			{
+				desc.releaseString = r["RELEASE_STRING"].ToString();
+				desc.classification = r["CLASSIFICATION"].ToString();
+				desc.category = r["CATEGORY"].ToString();
+				desc.subCategory = r["SUB_CATEGORY"].ToString();
+				desc.name = r["NAME"].ToString();
+				desc.title = r["TITLE"].ToString();
+				desc.subject = r["SUBJECT"].ToString();
+				desc.summary = r["SUMMARY"].ToString();
+				desc.status = r["STATUS"].ToString();
+				desc.permissions = r["PERMISSIONS"].ToString();
+				desc.fileName = null;
+				desc.fileType = r["FILE_TYPE"].ToString();
+				desc.fileSize = Convert.ToInt32(r["FILE_SIZE"]);
+				desc.errors = r["ERRORS"].ToString();
+			}
+			r.Close();
+			return desc;
+		}
+
 
 		public string Classification
 		{

@@ -12,8 +12,9 @@ namespace galraria.rma
 	/// <summary>
 	/// The release panes of the downloads tree (panes/uploads/view&lt;Type&gt;Details.aspx and
 	/// viewUploadNew.aspx): a release file's details with its download and download log (Read with
-	/// ID), or a new release entry with the element slots of UploadTypes.xml (Insert, or
-	/// viewUploadNew) and the upload tool button.
+	/// ID) and its status, or a new release entry with the element slots of UploadTypes.xml (Insert,
+	/// or viewUploadNew; a release that has its entry already gets its title, subject and summary
+	/// updated) and the upload tool button.
 	/// </summary>
 	public class ViewReleaseDetails : UploadTabCommon
 	{
@@ -25,6 +26,7 @@ namespace galraria.rma
 		protected TextBox txtTitle;
 		protected TextBox txtSubject;
 		protected TextBox txtSummary;
+		protected BtDropDownList ddlStatus;
 
 		// a release file is shown by its ID; without one the pane makes a new entry
 		private bool IsNewEntry
@@ -39,7 +41,16 @@ namespace galraria.rma
 			if (IsNewEntry)
 			{
 				if (!IsPostBack)
+				{
 					txtReleaseString.Text = ReleaseString;
+					DataRow entry = ReleaseEntry();
+					if (entry != null)
+					{
+						txtTitle.Text = entry["TITLE"].ToString();
+						txtSubject.Text = entry["SUBJECT"].ToString();
+						txtSummary.Text = entry["SUMMARY"].ToString();
+					}
+				}
 				return true;
 			}
 			DownloadsDatabase dd = new DownloadsDatabase();
@@ -47,8 +58,11 @@ namespace galraria.rma
 			IDataReader r = dd.GetReleaseInfo(CurrentLogin, ReleaseId);
 			StringBuilder s = new StringBuilder();
 			if (r.Read())
+			{
 				foreach (string field in new string[] { "RELEASE_STRING", "CLASSIFICATION", "CATEGORY", "TITLE", "SUBJECT", "SUMMARY", "STATUS", "FILE_NAME", "POSTED_DATE" })
 					s.Append("<tr><td class=\"Legend\">" + Translate("Uploads-" + field) + "</td><td>" + HttpUtility.HtmlEncode(r[field].ToString()) + "</td></tr>\n");
+				SetDdl(ddlStatus, r["STATUS"].ToString());
+			}
 			r.Close();
 			dd.CloseDatabase();
 			litDetails.Text = s.ToString();
@@ -58,6 +72,23 @@ namespace galraria.rma
 		protected override bool PageLoad_Insert()
 		{
 			return PageLoad_Read();
+		}
+
+		protected override bool PageLoad_Update()
+		{
+			return PageLoad_Read();
+		}
+
+		// a release file's status, changed as BtDropDownReleaseFileStatus allows
+		protected override bool Command_ConfirmUpdate()
+		{
+			DownloadsDatabase dd = new DownloadsDatabase();
+			dd.OpenDatabase();
+			UploadElementDescriptor entry = Entry(dd);
+			entry.status = ddlStatus.SelectedValue;
+			bool done = dd.UpdateReleaseInformation(CurrentLogin, ReleaseId, entry);
+			dd.CloseDatabase();
+			return done;
 		}
 
 		/// <summary>The element slots of the release still empty: a file name box each</summary>
@@ -90,6 +121,18 @@ namespace galraria.rma
 			}
 		}
 
+		// the release's own entry (its PERMISSIONS row), null while the release has none
+		private DataRow ReleaseEntry()
+		{
+			if (txtReleaseString.Text == "")
+				return null;
+			DownloadsDatabase dd = new DownloadsDatabase();
+			dd.OpenDatabase();
+			DataRowCollection rows = dd.GetReleases(CurrentLogin, txtReleaseString.Text, Classification, "PERMISSIONS").Tables[0].Rows;
+			dd.CloseDatabase();
+			return rows.Count == 0 ? null : rows[0];
+		}
+
 		private UploadElementDescriptor Descriptor()
 		{
 			UploadElementDescriptor desc = new UploadElementDescriptor();
@@ -101,7 +144,7 @@ namespace galraria.rma
 			return desc;
 		}
 
-		// The release's PERMISSIONS entry (unless it exists) and an element row for each slot given a file
+		// The release's PERMISSIONS entry (updated if it exists) and an element row for each slot given a file
 		protected override bool Command_ConfirmInsert()
 		{
 			try
@@ -110,7 +153,16 @@ namespace galraria.rma
 				IReleaseSpecifier2 spec = LordaLiaUK.ReleaseSpecifier.Create(Descriptor());
 				DownloadsDatabase dd = new DownloadsDatabase();
 				dd.OpenDatabase();
-				dd.InsertReleaseInformation(CurrentLogin, spec.FormatDescriptor(Descriptor()));
+				UploadElementDescriptor release = spec.FormatDescriptor(Descriptor());
+				if (dd.InsertReleaseInformation(CurrentLogin, release) == -1)
+				{
+					// the entry exists: its status and permissions stay
+					DataRow entry = ReleaseEntry();
+					release.status = entry["STATUS"].ToString();
+					release.permissions = entry["PERMISSIONS"].ToString();
+					if (!dd.UpdateReleaseInformation(CurrentLogin, Convert.ToInt32(entry["ID"]), release))
+						throw new Exception(Translate("Uploads-ReleaseNotSaved"));
+				}
 				foreach (UploadElementDescriptor slot in slots)
 					if (slot != null && Request.Form["slot_" + slot.category] != null && Request.Form["slot_" + slot.category] != "")
 					{

@@ -16,32 +16,6 @@ namespace galraria.rma
 		protected BtListBoxPermissions lstPermissions;
 		protected Literal litRelease;
 
-		// the release's PERMISSIONS entry as a descriptor
-		private UploadElementDescriptor Entry(DownloadsDatabase dd)
-		{
-			IDataReader r = dd.GetReleaseInfo(CurrentLogin, ReleaseId);
-			UploadElementDescriptor desc = new UploadElementDescriptor();
-			if (r.Read())
-			{
-				desc.releaseString = r["RELEASE_STRING"].ToString();
-				desc.classification = r["CLASSIFICATION"].ToString();
-				desc.category = r["CATEGORY"].ToString();
-				desc.subCategory = r["SUB_CATEGORY"].ToString();
-				desc.name = r["NAME"].ToString();
-				desc.title = r["TITLE"].ToString();
-				desc.subject = r["SUBJECT"].ToString();
-				desc.summary = r["SUMMARY"].ToString();
-				desc.status = r["STATUS"].ToString();
-				desc.permissions = r["PERMISSIONS"].ToString();
-				desc.fileName = null;
-				desc.fileType = r["FILE_TYPE"].ToString();
-				desc.fileSize = Convert.ToInt32(r["FILE_SIZE"]);
-				desc.errors = r["ERRORS"].ToString();
-			}
-			r.Close();
-			return desc;
-		}
-
 		// the KPI's PERMISSIONS row (CLIENT_ID, SITE_ID, TOKEN, PERMISSIONS)
 		private DataRow Kpi(DownloadsDatabase dd)
 		{

@@ -12,8 +12,11 @@
 <table>
 <asp:Literal id="litDetails" runat="server"/>
 </table>
+<bt:BtTableRow runat="server"><bt:BtDropDownReleaseFileStatus id="ddlStatus" Legend="Uploads-STATUS" runat="server"/></bt:BtTableRow>
 <bt:BtCommandButton id="btnDownload" Type="DOWNLOAD" OnClick="btnDownload_Click" runat="server"/>
 <bt:BtCommandButton id="btnDownloadLog" Type="DOWNLOADLOG" OnClick="btnDownloadLog_Click" runat="server"/>
+<bt:BtCommandButton id="btnUpdate" Type="UPDATE" OnClick="btnUpdate_Click" runat="server"/>
+<bt:BtCommandButton id="btnConfirmUpdate" Type="UPDATECONFIRM" OnClick="btnConfirmUpdate_Click" runat="server"/>
 </asp:Panel>
 <asp:Panel id="pnlNew" runat="server">
 <table>
