@@ -240,6 +240,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ReportWithAnEmptyFromDateShowsItsRows()
+		{
+			ReportsTab.AddSite(site, "Org-NoStart");
+			ReportsTab.AddTicket(site, "Org-NoStart", "Fax jammed NoStart", "OPEN", "10", "HW");
+			Assert.Contains("Fax jammed NoStart", ReportsTab.Show(site, site.SignIn(), "GeneralTicketReport", "JOBS-ALL", ""));
+		}
+
+		[Fact]
 		public void DateRangeWithoutTicketsShowsTheTitleAlone()
 		{
 			string page = ReportsTab.Show(site, site.SignIn(), "GeneralTicketReport", "JOBS-ALL", "1/1/2001", "1/31/2001");

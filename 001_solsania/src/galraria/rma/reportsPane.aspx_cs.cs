@@ -11,9 +11,10 @@ namespace galraria.rma
 {
 	/// <summary>
 	/// The Reports tab's pane (panes/reports/reportsPane.aspx): a choice of the report and chart
-	/// controls of the page, the status filter and the date range. Show opens the pane again with
-	/// them in the address, where the controls read them (Report, FILTER, Start, End); the chosen
-	/// control is shown, and PDF writes the chosen report through its RenderPDF.
+	/// controls of the page, the status filter, the date range and the letterhead. Show opens the
+	/// pane again with them in the address, where the controls read them (Report, FILTER, Start,
+	/// End, OPTIONS; an empty date is left out, so the control takes its own); the chosen control
+	/// is shown, and PDF writes the chosen report through its RenderPDF.
 	/// </summary>
 	public class ReportsPane : ReportTabCommon
 	{
@@ -22,6 +23,7 @@ namespace galraria.rma
 		protected DropDownList ddlFilter;
 		protected TextBox txtStart;
 		protected TextBox txtEnd;
+		protected CheckBox chkLetterhead;
 		protected Button btnShow;
 		protected Button btnPdf;
 
@@ -55,6 +57,7 @@ namespace galraria.rma
 					ddlReport.SelectedValue = Request.QueryString["Report"];
 				if (Request.QueryString["FILTER"] != null)
 					ddlFilter.SelectedValue = Request.QueryString["FILTER"];
+				chkLetterhead.Checked = Utils.Contains("LETTERHEAD", Request.QueryString["OPTIONS"] ?? "");
 			}
 			if (Report != null)
 				Report.Visible = true;
@@ -63,9 +66,23 @@ namespace galraria.rma
 
 		protected void btnShow_Click(object sender, EventArgs e)
 		{
+			// a date is read as the report controls read it; the error of one they cannot read is shown
+			foreach (TextBox date in new TextBox[] { txtStart, txtEnd })
+				try
+				{
+					if (date.Text != "")
+						DateTime.Parse(date.Text, new CultureInfo("en-US", true), DateTimeStyles.NoCurrentDateDefault);
+				}
+				catch (FormatException ex)
+				{
+					SetErrorMessage(HttpUtility.HtmlEncode(date.Text + ": " + ex.Message));
+					return;
+				}
 			Response.Redirect("reportsPane.aspx?Mode=Read&Report=" + HttpUtility.UrlEncode(ddlReport.SelectedValue)
-				+ "&FILTER=" + HttpUtility.UrlEncode(ddlFilter.SelectedValue) + "&Start=" + HttpUtility.UrlEncode(txtStart.Text)
-				+ "&End=" + HttpUtility.UrlEncode(txtEnd.Text) + "&Organisation=0&Customer=0");
+				+ "&FILTER=" + HttpUtility.UrlEncode(ddlFilter.SelectedValue)
+				+ (txtStart.Text == "" ? "" : "&Start=" + HttpUtility.UrlEncode(txtStart.Text))
+				+ (txtEnd.Text == "" ? "" : "&End=" + HttpUtility.UrlEncode(txtEnd.Text))
+				+ (chkLetterhead.Checked ? "&OPTIONS=LETTERHEAD" : "") + "&Organisation=0&Customer=0");
 		}
 
 		protected void btnPdf_Click(object sender, EventArgs e)

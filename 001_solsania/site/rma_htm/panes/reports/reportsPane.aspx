@@ -11,8 +11,10 @@
 <tr><td><%= Translate("Report") %></td><td><asp:DropDownList id="ddlReport" runat="server"/></td></tr>
 <tr><td><%= Translate("ReportStatusFilter") %></td><td><asp:DropDownList id="ddlFilter" runat="server"/></td></tr>
 <tr><td><%= Translate("ReportDates") %></td><td><asp:TextBox id="txtStart" runat="server"/> - <asp:TextBox id="txtEnd" runat="server"/></td></tr>
+<tr><td><%= Translate("ReportLetterhead") %></td><td><asp:CheckBox id="chkLetterhead" runat="server"/></td></tr>
 <tr><td></td><td><asp:Button id="btnShow" CssClass="Button" OnClick="btnShow_Click" runat="server"/> <asp:Button id="btnPdf" CssClass="Button" OnClick="btnPdf_Click" runat="server"/> <a href="staticGraph.aspx"><%= Translate("StaticGraph") %></a></td></tr>
 </table>
+<asp:Label id="lblErrorMessage" CssClass="ErrorMessage" Visible="false" runat="server"/>
 <bt:BtReportActiveTickets id="ActiveTickets" Visible="false" runat="server"/>
 <bt:BtReportActiveTicketsBySupporter id="ActiveTicketsBySupporter" Visible="false" runat="server"/>
 <bt:BtReportBillingBreakdown id="BillingBreakdown" Visible="false" runat="server"/>
