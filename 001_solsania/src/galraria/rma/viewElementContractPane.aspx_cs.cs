@@ -12,6 +12,7 @@ namespace galraria.rma
 	/// </summary>
 	public class ViewElementContractPane : RmaTabCommon
 	{
+		protected BtDropDownList ddlOrganisation;
 		protected BtDropDownList ddlElement;
 		protected BtDropDownList ddlWaranteePeriod;
 		protected BtDataGrid grdContracts;
@@ -49,6 +50,8 @@ namespace galraria.rma
 
 		protected override bool PageLoad_Insert()
 		{
+			// the organisation posts back when chosen, so Apply is enabled
+			ddlOrganisation.AutoPostBack = true;
 			return PageLoad_Read();
 		}
 

@@ -10,6 +10,7 @@ namespace galraria.rma
 	/// </summary>
 	public class ViewPurchaseOrderPane : OrdersTabCommon
 	{
+		protected BtDropDownList ddlOrganisation;
 		protected BtDataGrid grdItems;
 
 		protected override bool PageLoad_Read()
@@ -33,6 +34,13 @@ namespace galraria.rma
 			grdItems.DataBind();
 			reader.Close();
 			items.CloseDatabase();
+			return true;
+		}
+
+		protected override bool PageLoad_Insert()
+		{
+			// the organisation posts back when chosen, so Apply is enabled
+			ddlOrganisation.AutoPostBack = true;
 			return true;
 		}
 

@@ -15,6 +15,8 @@ namespace galraria.rma
 	public class ViewTicketPaneRma : RmaTabCommon
 	{
 		protected Panel pnlElements;
+		protected BtDropDownList ddlOrganisation;
+		protected BtDropDownList ddlCustomer;
 		protected BtDropDownList ddlElement;
 		protected BtDropDownList ddlProductCode;
 		protected BtTextBox txtSerialNumbers;
@@ -46,6 +48,8 @@ namespace galraria.rma
 		protected override bool PageLoad_Insert()
 		{
 			pnlElements.Visible = false;
+			// the organisation and site post back when chosen: its sites are offered, Apply enabled
+			ddlOrganisation.AutoPostBack = ddlCustomer.AutoPostBack = true;
 			return true;
 		}
 

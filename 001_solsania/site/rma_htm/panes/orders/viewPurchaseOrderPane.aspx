@@ -10,7 +10,7 @@
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("PurchaseOrder") %></p>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtId" Legend="PurchaseOrder" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtStatus" Legend="Status" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtCreated" Legend="Created" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtModified" Legend="Modified" runat="server"/></bt:BtTableRow>

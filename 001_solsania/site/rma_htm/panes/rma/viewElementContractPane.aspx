@@ -9,7 +9,7 @@
 <form id="frmElementContract" method="post" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("WarrantyContracts") %></p>
-<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtDropDownElement id="ddlElement" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtContractName" Legend="ContractName" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtDropDownWaranteePeriod id="ddlWaranteePeriod" runat="server"/></bt:BtTableRow>

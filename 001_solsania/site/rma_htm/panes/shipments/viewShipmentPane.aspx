@@ -9,8 +9,8 @@
 <form id="frmShipment" method="post" enctype="multipart/form-data" runat="server">
 <input type="hidden" id="inputPageMode" runat="server"/>
 <p class="Header"><%= Translate("Shipment") %></p>
-<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" AutoPostBack="true" runat="server"/></bt:BtTableRow>
-<bt:BtTableRow runat="server"><bt:BtDropDownCustomer id="ddlCustomer" AutoPostBack="true" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownOrganisation id="ddlOrganisation" Instruction="CUSTOMERS" runat="server"/></bt:BtTableRow>
+<bt:BtTableRow runat="server"><bt:BtDropDownCustomer id="ddlCustomer" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtId" Legend="Shipment" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtPoId" Legend="PurchaseOrder" runat="server"/></bt:BtTableRow>
 <bt:BtTableRow runat="server"><bt:BtTextBox id="txtReference" Legend="Reference" runat="server"/></bt:BtTableRow>
