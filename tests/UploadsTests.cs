@@ -128,6 +128,22 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ReleaseTitleIsEditedAndAnUploadedFileMadeVisible()
+		{
+			Release("3.2.7.1", "seen.zip");
+			int file = (int)Scalar("INSERT INTO releases (release_string, classification, category, sub_category, status, file_name, file_path) VALUES ('3.2.7.1', 'Software', 'RELEASE.NOTES', 'pdf', 'succeeded', 'notes.pdf', 'software/3/2/7/1/') RETURNING id");
+			Browser b = site.SignIn();
+			b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=3.2.7.1&CLASSIFICATION=Software&Mode=Insert"));
+			Assert.Contains("The release has been saved.", b.Post("txtReleaseString", "3.2.7.1", "txtTitle", "Edited title", "txtSubject", "", "txtSummary", "", "btnConfirmInsert", "Apply"));
+			Assert.Contains("value=\"Edited title\"", b.Get(Pane("viewUploadNew.aspx?RELEASE_STRING=3.2.7.1&CLASSIFICATION=Software&Mode=Read")));
+
+			b.Get(Pane("viewSoftwareDetails.aspx?Mode=Read&ID=" + file));
+			b.Post("btnUpdate", "Modify");
+			b.Post("ddlStatus", "visible", "btnConfirmUpdate", "Apply");
+			Assert.Contains("3.2.7.1&nbspRELEASE.NOTES &nbsp;<font color=darkgreen>Visible</font>", b.Get(Pane("uploadsPane.aspx?Mode=Read")));
+		}
+
+		[Fact]
 		public void PermissionsSetForASiteAreReadBack()
 		{
 			Scalar("INSERT INTO client (agent_id, client_name) VALUES (100, 'Permitted Ltd')");
@@ -219,6 +235,33 @@ namespace Tests
 			string tree = b.Get(Pane("uploadsPane.aspx?Mode=Read"));
 			Assert.Contains("Kpi Corp,Kpi Plant", tree);
 			Assert.Matches("viewKpiDetails.aspx\\?ID=[0-9]+&amp;Mode=Read[^>]*>[^<]*kpi posted at", tree);
+		}
+
+		[Fact]
+		public void KpiPermissionsAreSetAndReadBack()
+		{
+			Scalar("INSERT INTO client (agent_id, client_name) VALUES (100, 'Kpi Watch')");
+			int first = (int)Scalar("INSERT INTO site (client_id, site_name) VALUES ((SELECT max(client_id) FROM client), 'Kpi Watch Plant') RETURNING site_id");
+			int second = (int)Scalar("INSERT INTO site (client_id, site_name) VALUES ((SELECT max(client_id) FROM client), 'Kpi Watch Annex') RETURNING site_id");
+			int kpi = (int)Scalar("INSERT INTO key_performance_indicator (client_id, site_id, token, category, permissions) SELECT client_id, site_id, 'token-88', 'PERMISSIONS', site_id FROM site WHERE site_id = " + first + " RETURNING id");
+
+			Browser b = site.SignIn();
+			string node = "viewUploadDetails.aspx?Mode=Read&CLASSIFICATION=kpi&ID=" + kpi;
+			Assert.Contains(HttpUtility.HtmlEncode(node), b.Get(Pane("uploadsPane.aspx?Mode=Read")));
+			b.Get(Pane(node));
+			b.Post("btnUpdate", "Modify");
+			b.Post("lstPermissions$allowed", second.ToString(), "btnConfirmUpdate", "Apply");
+
+			string allowed = Regex.Match(b.Get(Pane(node)), "<select name=\"lstPermissions\\$allowed\".*?</select>", RegexOptions.Singleline).Value;
+			Assert.Contains("<option value=\"" + second + "\">Kpi Watch Annex</option>", allowed);
+			Assert.DoesNotContain("Kpi Watch Plant", allowed);
+		}
+
+		[Fact]
+		public void MakeHandleGivesAHandleForTheUser()
+		{
+			string handle = Regex.Match(Soap("SoftwareUpload.asmx", "MakeHandle", "<userName>admin</userName>"), "<MakeHandleResult>([^<]+)</MakeHandleResult>").Groups[1].Value;
+			Assert.Equal("admin", HandleEncryptor.FromSerialize(handle).UserName);
 		}
 
 		[Fact]

@@ -8,43 +8,34 @@ namespace galraria.rma
 {
 	/// <summary>
 	/// The permissions of a release (panes/uploads/viewUploadDetails.aspx?ID=): the customer sites
-	/// allowed to see it, kept in its PERMISSIONS entry.
+	/// allowed to see it, kept in its PERMISSIONS entry; with CLASSIFICATION=kpi, those of a KPI
+	/// site's PERMISSIONS row, posted again with its token.
 	/// </summary>
 	public class ViewUploadDetails : UploadTabCommon
 	{
 		protected BtListBoxPermissions lstPermissions;
 		protected Literal litRelease;
 
-		// the release's PERMISSIONS entry as a descriptor
-		private UploadElementDescriptor Entry(DownloadsDatabase dd)
+		// the KPI's PERMISSIONS row (CLIENT_ID, SITE_ID, TOKEN, PERMISSIONS)
+		private DataRow Kpi(DownloadsDatabase dd)
 		{
-			IDataReader r = dd.GetReleaseInfo(CurrentLogin, ReleaseId);
-			UploadElementDescriptor desc = new UploadElementDescriptor();
-			if (r.Read())
-			{
-				desc.releaseString = r["RELEASE_STRING"].ToString();
-				desc.classification = r["CLASSIFICATION"].ToString();
-				desc.category = r["CATEGORY"].ToString();
-				desc.subCategory = r["SUB_CATEGORY"].ToString();
-				desc.name = r["NAME"].ToString();
-				desc.title = r["TITLE"].ToString();
-				desc.subject = r["SUBJECT"].ToString();
-				desc.summary = r["SUMMARY"].ToString();
-				desc.status = r["STATUS"].ToString();
-				desc.permissions = r["PERMISSIONS"].ToString();
-				desc.fileName = null;
-				desc.fileType = r["FILE_TYPE"].ToString();
-				desc.fileSize = Convert.ToInt32(r["FILE_SIZE"]);
-				desc.errors = r["ERRORS"].ToString();
-			}
-			r.Close();
-			return desc;
+			return dd.GetKeyPerformanceIndicators(CurrentLogin, ReleaseId).Tables[0].Rows[0];
 		}
 
 		protected override bool PageLoad_Read()
 		{
 			DownloadsDatabase dd = new DownloadsDatabase();
 			dd.OpenDatabase();
+			if (Classification == "kpi")
+			{
+				DataRow kpi = Kpi(dd);
+				litRelease.Text = Server.HtmlEncode("kpi " + kpi["CLIENT_NAME"] + "," + kpi["SITE_NAME"]);
+				lstPermissions.DataSource = dd.GetKpiPermissions(CurrentLogin, 0, new ArrayList(kpi["PERMISSIONS"].ToString().Split(',')));
+				lstPermissions.DataBind();
+				lstPermissions.AllowedValues = kpi["PERMISSIONS"].ToString();
+				dd.CloseDatabase();
+				return true;
+			}
 			UploadElementDescriptor entry = Entry(dd);
 			litRelease.Text = Server.HtmlEncode(entry.classification + " " + entry.releaseString);
 			lstPermissions.DataSource = dd.GetReleasePermissions(CurrentLogin, 0, new ArrayList(entry.permissions.Split(',')));
@@ -63,6 +54,13 @@ namespace galraria.rma
 		{
 			DownloadsDatabase dd = new DownloadsDatabase();
 			dd.OpenDatabase();
+			if (Classification == "kpi")
+			{
+				DataRow kpi = Kpi(dd);
+				string error = dd.PostKpi(CurrentLogin, "PERMISSIONS", Convert.ToInt32(kpi["CLIENT_ID"]), Convert.ToInt32(kpi["SITE_ID"]), kpi["TOKEN"].ToString(), lstPermissions.SelectedValues);
+				dd.CloseDatabase();
+				return error == null;
+			}
 			UploadElementDescriptor entry = Entry(dd);
 			entry.permissions = lstPermissions.SelectedValues;
 			bool done = dd.UpdateReleaseInformation(CurrentLogin, ReleaseId, entry);
