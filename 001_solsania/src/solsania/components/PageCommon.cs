@@ -869,7 +869,8 @@ namespace solsania.components
 
 			}
 		}
-		catch
+		// a redirect's thread abort goes on to end the request (Mono keeps one caught here pending)
+		catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
 		{}
 	}
 
@@ -883,7 +884,8 @@ namespace solsania.components
 				inputPageMode.Value = "Read";
 			}
 		}
-		catch
+		// a redirect's thread abort goes on to end the request (Mono keeps one caught here pending)
+		catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
 		{}
 	}
 
@@ -912,7 +914,8 @@ namespace solsania.components
 				inputPageMode.Value = "Read";
 			}
 		}
-		catch
+		// a redirect's thread abort goes on to end the request (Mono keeps one caught here pending)
+		catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
 		{}
 	}
 		
@@ -926,7 +929,8 @@ namespace solsania.components
 				inputPageMode.Value = "Read";
 			}
 		}
-		catch
+		// a redirect's thread abort goes on to end the request (Mono keeps one caught here pending)
+		catch (Exception ex) when (!(ex is System.Threading.ThreadAbortException))
 		{}
 	}
 		
