@@ -57,8 +57,6 @@ namespace galraria.rma
 
 		void Refresh(int person)
 		{
-			Mode.DbKeys.Organisation = QueryKey("organisation");
-			Mode.DbKeys.Customer = QueryKey("customer");
 			Mode.DbKeys.Factory = QueryKey("factory");
 			Mode.DbKeys.SupportingOrg = QueryKey("supportingOrg");
 			Mode.DbKeys.Person = person;
