@@ -77,6 +77,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void WhitepaperPathFollowsItsReleaseAndToolsOfOneTitleAreEqual()
+		{
+			Assert.Equal(new string[] { "whitepaper", "1", "2", "3", "4" }, ReleaseSpecifier.Create(Row("White.Paper", "paper", "1.2.3.4", "Visible", "")).RemotePath);
+			IReleaseSpecifier tools = ReleaseSpecifier.Create(Row("Tools", "kit", "Flash tool", "Visible", ""));
+			Assert.True(tools.IsEqual(ReleaseSpecifier.Create(Row("Tools", "kit", "Flash tool", "Visible", ""))));
+		}
+
+		[Fact]
 		public void KpiRowsAreSortedByClientAndSite()
 		{
 			DataTable table = new DataTable("KPI");

@@ -2707,7 +2707,7 @@ public class ReleaseSpecifier
 				path[0] = "whitepaper";
 				for (int i = 0; i < release.Length; ++i)
 				{
-					path[i+1] = Convert.ToString(release[0]);
+					path[i+1] = Convert.ToString(release[i]);
 				}
 				return path;
 			}
@@ -3033,7 +3033,7 @@ public class ReleaseSpecifier
 			{
 				throw new ArgumentException("Invalid comparison between to different release numbering schemas", "rhs");
 			}
-			return release == a.release;
+			return FullString == a.FullString;
 		}
 
 		/// <summary>
@@ -4518,7 +4518,7 @@ public class ReleaseSpecifier
 			{
 				throw new ArgumentException("Invalid comparison between to different release numbering schemas", "rhs");
 			}
-			return release == a.release;
+			return FullString == a.FullString;
 		}
 
 		/// <summary>
@@ -5865,7 +5865,7 @@ public class ReleaseSpecifier
 				throw new ArgumentException("Invalid comparison between to different release numbering schemas", "rhs");
 			}
 			// where near enough is okay
-			return release == a.release;
+			return FullString == a.FullString;
 		}
 
 		/// <summary>
@@ -6020,7 +6020,7 @@ public class ReleaseSpecifier
 		/// The initial values are replaced when a row is read; the descriptor constructor keeps
 		/// them.
 		/// </summary>
-		string permissionPasswordField = "123456";
+		string permissionPasswordField = Utils.RandomPassword();
 		string permissionUsernameField = "anonymous";
 		string permissionUrlField = "";
 		DateTime permissionDatedField = DateTime.Now;
