@@ -43,11 +43,12 @@ namespace galraria.rma.SolsaNiaClasses.BtButton
     protected override void Render(HtmlTextWriter output) 
     {
       output.AddAttribute(HtmlTextWriterAttribute.Name, UniqueID);
+      RenderBeginTag(output);
 
       txtTicketNo.RenderControl(output);
       btnGetTicket.RenderControl(output);
 
-      base.Render(output);
+      RenderEndTag(output);
     }
 
     public void RenderControl(HtmlTextWriter output) 
