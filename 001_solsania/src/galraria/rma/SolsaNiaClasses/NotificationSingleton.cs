@@ -57,7 +57,7 @@ namespace galraria.rma.SolsaNiaClasses
             lock(typeof(NotificationSingleton))
             {
                 //unregister the thread running and release its resources
-                if(NotificationSingleton.IsAlive)
+                if(notificationThread.Handle!=null)
                     notificationThread.Handle.Unregister(null);
                 NotificationSingleton.IsAlive=false;
             }
