@@ -78,7 +78,7 @@ namespace galraria.rma
 			{
 				string mstr = Request.QueryString["MATCH"];
 				if(mstr==null || mstr == "") throw new Exception("Invalid match");
-				return new System.Text.RegularExpressions.Regex(mstr);
+				return new System.Text.RegularExpressions.Regex(mstr, RegexOptions.None, TimeSpan.FromSeconds(2));
 			}
 		}
 
