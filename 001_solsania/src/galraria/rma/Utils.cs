@@ -58,6 +58,8 @@ namespace galraria.rma
 		/// </summary>
 		static bool EnableLogs = true;
 		static bool EnableLogsSet = false;
+		[ThreadStatic]
+		private static bool inParameterTrace;
 		private static string topPath = null;
 
 		/// <summary>Get the version information for custom tickets, etc</summary>
@@ -730,9 +732,20 @@ namespace galraria.rma
 
 			catch
 			{
-				// This can recurse: DebugTrace writes through WriteLogFile, which calls sParameter
-				// again. It only stops because the later lookups succeed or are caught.
-				Utils.DebugTrace(Severity.Critical, "Warning, error loading sParameter " + arg + " - using default [" + defaultVal + "]");
+				// DebugTrace writes through WriteLogFile, which calls sParameter again. A failure
+				// while already tracing one is not traced again, so this cannot recurse.
+				if (!inParameterTrace)
+				{
+					inParameterTrace = true;
+					try
+					{
+						Utils.DebugTrace(Severity.Critical, "Warning, error loading sParameter " + arg + " - using default [" + defaultVal + "]");
+					}
+					finally
+					{
+						inParameterTrace = false;
+					}
+				}
 				return defaultVal;
 			}						
 		}
