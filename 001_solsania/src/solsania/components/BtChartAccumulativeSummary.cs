@@ -152,13 +152,18 @@ namespace solsania.components
                 string listOfOpenStatuses   = "::" + BtDropDownGeneric.ItemsInCategory("TicketStatus.xml", "OPEN", "::") + "::" + BtDropDownGeneric.ItemsInCategory("TicketStatus.xml", "RMAOPEN", "::") + "::" ;
                 string listOfClosedStatuses = "::" + BtDropDownGeneric.ItemsInCategory("TicketStatus.xml", "CLOSED", "::") + "::" + BtDropDownGeneric.ItemsInCategory("TicketStatus.xml", "RMACLOSED", "::") + "::" ;
 
+                TicketDatabase   theDatabase     = null;
+                TicketDatabase   theDatabase2    = null;
                 try 
                 {
-                    TicketDatabase   theDatabase     = new TicketDatabase();
+                    HttpContext.Current.Session["Series1"] = null ;
+                    HttpContext.Current.Session["Series2"] = null ;
+
+                    theDatabase     = new TicketDatabase();
                     theDatabase.OpenDatabase() ;
 
                     // Each series is queried on its own database connection.
-                    TicketDatabase   theDatabase2     = new TicketDatabase();
+                    theDatabase2     = new TicketDatabase();
                     theDatabase2.OpenDatabase() ;
 
                     DataView results = theDatabase.ChartAccumulativeSummary(Utils.CurrentLogin, listOfOpenStatuses, period, startDate, endDate, organisation, customer, "SDS_CHART_ACCUMULATIVE_STATS" );
@@ -171,9 +176,8 @@ namespace solsania.components
 
                     if ( results == null ) 
                     { 
-                        // Exceptions in this block are swallowed, and the connections are then
-                        // never closed. The chart goes on to render with whatever is in the
-                        // session.
+                        // Exceptions in this block are swallowed. The chart goes on to render
+                        // with whatever is in the session.
                         throw new Exception("Open Results is null") ; 
                     }
 
@@ -182,12 +186,15 @@ namespace solsania.components
                         throw new Exception("Closed Results is null") ; 
                     }
 
-                    theDatabase.CloseDatabase() ;
-                    theDatabase2.CloseDatabase() ;
                 }
                 catch(Exception) 
                 {
                 } 
+                finally
+                {
+                    if ( theDatabase != null ) { theDatabase.CloseDatabase() ; }
+                    if ( theDatabase2 != null ) { theDatabase2.CloseDatabase() ; }
+                }
             }
         }
     }
