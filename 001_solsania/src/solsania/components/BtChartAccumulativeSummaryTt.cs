@@ -80,6 +80,8 @@ namespace solsania.components
                 DbOpen.OpenDatabase();
                 TicketDatabase DbClosed = new TicketDatabase();
                 DbClosed.OpenDatabase();
+                try
+                {
 				DataView ResultsDataOpen = DbOpen.ChartAccumulativeSummary(Utils.CurrentLogin, statusOpen,period,startDate,endDate,organisation,customer,"SDS_CHART_ACCUMULATIVE_STATS");
 				DataView ResultsDataClosed = DbClosed.ChartAccumulativeSummary(Utils.CurrentLogin, statusClosed, period, startDate, endDate, organisation, customer, "SDS_CHART_ACCUMULATIVE_STATS");
 	            
@@ -96,9 +98,13 @@ namespace solsania.components
                 {
                     throw new Exception("Closed Results is null");
                 }
-                // Reached only when both views have rows; otherwise both connections stay open.
-                DbOpen.CloseDatabase();
-                DbClosed.CloseDatabase();
+                }
+                finally
+                {
+                    // Both connections are closed whether or not the views have rows.
+                    DbOpen.CloseDatabase();
+                    DbClosed.CloseDatabase();
+                }
             }
         }
         #endregion
