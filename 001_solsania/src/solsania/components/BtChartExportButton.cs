@@ -31,6 +31,19 @@ namespace solsania.components
                 return (PageCommon)(this.Page.Page);
             }
         }
+
+        /// <summary>
+        /// Formats a value as a CSV field, quoting it when it holds a separator, quote or line break.
+        /// </summary>
+        private static string CsvField(object value)
+        {
+            string s = value.ToString();
+            if (s.IndexOfAny(new char[] { ',', '"', '\r', '\n' }) >= 0)
+            {
+                return "\"" + s.Replace("\"", "\"\"") + "\"";
+            }
+            return s;
+        }
         /// <summary>
         /// Exports whichever chart last filled Session["Series1"], not necessarily one shown on
         /// this page.
@@ -59,14 +72,14 @@ namespace solsania.components
                 {
                     for(int i=0;i<ds1.Count;i++)
                     {
-                        HttpContext.Current.Response.Write(ds1[i]["LABEL"].ToString());
-                        HttpContext.Current.Response.Write("," + ds1[i]["X"].ToString());
-                        HttpContext.Current.Response.Write("," + ds1[i]["Y"].ToString());
+                        HttpContext.Current.Response.Write(CsvField(ds1[i]["LABEL"]));
+                        HttpContext.Current.Response.Write("," + CsvField(ds1[i]["X"]));
+                        HttpContext.Current.Response.Write("," + CsvField(ds1[i]["Y"]));
                         // Rows of ds1 drive the loop; when ds2 is shorter the extra rows get no Y2
                         // value, and when it is longer its extra rows are dropped.
                         if ((ds2!=null) && (i < ds2.Count))  
                         {
-                            HttpContext.Current.Response.Write("," + ds2[i]["Y"].ToString());
+                            HttpContext.Current.Response.Write("," + CsvField(ds2[i]["Y"]));
                         }
                         HttpContext.Current.Response.Write("\r\n");
                     }
