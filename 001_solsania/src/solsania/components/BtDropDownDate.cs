@@ -156,7 +156,7 @@ namespace solsania.components
         {
             if (Utils.IsValidDate(Date))
             {
-                DateTime localDate = Utils.AdjustToUserZimeZone(Date);
+                DateTime localDate = Page.IsPostBack ? Date : Utils.AdjustToUserZimeZone(Date);
                 // The format writes a literal "20" before the two-digit year, so years outside
                 // 2000-2099 are shown wrongly.
                 string strDate = localDate.ToString("ddd d MMM 20yy");
