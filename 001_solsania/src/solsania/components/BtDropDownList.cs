@@ -450,11 +450,11 @@ namespace solsania.components
                 string cookieIdentity = PageContext.Mode.PageName + "_" + this.ID;
                 if(SessionPersistent =="TRUE")
                 {
-                    System.Web.HttpContext.Current.Session[cookieIdentity] = TheSelectedValue.ToString();
+                    System.Web.HttpContext.Current.Session[cookieIdentity] = MostRelevantValue.ToString();
                 }
                 if(CookiePersistent =="TRUE")
                 {
-                    ((PageCommon)this.Page).SetBrowserPreference(cookieIdentity, TheSelectedValue.ToString());
+                    ((PageCommon)this.Page).SetBrowserPreference(cookieIdentity, MostRelevantValue.ToString());
                     ((PageCommon)this.Page).SaveBrowserPreferences();
                 }
             }
