@@ -56,27 +56,27 @@ namespace solsania.components
 
                 li = new ListItem("(3) Three months", "3");
                 this.Items.Add(li);
-                li = new ListItem("(4) Three months", "4");
+                li = new ListItem("(4) Four months", "4");
                 this.Items.Add(li);
-                li = new ListItem("(5) Three months", "5");
+                li = new ListItem("(5) Five months", "5");
                 this.Items.Add(li);
-                li = new ListItem("(6) Three months", "6");
+                li = new ListItem("(6) Six months", "6");
                 this.Items.Add(li);
-                li = new ListItem("(7) Three months", "7");
+                li = new ListItem("(7) Seven months", "7");
                 this.Items.Add(li);
-                li = new ListItem("(8) Three months", "8");
+                li = new ListItem("(8) Eight months", "8");
                 this.Items.Add(li);
-                li = new ListItem("(9) Three months", "9");
+                li = new ListItem("(9) Nine months", "9");
                 this.Items.Add(li);
-                li = new ListItem("(10) Three months", "10");
+                li = new ListItem("(10) Ten months", "10");
                 this.Items.Add(li);
-                li = new ListItem("(11) Three months", "11");
+                li = new ListItem("(11) Eleven months", "11");
                 this.Items.Add(li);
-                li = new ListItem("(12) Three months", "12");
+                li = new ListItem("(12) Twelve months", "12");
                 this.Items.Add(li);
-                li = new ListItem("(18) Three months", "18");
+                li = new ListItem("(18) Eighteen months", "18");
                 this.Items.Add(li);
-                li = new ListItem("(24) Three months", "24");
+                li = new ListItem("(24) Twenty-four months", "24");
                 this.Items.Add(li);
               
                 // Called after the month entries, so the select entry is added to the finished
