@@ -49,9 +49,9 @@ namespace solsania.components
         private static
         void LoadFromDatabase()
         {
-            // myData is assigned the empty set before the fill, so if the fill throws, later views
-            // find no SD_DOMAINS table.
-            myData = new DataSet("Gui Configuration") ;
+            // The set is filled separately and assigned to myData only after the fill succeeds,
+            // so if the fill throws, later views keep the previous SD_DOMAINS table.
+            DataSet newData = new DataSet("Gui Configuration") ;
 
             IDbConnection myDBConnection = null ;
             try
@@ -65,10 +65,11 @@ namespace solsania.components
                 myDataAdapter.SelectCommand     = myDBCommand;
 
                 myDBConnection.Open();
-                myDataAdapter.Fill(myData);
+                myDataAdapter.Fill(newData);
                 // The fill names the first table generically, so it is renamed for the lookup by
                 // name in the constructor.
-                myData.Tables[0].TableName = "SD_DOMAINS" ;
+                newData.Tables[0].TableName = "SD_DOMAINS" ;
+                myData = newData ;
                 myDBConnection.Close();   
             }
             catch(Exception eek)
