@@ -669,9 +669,8 @@ namespace solsania.components
 			set
 			{
 			    allowedValues                     = value;
-				// This is written through the getter. On postback, the getter returns the old
-				// ViewState value, so the new value does not reach ViewState.
-				this.ViewState["AllowedValues"]   = this.AllowedValues;
+				// The new value is written to ViewState directly so it also holds on postback.
+				this.ViewState["AllowedValues"]   = value;
 			}
 		}
 
@@ -692,7 +691,7 @@ namespace solsania.components
 			set
 			{
 			    allowedValuesAsSeen = value;
-				this.ViewState["AllowedValuesAsSeen"]   = this.AllowedValuesAsSeen;
+				this.ViewState["AllowedValuesAsSeen"]   = value;
 			}
 		}
 
