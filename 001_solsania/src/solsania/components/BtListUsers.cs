@@ -33,12 +33,13 @@ namespace solsania.components
         /// </summary>
         public void PopulateNodes()
         {
+            UserDatabase d = null;
             try
             {
                 LoggedInDetails login = PageContext.CurrentLogin;
                 IDataReader data = null;
 
-                UserDatabase d = new UserDatabase();
+                d = new UserDatabase();
                 d.OpenDatabase();
                 IDbTransaction iTransaction = null;
 
@@ -65,7 +66,6 @@ namespace solsania.components
                     iTransaction.Commit();
                 }
                 #endregion
-                // Unlike the other list controls, this one never calls CloseDatabase.
                 if (Keys.Organisation != 0 && Keys.Customer != 0)
                 {
                     #region
@@ -131,6 +131,13 @@ namespace solsania.components
                 // The log text names BtListCustomers, so errors from this control appear under
                 // that name.
                 galraria.rma.Utils.DebugTrace(2, "", "BtListCustomers::PopulateNodes() " + ex.Message + "\n" + ex.StackTrace);
+            }
+            finally
+            {
+                if (d != null)
+                {
+                    d.CloseDatabase();
+                }
             }
 
         }
