@@ -297,7 +297,7 @@ namespace solsania.components
 
           if(qualifier != null)
           {
-            rowFilter += string.Format(" AND IIF( qualifier <> '', true, ( authority ) LIKE '*{0}*' )", qualifier);
+            rowFilter += string.Format(" AND IIF( qualifier = '', true, ( qualifier ) LIKE '*{0}*' )", qualifier);
           }
 
           this.xmlDataSource.RowFilter = rowFilter;
@@ -330,13 +330,13 @@ namespace solsania.components
     {
       // it is the page's resposibility to drawcontrols, and especially since the page knows what is readonly and what isn't
       // eg they could be for a diferent page mode
-      if(!UseMode.IsVisible(this) || VisibleRegardless == "TRUE")
+      if(!UseMode.IsVisible(this) && VisibleRegardless != "TRUE")
       {
         return;
       }
       
       // set the default value since we are the first time in
-      if(Page.IsPostBack == false && UseMode.Mode == PageMode.PageModes.INSERT)
+      if(Page.IsPostBack == false && UseMode.Mode == PageMode.PageModes.INSERT && (TheSelectedValue == null || TheSelectedValue == ""))
       {
         // Preselects the first item on the first insert render; with no items this throws.
         this.SelectedIndex = 0;
