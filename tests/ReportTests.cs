@@ -49,7 +49,7 @@ namespace Tests
 		[Fact]
 		public void ReportPdfExportIsAPdfWithTheReportTitle()
 		{
-			// No database is reachable here: the report writes its title and skips the rows.
+			// No database is reachable here: the report writes its title and the error that stopped it.
 			HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
 			MemoryStream pdf = new MemoryStream();
 			new BtReportActiveTickets().RenderPDF(pdf);
@@ -60,7 +60,7 @@ namespace Tests
 			try
 			{
 				File.WriteAllBytes(path, bytes);
-				Assert.Equal("Active Tickets by Reseller", PdfText(path).Trim());
+				Assert.StartsWith("Active Tickets by Reseller\nERROR - ", PdfText(path).Trim());
 			}
 			finally
 			{

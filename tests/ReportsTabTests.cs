@@ -111,7 +111,8 @@ namespace Tests
 			ReportsTab.AddTicket(site, org, "Old printer " + report, "CLOSED", "20", "HW");
 			site.Sql("INSERT INTO support_call_notes (call_id, note_text, hrs_effort_to_add, priority_when_noted) SELECT call_id, 'Replaced the disk', 90, '30' FROM ttcall WHERE short_description = 'Disk failed " + report + "'");
 
-			string page = ReportsTab.Show(site, site.SignIn(), report);
+			Browser b = site.SignIn();
+			string page = ReportsTab.Show(site, b, report);
 			Assert.Contains(heading, page);
 			Assert.Contains("Disk failed " + report, page);
 			if (report == "BillingBreakdown")
@@ -120,6 +121,12 @@ namespace Tests
 				Assert.DoesNotContain("Old printer " + report, page);
 			else
 				Assert.Contains("Old printer " + report, page);
+			// a site without tickets gives its connection back too
+			ReportsTab.AddSite(site, org + "-Empty");
+			ReportsTab.Show(site, b, report);
+			long connections = site.Connections();
+			ReportsTab.Show(site, b, report);
+			Assert.Equal(connections, site.Connections());
 		}
 
 		[Fact]

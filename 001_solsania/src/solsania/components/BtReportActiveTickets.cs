@@ -154,12 +154,12 @@ namespace solsania.components
                     dg.DataBind();
                     dg.RenderControl(output);
 
-                    myDb.CloseDatabase();
-
                     ReportHeading.Text = "<br>";
                     ReportHeading.RenderControl(output);
                 }
             }
+
+            myDb.CloseDatabase();
         }
 
         public void RenderPDF(Stream output)
@@ -186,12 +186,12 @@ namespace solsania.components
                 foreach (DbDataRecord customer in (IEnumerable)orgList)
                 {
                     string orgId = customer["CLIENT_ID"].ToString();
-                    int clientId = Convert.ToInt32(customer["CLIENT_ID"].ToString());
-                    int customerId = Convert.ToInt32(customer["SITE_ID"].ToString());
                     string customerIdStr = customer["SITE_ID"].ToString();
 
                     if (org == "0" || (galraria.rma.Utils.Contains(orgId, org) && ((cust == "0") || (galraria.rma.Utils.Contains(customerIdStr, cust) && galraria.rma.Utils.IsNumeric(customerIdStr)))))
                     {
+                        int clientId = Convert.ToInt32(customer["CLIENT_ID"].ToString());
+                        int customerId = Convert.ToInt32(customer["SITE_ID"].ToString());
                         TicketDatabase myDb = new TicketDatabase();
                         myDb.OpenDatabase();
                         DataView rptResults = myDb.ReportTicketSummary(galraria.rma.Utils.CurrentLogin, StartDate, EndDate, clientId.ToString(), customerId.ToString(), 0, "MONTH");
@@ -275,8 +275,9 @@ namespace solsania.components
 
                 userDb.CloseDatabase();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                myPdf.Add(new Paragraph("ERROR - " + ex.Message));
             }
 
             myPdf.Close();
