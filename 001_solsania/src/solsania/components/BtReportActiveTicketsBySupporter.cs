@@ -99,6 +99,10 @@ namespace solsania.components
                             ReportHeading.RenderControl(output);
                         }
                     }
+                    else
+                    {
+                        ticketDb.CloseDatabase();
+                    }
                 }
 
                 userDb.CloseDatabase();
@@ -212,6 +216,10 @@ namespace solsania.components
                             ticketDb.CloseDatabase();
                         }
                     }
+                    else
+                    {
+                        ticketDb.CloseDatabase();
+                    }
 
                     myDoc.Add(t);
                     myDoc.Add(new Paragraph("\n"));
@@ -219,8 +227,9 @@ namespace solsania.components
 
                 userDb.CloseDatabase();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                myDoc.Add(new Paragraph("ERROR - " + e.Message));
             }
 
             myDoc.Close();
@@ -358,8 +367,9 @@ namespace solsania.components
                     userDb.CloseDatabase();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                myDoc.Add(new Paragraph("ERROR - " + e.Message));
             }
 
             myDoc.Close();
