@@ -100,6 +100,8 @@ namespace solsania.components
 
 			TicketDatabase ticketDatabase = new TicketDatabase();
 			ticketDatabase.OpenDatabase();
+			try
+			{
 			
 			DataView results = ticketDatabase.ReportBillingBreakdown(Utils.CurrentLogin , this.StartDate , this.EndDate , oid.ToString() , sid.ToString() , 0 , "MONTH" );
 			if (results==null)
@@ -183,9 +185,13 @@ namespace solsania.components
 				pageHeaderText.Text = "<br><div align='right'><table class='ReportFooter' cellspacing='0' cellpadding='3'><tr><td colspan='2' bgcolor='slategray'><b>Overall total for " + HttpUtility.HtmlEncode(rec["SITE_NAME"].ToString()) + "</b></td></tr>\n<tr><td>Time charged to Low Priority tickets: <b></td><td align='right'>"  + FormatHHMM(SubHoursPriority10) + "</b></td></tr>\n<tr><td>Time charged to Medium Priority tickets: <b></td><td align='right'>" +  FormatHHMM(SubHoursPriority20) + "</b></td></tr>\n<tr><td>Time charged to High Priority tickets: <b></td><td align='right'>"  + FormatHHMM(SubHoursPriority30) + "</b></td></tr>\n<tr><td>Grand total</td><td align='right'><b>"  + FormatHHMM(SubHoursPriority10+SubHoursPriority20+SubHoursPriority30) + "</b></td></tr></table></div><br>";
 				pageHeaderText.RenderControl( output );
 
-				ticketDatabase.CloseDatabase();
 				pageHeaderText.Text="<br>" ;
 				pageHeaderText.RenderControl( output );
+			}
+			}
+			finally
+			{
+				ticketDatabase.CloseDatabase();
 			}
 		}
 
@@ -505,6 +511,9 @@ namespace solsania.components
 						}
 						catch(Exception)
 						{
+							TicketHoursPriority10 = 0;
+							TicketHoursPriority20 = 0;
+							TicketHoursPriority30 = 0;
 						}
 						finally
 						{
