@@ -59,11 +59,10 @@ namespace solsania.components
                 {
                     string CurrOrg = record["CLIENT_ID"].ToString();
                     string CurrSite = record["SITE_ID"].ToString();
-                    // The site list only applies once the organisation matches, and a site id must
-                    // also be numeric to match it. With orgList "0", every site passes whatever
-                    // custList holds.
-                    if ((orgList == "0") || ((galraria.rma.Utils.Contains(CurrOrg, orgList)) &&
-                                            ((custList == "0") || ((galraria.rma.Utils.Contains(CurrSite, custList)) && galraria.rma.Utils.IsNumeric(CurrSite))))) // changed to accomodate multi-site selection
+                    // The organisation and site lists are each applied unless "0", and a site id must
+                    // also be numeric to match the site list.
+                    if (((orgList == "0") || (galraria.rma.Utils.Contains(CurrOrg, orgList))) &&
+                                            ((custList == "0") || ((galraria.rma.Utils.Contains(CurrSite, custList)) && galraria.rma.Utils.IsNumeric(CurrSite)))) // changed to accomodate multi-site selection
                     {
                         // The whole record is passed so the section header can show SITE_NAME.
                         ActiveTicketsReportForOrganisation(output, CurrOrg, CurrSite, record);
@@ -168,10 +167,6 @@ namespace solsania.components
                 foreach (DbDataRecord record in (IEnumerable)reader)
                 {
                     string CurrOrg = record["CLIENT_ID"].ToString();
-                    // Convert.ToInt32 throws on a non-numeric CLIENT_ID or SITE_ID, which ends the
-                    // loop through the empty catch.
-                    int CurrOrgInt = Convert.ToInt32(record["CLIENT_ID"].ToString());
-                    int CurrSiteInt = Convert.ToInt32(record["SITE_ID"].ToString());
                     string CurrSite = record["SITE_ID"].ToString();
                     // Same organisation and site filter as the HTML render, split into two nested
                     // tests.
