@@ -136,7 +136,7 @@ namespace solsania.components {
 
 
 				// show effort if the messageType is not INFO AND there is a non-zero value for the effort hours
-				int timeEffortMins = Convert.ToInt32(this.ActualEffortHours);
+				int timeEffortMins = (this.ActualEffortHours == "") ? 0 : Convert.ToInt32(this.ActualEffortHours);
 				if (this.MessageType!="INFO" && timeEffortMins!=0)
 				{
                     int hours = timeEffortMins/60;
