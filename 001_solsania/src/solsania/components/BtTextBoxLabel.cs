@@ -279,6 +279,11 @@ namespace solsania.components {
                     RenderRead( output );
                     break;
 
+                case PageMode.PageModes.INSERT:
+                    if ( !Utils.IsNumeric( this.Text ) ) Text = "0";
+                    RenderUpdate( output );
+                    break;
+
                 case PageMode.PageModes.UPDATE:
                     RenderUpdate( output );
                     break;
