@@ -23,7 +23,7 @@ namespace solsania.components
         {
             // Each "{0}" in Url is replaced by the box text. This must come before the frame
             // prefix is added.
-            Url = Url.Replace("{0}", TheText);
+            Url = Url.Replace("{0}", HttpUtility.UrlEncode(TheText));
             // Rendering rewrites Url in place, so rendering the same instance twice would prefix
             // it twice.
             Url = Utils.RelativeSitePath + "/" + Utils.HtmSubSubfolder + "/Frame.aspx?QS=" + Url;
