@@ -180,6 +180,7 @@ namespace solsania.components
         /// </summary>
         protected override void OnInit(EventArgs e)
         {
+            base.OnInit(e);
             if(xmlDataSource != null)
             {
                 try
@@ -202,7 +203,7 @@ namespace solsania.components
                     // A qualifier adds a second condition joined with AND to the authority filter.
                     if (qualifier != null)
                     {
-                        strRowFilter += " AND IIF( qualifier <> '', true, ( authority ) LIKE '*" + qualifier + "*' )";
+                        strRowFilter += " AND IIF( qualifier = '', true, ( qualifier ) LIKE '*" + qualifier + "*' )";
                     }
                 
                     xmlDataSource.RowFilter = strRowFilter;
@@ -236,8 +237,8 @@ namespace solsania.components
         protected static readonly object EventPreRender = new object();
         public event EventHandler PreRender 
         {
-            add { Events.AddHandler(EventPreRender, value); }
-            remove { Events.RemoveHandler(EventPreRender, value); }
+            add { base.PreRender += value; }
+            remove { base.PreRender -= value; }
         }
         
         protected override void OnPreRender(EventArgs e)
