@@ -181,9 +181,6 @@ namespace solsania.components
 		/// <param name="output"></param>
 		protected override void Render(HtmlTextWriter output)
 		{
-			// The outer name is this control's UniqueID, the key LoadPostData reads the year from.
-			output.AddAttribute(HtmlTextWriterAttribute.Name, this.UniqueID);
-
 			// maintain disabled controls when date not editable
 			if (Enabled==false)
 			{
@@ -246,6 +243,9 @@ namespace solsania.components
 			{
 				output.Write("<TD>");
 				d.CssClass = dropdownCssClass==null ? "" : dropdownCssClass;
+				// The year list's outer name is this control's UniqueID, the key LoadPostData reads the year from.
+				if (d == year)
+					output.AddAttribute(HtmlTextWriterAttribute.Name, this.UniqueID);
 				d.RenderControl(output);
 				output.Write("</TD>");
 			}
@@ -626,16 +626,15 @@ namespace solsania.components
 			customScript["DAY_DROP_DOWN_ID"] = day.UniqueID;
 			if (hasLowerRange)
 			{
-				// The month is written as given, but JavaScript Date months start at 0, so June
-				// (6) becomes July in the script.
-				object[] bound1 = { lowerRange.Year, lowerRange.Month, lowerRange.Day };
+				// JavaScript Date months start at 0, so the month is written one lower.
+				object[] bound1 = { lowerRange.Year, lowerRange.Month - 1, lowerRange.Day };
 				// The key is the template text "var lD=null;", which is swapped for the bound's
 				// Date value.
 				customScript["var lD=null;"] = String.Format("var lD=new Date({0},{1},{2});", bound1);
 			}
 			if (hasUpperRange)
 			{
-				object[] bound2 = {upperRange.Year, upperRange.Month, upperRange.Day};
+				object[] bound2 = {upperRange.Year, upperRange.Month - 1, upperRange.Day};
 				customScript["var uD=null;"] = String.Format("var uD=new Date({0},{1},{2});", bound2);
 			}
 			// must use an invariant identifier for the control - always the same
