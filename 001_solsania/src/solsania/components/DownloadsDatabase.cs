@@ -887,10 +887,12 @@ namespace solsania.components
             // string instead of posting.
             if (ds.Tables[0].Rows.Count > 1)
             {
+                transaction.Commit();
                 return "This authentication token is in use";
             }
             if (ds.Tables[0].Rows.Count == 0)
             {
+                transaction.Commit();
                 return "This authentication token does not exist";
             }
 
