@@ -101,11 +101,6 @@ namespace galraria.rma
 		static bool PostEmail(bool EnableNewPostings, bool EnableNotePostings, Pop3Message message, int agentid)
 		{
 			string from = message.From();
-			if(from == "")
-			{
-				// A bare address without <>
-				from = message.Header("From").Trim();
-			}
 			string subject = message.Subject().Trim();
 			string text = (message.HasAttachment ? message.AttachmentMessage() : message.PlainMessage()).Trim();
 			if(text == "")

@@ -37,8 +37,12 @@ namespace solsania.components.EmailSubsystem
 			{
 				result = Header("From");
 				Regex re = new Regex("<.*>");
-				result = re.Match(result).Value;
-				if (result.Length > 4) result = result.Substring(1,result.Length-2);
+				if (re.IsMatch(result))
+				{
+					result = re.Match(result).Value;
+					if (result.Length > 4) result = result.Substring(1,result.Length-2);
+				}
+				else result = result.Trim();
 			}
 			catch (Exception ex)
 			{
@@ -326,7 +330,7 @@ namespace solsania.components.EmailSubsystem
 				}
 
 
-				string vstrBoundary =messageType.Replace("Content-Type: multipart/mixed;[\r\n\t ]+boundary=", "").Trim("\"\r\n".ToCharArray());				
+				string vstrBoundary = Regex.Replace(messageType, "Content-Type: multipart/mixed;[\r\n\t ]+boundary=", "").Split("\r\n".ToCharArray())[0].Trim("\"\r\n".ToCharArray());
 
 				Regex vSplittor = new Regex("\\-\\-" + vstrBoundary);
 				string[] parts = vSplittor.Split(message);
@@ -531,6 +535,8 @@ namespace solsania.components
         /// </summary>
         private static Hashtable systemParameters = null;
 
+        private static readonly object systemParametersLock = new object();
+
 
         static Agent()
         {
@@ -570,9 +576,13 @@ namespace solsania.components
             try
             {
                 int size = 0;
+                lock (systemParametersLock)
                 if (systemParameters == null)
                 {
 
+                    // Published before the fill: the connection's own settings are read
+                    // through GetSystemParameter on this thread while it loads. Other threads
+                    // wait for the lock.
                     systemParameters = new Hashtable();
 
                     UserDatabase tmpDb = new UserDatabase();
@@ -617,6 +627,9 @@ namespace solsania.components
             }
             catch (Exception e)
             {
+                Utils.DebugTrace(1, "", "LoadSystemParameters ERROR - " + e.Message);
+                // Loaded again by the next lookup
+                systemParameters = null;
             }
 
 
@@ -637,6 +650,8 @@ namespace solsania.components
             SystemParameter sysParam = null;			// The returned value
 
 
+            lock (systemParametersLock)
+            {
             // if the system parameters have not been loaded before
             // then load them in now
 
@@ -665,6 +680,7 @@ namespace solsania.components
                 Utils.DebugTrace(1, "", "GetSystemParameter ERROR - " + e.Message);
 
                 sysParam = null;
+            }
             }
             return (sysParam);
         }//End GetSystemParameter
@@ -703,7 +719,7 @@ namespace solsania.components
                 if (sp == null)
                 {
                     sp = new Agent.SystemParameter(Name, Value, 0, 0, 0, "");
-                    systemParameters.Add("SP_" + Name.ToUpper(), sp);
+                    lock (systemParametersLock) systemParameters.Add("SP_" + Name.ToUpper(), sp);
                 }
 
                 if (sp != null)
