@@ -153,7 +153,7 @@ namespace solsania.components.EmailSubsystem
 			// held here.
 			lock(typeof(EmailSingleton))
 			{
-				if(IsAlive)
+				if(emailThread.Handle != null)
 				{
 					emailThread.Handle.Unregister(null);
 				}
