@@ -33,10 +33,12 @@ namespace solsania.components
             catch (System.Xml.XmlException e)
             {
                 Utils.DebugTrace(Utils.Severity.Critical, "GuiLoader() ERROR " + e.Message);
+                xmlData = null;
             }
             catch (System.Exception e)
             {
                 Utils.DebugTrace(Utils.Severity.Critical, "GuiLoader() ERROR " + e.Message);
+                xmlData = null;
             }
 
         }
@@ -49,12 +51,25 @@ namespace solsania.components
             string dataDir = Utils.ConfigPath;
             string guid = dataDir + @"\GuiConfig.xml";
 
-            xmlData = new XmlDataDocument();
-            xmlData.Load(guid);
+            XmlDataDocument newData = new XmlDataDocument();
+            try
+            {
+                newData.Load(guid);
+            }
+            catch (System.Exception ex)
+            {
+                Utils.DebugTrace(Utils.Severity.Critical, "GuiLoader.OnChanged() ERROR " + ex.Message);
+                return;
+            }
 
-            PageSettingCache = new Hashtable();
-            DataFieldCache = new Hashtable();
-            WidgetPermissionsCache = new Hashtable();
+            lock (typeof(GuiLoader))
+            {
+                xmlData = newData;
+
+                PageSettingCache = new Hashtable();
+                DataFieldCache = new Hashtable();
+                WidgetPermissionsCache = new Hashtable();
+            }
         }
 
         public static string PageSetting(PageCommon pageContext)
