@@ -10,6 +10,7 @@ namespace solsania.components
 		
 		private static string reportNoTranslations = galraria.rma.Utils.sParameter("ReportNoTranslations", "FALSE").ToUpper();
 		private static System.Collections.Hashtable translationCache = null;
+		private static readonly object cacheLock = new object();
 		
 		private static XmlDataDocument xmlData;
 
@@ -55,6 +56,8 @@ namespace solsania.components
 
 		private static void AddToCache( string language, string code, string translation )
 		{
+			lock( cacheLock )
+			{
 			if( translationCache == null )
 				translationCache = new System.Collections.Hashtable();
 			if( translationCache[ language ] == null )
@@ -67,6 +70,7 @@ namespace solsania.components
 					langCache.Add( code, translation );
 			}
 			catch {}
+			}
 		}
 
 		public static string Translate(string code)
