@@ -71,6 +71,17 @@ namespace Tests
 			Exec("psql", "-h 127.0.0.1 -p " + pgPort + " -U postgres -d helpdesk -v ON_ERROR_STOP=1 -c \"" + command + "\"");
 		}
 
+		/// <summary>The database's connections, other than the one asking</summary>
+		public long Connections()
+		{
+			using (Npgsql.NpgsqlConnection c = new Npgsql.NpgsqlConnection(ConnectionString))
+			using (Npgsql.NpgsqlCommand cmd = new Npgsql.NpgsqlCommand("SELECT count(*) FROM pg_stat_activity WHERE datname = 'helpdesk' AND pid <> pg_backend_pid()", c))
+			{
+				c.Open();
+				return (long)cmd.ExecuteScalar();
+			}
+		}
+
 		/// <summary>A new browser signed in on the tab page (the administrator unless named)</summary>
 		internal Browser SignIn(string user = "admin", string password = "admin")
 		{
@@ -271,6 +282,11 @@ namespace Tests
 			string page = site.SignIn(AdminUser, "wrong").Page;
 			Assert.Contains("Unable to find the username or password", page);
 			Assert.Contains("name=\"txtPassword\"", page);
+			// a refused sign-in gives its connection back
+			long connections = site.Connections();
+			for (int i = 0; i < 3; i++)
+				site.SignIn(AdminUser, "wrong");
+			Assert.Equal(connections, site.Connections());
 		}
 
 		[Fact]

@@ -303,6 +303,8 @@ namespace solsania.components
 				{
 					throw new Exception("No database, please check settings");
 				}
+				try
+				{
 
 				// Check that the uName provided is found in the system so
 				// we can get the ID of the person so we can call the login logic
@@ -335,6 +337,11 @@ namespace solsania.components
 				if (result=="NOTSENT") 
 				{
 					throw new Exception("We were unable to send a password reminder to this user");
+				}
+				}
+				finally
+				{
+					tar.CloseDatabase();
 				}
 			}
 			catch (Exception)
@@ -369,6 +376,8 @@ namespace solsania.components
 			{
 				throw new Exception("No database found, please review configuration settings");
 			}
+			try
+			{
 
 			// first just get the persons security pid
 			int pid = db.IsLoginValid(agent_id,uName,pWord,ipAddress);
@@ -409,7 +418,11 @@ namespace solsania.components
 				throw new Exception("Unable to find the username or password");
 			}
 
-			db.CloseDatabase();
+			}
+			finally
+			{
+				db.CloseDatabase();
+			}
 
 			return true;
 		}		
