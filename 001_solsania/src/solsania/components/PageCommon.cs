@@ -158,44 +158,47 @@ namespace solsania.components
 			try
 			{
 				System.Web.UI.Control formControl = this.Controls[0];
+				foreach (System.Web.UI.Control ct in Controls)
+					if (ct is System.Web.UI.HtmlControls.HtmlForm) formControl = ct;
 			
 				foreach(System.Web.UI.Control ctrl in formControl.Controls)
 				{
-					if ((ctrl!= null) && (ctrl.GetType().ToString().ToUpper().StartsWith("BTTABLEROW")))
+					if ((ctrl!= null) && (ctrl is BtTableRow))
 					{
 						foreach(System.Web.UI.Control ctrl1 in ctrl.Controls)
 						{
+							if (!(ctrl1 is WebControl)) continue;
 							string usage = GuiLoader.GetDataField(this,(WebControl)ctrl1);
 							if (usage != "")
 							if (usage.ToUpper() != "KEY")
 							{
-								if (ctrl1.GetType().ToString().StartsWith("BtTextBox"))
+								if (ctrl1 is BtTextBox)
 								{
 									BtTextBox tb = (BtTextBox)ctrl1;
 									SetTextBox(tb,"");
 								}
 								else
 
-									if (ctrl1.GetType().ToString().StartsWith("BtDropDown"))
+									if (ctrl1 is BtDropDownList)
 								{
 									BtDropDownList tb = (BtDropDownList)ctrl1;
 									SetDdl(tb,"0");
 								}
 								else
 
-									if (ctrl1.GetType().ToString().StartsWith("BtRadioButtonList"))
+									if (ctrl1 is BtRadioButtonList)
 								{
 									BtRadioButtonList tb = (BtRadioButtonList)ctrl1;
 									SetRadioButtons(tb,"0");
 								}
 								else
-									if (ctrl1.GetType().ToString().StartsWith("BtTickBoxSet"))
+									if (ctrl1 is BtTickBoxSet)
 								{
 									BtTickBoxSet tb = (BtTickBoxSet)ctrl1;
 									SetTickBoxSet(tb,"");
 								}
 								else
-									if (ctrl1.GetType().ToString().StartsWith("BtMultiList"))
+									if (ctrl1 is BtMultiList)
 								{
 								}
 								else
@@ -419,7 +422,7 @@ namespace solsania.components
                 if (HttpContext.Current.Request["ForceSkin"] != null)
                 {
                     string sk = HttpContext.Current.Request["ForceSkin"].ToString().ToUpper();
-                    if (sk != "")
+                    if (sk != "" && System.Text.RegularExpressions.Regex.IsMatch(sk, @"^[A-Z0-9_\-]+$"))
                     {
                         HttpContext.Current.Session["ForceLivery"] = sk;
                         return sk;
@@ -1260,6 +1263,8 @@ namespace solsania.components
             try
             {
                 System.Web.UI.Control formControl = this.Controls[0];
+                foreach (System.Web.UI.Control ct in Controls)
+                    if (ct is System.Web.UI.HtmlControls.HtmlForm) formControl = ct;
 
                 foreach (System.Web.UI.Control ctrl in formControl.Controls)
                 {
@@ -1267,11 +1272,12 @@ namespace solsania.components
                     {
                         foreach (System.Web.UI.Control ctrl1 in ctrl.Controls)
                         {
+                            if (!(ctrl1 is WebControl)) continue;
                             string usage = GuiLoader.GetDataField(this, (WebControl)ctrl1);
                             if (usage.ToUpper() == "KEY")
                             {
                                 BtDropDownList ddl = (BtDropDownList)ctrl1;
-                                if (ddl.Visible && Mode.IsVisible(ddl) && ddl.SelectedItem.Value == "0")
+                                if (ddl.Visible && Mode.IsVisible(ddl) && (ddl.SelectedItem == null || ddl.SelectedItem.Value == "0"))
                                     allKeysSatisfied = false;
                             }
                         }
