@@ -179,7 +179,7 @@ namespace solsania.components
 
       try
       {
-        Stream stream = new FileStream( this.file.FullName, FileMode.Open );
+        Stream stream = new FileStream( this.file.FullName, FileMode.Open, FileAccess.Read, FileShare.Read );
         var readBytes = new byte[ 50000 ];
         var pending = true;
         while ( pending )
