@@ -62,7 +62,7 @@ namespace solsania.components
 			set 
 			{
                 // if this file is already loaded, no need to reload
-              if( System.Web.HttpContext.Current.Application["XmlDataSource_" + xmlDataSourceFile] != null )
+              if( value == xmlDataSourceFile )
                   return;
 
               // Checked before anything is stored, so a wrong extension leaves the current file
@@ -178,8 +178,11 @@ namespace solsania.components
                         string cat = r["category"].ToString();
                        
                         // save lookup to cache
-                        if (!categoryCache.ContainsKey(cacheKey))
-                            categoryCache.Add(cacheKey, cat);
+                        lock (categoryCache.SyncRoot)
+                        {
+                            if (!categoryCache.ContainsKey(cacheKey))
+                                categoryCache.Add(cacheKey, cat);
+                        }
                         category = cat;
                     }
                     else
