@@ -54,7 +54,7 @@ namespace solsania.components
                     Utils.DebugTrace(Utils.Severity.Debug, "LoadTabSession - Load(" + xmlDataPath + ")");
 				}
 
-				HttpContext.Current.Session["Tabs"] = null;
+				HttpContext.Current.Session["TabList"] = null;
 				
 				if (login == null)
 				{
