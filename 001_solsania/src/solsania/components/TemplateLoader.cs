@@ -35,6 +35,7 @@ namespace solsania.components
   {
     static private XmlDataDocument xmlData;
     static private Hashtable templateCache;
+    static private readonly object cacheLock = new object();
 
     static TemplateLoader()
     {
@@ -64,9 +65,12 @@ namespace solsania.components
       pageName = pageName.ToUpper();
       id = id.ToUpper();
 
-      if ( templateCache == null )
+      lock ( cacheLock )
       {
-        templateCache = new Hashtable();
+        if ( templateCache == null )
+        {
+          templateCache = new Hashtable();
+        }
       }
       string key = pageName + '_' + id;
 
@@ -98,7 +102,10 @@ namespace solsania.components
       }
 
       rowTemplate = new RowTemplate( fieldNode.InnerText );
-      templateCache.Add( key, rowTemplate );
+      lock ( cacheLock )
+      {
+        templateCache[ key ] = rowTemplate;
+      }
 
       return rowTemplate;
     }
