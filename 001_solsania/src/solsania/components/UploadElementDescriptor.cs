@@ -63,8 +63,8 @@ namespace solsania.components
             string s = "";
             foreach (string ss in RemotePath)
             {
-                // Each path part is followed by '@', e.g. {"a","b"} becomes "a@b@"; splitting it
-                // back gives {"a","b",""}.
+                // Each path part is followed by '@', e.g. {"a","b"} becomes "a@b@"; reading it
+                // back drops the final '@' before splitting.
                 s += ss + "@";
             }
 
@@ -110,7 +110,8 @@ namespace solsania.components
                 DataRow dr = dt.Rows[x];
                 // A path part that itself contains '@' cannot be told apart from the separator and
                 // comes back split in two.
-                ud[x].RemotePath = (dr["RemotePath"] as string).Split("@".ToCharArray());
+                string rp = dr["RemotePath"] as string;
+                ud[x].RemotePath = (rp.EndsWith("@") ? rp.Substring(0, rp.Length - 1) : rp).Split("@".ToCharArray());
                 ud[x].name = dr["name"] as string;
                 ud[x].Legend = dr["Legend"] as string;
                 ud[x].ToolTip = dr["ToolTip"] as string;
