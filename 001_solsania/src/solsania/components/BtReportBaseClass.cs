@@ -516,7 +516,7 @@ namespace solsania.components
 					int useMax = (tmp==0) ? fromAddress.Length : toAddress.Length;
 					for ( int i = 0 ; i < useMax ; i++ )
 					{
-						Phrase addPhrase = new Phrase ( (tmp==0) ? "" : toAddress[i] );
+						Phrase addPhrase = new Phrase ( (tmp==0) ? "" : HttpUtility.HtmlDecode(toAddress[i]) );
 						iTextSharp.text.pdf.PdfPCell c1 = new iTextSharp.text.pdf.PdfPCell(addPhrase);
 						c1.BackgroundColor = borderColour;
 						c1.Border = 0;
@@ -525,7 +525,7 @@ namespace solsania.components
 						cubit.BackgroundColor = borderColour;
 						cubit.Border = 0;
 						letterHead.AddCell (cubit);
-						Phrase addPhrase2 = new Phrase ( (tmp==0) ? fromAddress[i] : "" );
+						Phrase addPhrase2 = new Phrase ( (tmp==0) ? HttpUtility.HtmlDecode(fromAddress[i]) : "" );
 						iTextSharp.text.pdf.PdfPCell c2 = new iTextSharp.text.pdf.PdfPCell(addPhrase2);
 						c2.BackgroundColor = borderColour;
 						c2.Border = 0;

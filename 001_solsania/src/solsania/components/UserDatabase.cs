@@ -385,8 +385,9 @@ namespace solsania.components
                     Utils.WriteLifecycleHistory(loggedinDetails.UserName, "Logged in");
                 }
 
-                // The reader is not closed before Commit on this path. Compare GetUserForPersonId,
-                // which closes it first.
+                // The reader is closed before Commit so the connection has no open reader when the
+                // transaction ends.
+                dr.Close();
                 trans.Commit();
             }
             catch (Exception e)
@@ -1403,11 +1404,11 @@ namespace solsania.components
 
                     // Each part is joined with an HTML line break, and line three has the postcode
                     // after a space. For example: "Acme<br>1 High St<br><br>Town AB1 2CD<br>0123".
-                    address = orgName;
-                    address += "<br>" + address1;
-                    address += "<br>" + address2;
-                    address += "<br>" + address3 + " " + postcode;
-                    address += "<br>" + phoneNumber;
+                    address = HttpUtility.HtmlEncode(orgName);
+                    address += "<br>" + HttpUtility.HtmlEncode(address1);
+                    address += "<br>" + HttpUtility.HtmlEncode(address2);
+                    address += "<br>" + HttpUtility.HtmlEncode(address3) + " " + HttpUtility.HtmlEncode(postcode);
+                    address += "<br>" + HttpUtility.HtmlEncode(phoneNumber);
                 }
 
                 // CloseDatabase is skipped if reading throws, so the instance's connection is left
