@@ -66,6 +66,8 @@ namespace solsania.components
                 }
                 catch (Exception error)
                 {
+                    HttpContext.Current.Session["Series1"] = null;
+                    HttpContext.Current.Session["Series2"] = null;
                     Utils.DebugTrace(2, "", "BtChartGenericAssignedBySeverity - " + error.Message + "<br>" + error.StackTrace);
                 }
             }
