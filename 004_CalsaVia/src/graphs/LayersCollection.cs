@@ -49,13 +49,13 @@ namespace CalsaVia.graphs
 					}
 				}
 
-				// A new layer is tied to background scaling and goes just before the last two,
-				// e.g. with 3 layers at index 1.
+				// A new layer is tied to background scaling and goes just before the last one,
+				// e.g. with 3 layers at index 2.
 				this.Background.LayerScaled += new LayerScaledHandler(value.OnBackgroundScaled);
 
-				// With 3 layers a new one lands before the axis layer, not just before the text
+				// With 3 layers a new one lands after the axis layer, just before the text
 				// layer.
-				this.Insert(this.Count - 2, value);
+				this.Insert(this.Count - 1, value);
 			}
 		}
 						
