@@ -201,6 +201,8 @@ namespace Tests
 			string src = Regex.Match(page, "<img [^>]*src=\"([^\"]*)\"").Groups[1].Value;
 			Assert.EndsWith("staticGraph.aspx?image=staticImageGraph", src);
 			Assert.True(ReportsTab.IsPng(b.GetBytes(ReportsTab.At(site, new Uri(src).PathAndQuery))));
+			// the image's cookie is spent: the page itself comes back on the next visit
+			Assert.Contains("<img", b.Get(ReportsTab.At(site, "/helpdesk/rma_htm/panes/reports/staticGraph.aspx")));
 		}
 
 		[Fact]

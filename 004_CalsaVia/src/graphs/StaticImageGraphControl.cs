@@ -34,8 +34,9 @@ namespace CalsaVia.graphs
 					{
 						HttpContext.Current.Response.ContentType = c.Values["FileType"];
 						byte[] buffer = HttpContext.Current.Session[c.Values["SessionIdentifier"]] as byte[];
-						// The cookie is taken out of the response before the bytes are written.
+						// The cookie is expired in the response before the bytes are written.
 						HttpContext.Current.Response.Cookies.Remove(CookieName);
+						HttpContext.Current.Response.Cookies[CookieName].Expires = DateTime.Now.AddDays(-1);
 
 						if (buffer != null) 
 						{
