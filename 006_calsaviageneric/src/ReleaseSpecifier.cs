@@ -81,9 +81,9 @@ namespace calsavia.generic
 				if  (rhs == null)
 					throw new ArgumentException("Invalid comparison between to different release numbering schemas", "rhs");
 
-				// The comparison is by reference on the component arrays, so two specifiers built
-				// separately with the same release text still compare unequal.
-				return this.release == rhs.release;
+				// The comparison is by the release text, so two specifiers built separately with
+				// the same release text compare equal.
+				return this.FullString == rhs.FullString;
 			}
 
 			public bool Encapsulates(string amIencapsulated)
@@ -155,7 +155,7 @@ namespace calsavia.generic
 			{
 				get
 				{
-					return string.Format("{0}&nbsp{1}", this.FullString, this.ItemDescription);
+					return string.Format("{0}&nbsp{1}", System.Web.HttpUtility.HtmlEncode(this.FullString), System.Web.HttpUtility.HtmlEncode(this.ItemDescription));
 				}
 			}
 
