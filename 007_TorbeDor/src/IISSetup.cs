@@ -229,9 +229,6 @@ namespace TorbeDor
                         newVDir.Invoke("AppCreate", new Object[]{1}); 
                     }
 				}
-				catch
-				{
-				}
 				finally
 				{					
 					if (newVDir != null)
@@ -242,6 +239,7 @@ namespace TorbeDor
 			{
 				// if we get here it means that the virtual directory couldn't
 				// be created
+				return false;
 			}
 			finally
 			{
@@ -252,7 +250,7 @@ namespace TorbeDor
 					entry.Dispose();
 			}
 
-			// Always returns true, even when a step failed.
+			// Returns true only when every step succeeded.
 			return true;
 		}
 
