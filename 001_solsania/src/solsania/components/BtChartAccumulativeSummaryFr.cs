@@ -155,7 +155,8 @@ namespace solsania.components
 
                 TicketDatabase   theDatabase2     = new TicketDatabase();
                 theDatabase2.OpenDatabase() ;
-
+                try
+                {
                 DataView results     = theDatabase.ChartAccumulativeSummary(Utils.CurrentLogin, listOfOpenStatuses,   period, startDate, endDate, organisation, customer, "SDS_CHART_ACCUMULATIVE_STATS" );
                 DataView results2    = theDatabase2.ChartAccumulativeSummary(Utils.CurrentLogin, listOfClosedStatuses, period, startDate, endDate, organisation, customer, "SDS_CHART_ACCUMULATIVE_STATS" );
 
@@ -165,7 +166,7 @@ namespace solsania.components
                 HttpContext.Current.Session["Series2"] = results2 ;
 
                 // Unlike the base algorithm, empty results also throw here, and nothing catches
-                // them inside Query. The open connections are then left unclosed.
+                // them inside Query.
                 if ( results == null  || results.Count == 0 ) 
                 { 
                     throw new Exception("Open Results is null") ; 
@@ -175,9 +176,12 @@ namespace solsania.components
                 { 
                     throw new Exception("Closed Results is null") ; 
                 }
-
-                theDatabase.CloseDatabase() ;
-                theDatabase2.CloseDatabase() ;
+                }
+                finally
+                {
+                    theDatabase.CloseDatabase() ;
+                    theDatabase2.CloseDatabase() ;
+                }
             }
         }
     }

@@ -81,7 +81,8 @@ namespace solsania.components
                 DbOpen.OpenDatabase();
                 TicketDatabase DbClosed = new TicketDatabase();
                 DbClosed.OpenDatabase();
-
+                try
+                {
 				DataView ResultsDataOpen = DbOpen.ChartAccumulativeSummary(Utils.CurrentLogin, statusOpen, period, startDate, endDate, organisation, customer, "SDS_CHART_ACCUMULATIVE_STATS");
 				DataView ResultsDataClosed = DbClosed.ChartAccumulativeSummary(Utils.CurrentLogin, statusClosed, period, startDate, endDate, organisation, customer, "SDS_CHART_ACCUMULATIVE_STATS");			
 	            
@@ -90,8 +91,7 @@ namespace solsania.components
 				HttpContext.Current.Session["Series1"] = ResultsDataOpen;
                 HttpContext.Current.Session["Series2"] = ResultsDataClosed;
 
-                // An empty result for either series fails the whole chart and leaves both
-                // connections open.
+                // An empty result for either series fails the whole chart.
                 if (ResultsDataOpen == null || ResultsDataOpen.Count == 0)
                 {
                     throw new Exception("Open Results is null");
@@ -100,8 +100,12 @@ namespace solsania.components
                 {
                     throw new Exception("Closed Results is null");
                 }
-                DbOpen.CloseDatabase();
-                DbClosed.CloseDatabase();
+                }
+                finally
+                {
+                    DbOpen.CloseDatabase();
+                    DbClosed.CloseDatabase();
+                }
             }
         }
         #endregion
