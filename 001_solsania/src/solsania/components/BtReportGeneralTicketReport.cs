@@ -250,10 +250,11 @@ namespace solsania.components
                 }
                 userDB.CloseDatabase();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                document.Add(new iTextSharp.text.Paragraph("ERROR - " + e.Message));
             }
-            // Closing finishes the PDF even after a swallowed error.
+            // Closing finishes the PDF after an error too.
             document.Close();
         }
     }

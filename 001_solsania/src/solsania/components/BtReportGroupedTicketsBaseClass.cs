@@ -123,7 +123,7 @@ namespace solsania.components
 
         /// <summary>
         /// PDF version of the grouped report, with seven columns and no owner column. An exception
-        /// inside the loop is swallowed, and the document still closes.
+        /// inside the loop ends it with an error line, and the document still closes.
         /// </summary>
         public void RenderPDF(System.IO.Stream output)
         {
@@ -221,8 +221,9 @@ namespace solsania.components
                     dbTicket.CloseDatabase();
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                document.Add(new iTextSharp.text.Paragraph("ERROR - " + e.Message));
             }
             document.Close();
         }
