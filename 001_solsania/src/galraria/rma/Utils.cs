@@ -200,7 +200,7 @@ namespace galraria.rma
 
 		/// <summary>Time zone adjustments</summary>
 		/// <returns>Adjusts timeStamp (stored in common time zone) to User time zone</returns>
-		static public System.DateTime AdjustToUserZimeZone(System.DateTime time)
+		static public System.DateTime AdjustToUserTimeZone(System.DateTime time)
 		{
 			if(IsValidDate(time))
 			{

@@ -156,7 +156,7 @@ namespace solsania.components
         {
             if (Utils.IsValidDate(Date))
             {
-                DateTime localDate = Page.IsPostBack ? Date : Utils.AdjustToUserZimeZone(Date);
+                DateTime localDate = Page.IsPostBack ? Date : Utils.AdjustToUserTimeZone(Date);
                 // The format writes a literal "20" before the two-digit year, so years outside
                 // 2000-2099 are shown wrongly.
                 string strDate = localDate.ToString("ddd d MMM 20yy");
@@ -186,7 +186,7 @@ namespace solsania.components
                 // mode, where the stored date must be shown.
                 if (Page.IsPostBack == false && UseMode.Mode != PageMode.PageModes.UPDATE && Instruction == "DEFAULTNOW")
                 {
-                    Date = Utils.AdjustToUserZimeZone(DateTime.Now); 
+                    Date = Utils.AdjustToUserTimeZone(DateTime.Now); 
                 }
                 else if (Page.IsPostBack == false && UseMode.Mode != PageMode.PageModes.UPDATE && Instruction == "DEFAULT2000")
                 {
@@ -198,7 +198,7 @@ namespace solsania.components
                     {
                         // On the first request the page-supplied date is moved to the user's time
                         // zone before it fills the drop-downs.
-                        Date = Utils.AdjustToUserZimeZone(TheDate);
+                        Date = Utils.AdjustToUserTimeZone(TheDate);
                     }
                     else
                     {
@@ -207,7 +207,7 @@ namespace solsania.components
                         if (Utils.IsValidDate(TheDate))
                         {
                             // post the adjusted time to the dropdowns...
-                            Date = Utils.AdjustToUserZimeZone(TheDate);
+                            Date = Utils.AdjustToUserTimeZone(TheDate);
                         }
                     }
                 }

@@ -395,7 +395,7 @@ namespace solsania.components
 				string fromAddress = UserDatabase.GetAddressForSite(Utils.CurrentLogin,Utils.CurrentLogin.ClientId, Utils.CurrentLogin.SiteId);
 				string toAddress = UserDatabase.GetAddressForSite(Utils.CurrentLogin,ClientId, SiteId);
 				fromAddress = fromAddress + "<br>";
-                fromAddress = fromAddress + "<br>" + Utils.AdjustToUserZimeZone(DateTime.Now).Date.ToLongDateString();
+                fromAddress = fromAddress + "<br>" + Utils.AdjustToUserTimeZone(DateTime.Now).Date.ToLongDateString();
 
 				System.Web.UI.WebControls.Table letterHead = new System.Web.UI.WebControls.Table();
 				letterHead.CssClass = "ReportLetterHead";
@@ -507,7 +507,7 @@ namespace solsania.components
 			{
 				// Addresses may use newlines or br tags, and each piece becomes one table row.
 				Regex r = new Regex("\n|<br>|<br/>", RegexOptions.IgnoreCase);
-				string[] fromAddress = r.Split (UserDatabase.GetAddressForSite(Utils.CurrentLogin,Utils.CurrentLogin.ClientId, Utils.CurrentLogin.SiteId) + "\n\n" + Utils.AdjustToUserZimeZone(DateTime.Now).Date.ToLongDateString() );
+				string[] fromAddress = r.Split (UserDatabase.GetAddressForSite(Utils.CurrentLogin,Utils.CurrentLogin.ClientId, Utils.CurrentLogin.SiteId) + "\n\n" + Utils.AdjustToUserTimeZone(DateTime.Now).Date.ToLongDateString() );
 				string[] toAddress = r.Split (  UserDatabase.GetAddressForSite(Utils.CurrentLogin,ClientId, SiteId) );
 				// The sender lines are written first, then the recipient lines. Each pass adds
 				// exactly three cells per line, so every row of the table is complete.
