@@ -69,7 +69,7 @@ namespace galraria.rma
 			}
 			catch (Exception ex)
 			{
-				galraria.rma.Utils.DebugTrace(1, "Registration", "Error user trying to login " + ex.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Critical, "Registration", "Error user trying to login " + ex.Message);
 				Response.Redirect(RedirectErrorAddress + "&Error=");
 			}
 			Response.Redirect(RedirectAddress + "&AgentId=" + AgentID + "&Name=" + Name + "&Email=" + EmailAddress);

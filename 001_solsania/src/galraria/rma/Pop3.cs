@@ -26,7 +26,7 @@ namespace galraria.rma
 			string server = Utils.sParameter("pop3server");
 			if(server == "")
 			{
-				Utils.DebugTrace(2, "Email Subsystem", "Pop3.GetMessages - no pop3server set");
+				Utils.DebugTrace(Utils.Severity.Error, "Email Subsystem", "Pop3.GetMessages - no pop3server set");
 				return;
 			}
 
@@ -58,7 +58,7 @@ namespace galraria.rma
 					msg.bytes = Convert.ToInt64(fields[1]);
 					messages.Add(msg);
 				}
-				Utils.DebugTrace(4, "Email Subsystem", "Pop3.GetMessages - " + messages.Count + " message(s) on " + server);
+				Utils.DebugTrace(Utils.Severity.Trace, "Email Subsystem", "Pop3.GetMessages - " + messages.Count + " message(s) on " + server);
 
 				foreach(Pop3Message msg in messages)
 				{
@@ -83,7 +83,7 @@ namespace galraria.rma
 					catch(Exception e)
 					{
 						// The message stays in the mailbox and is tried again on the next run.
-						Utils.DebugTrace(1, "Email Subsystem", "Pop3.GetMessages message " + msg.number + " Error " + e.Message);
+						Utils.DebugTrace(Utils.Severity.Critical, "Email Subsystem", "Pop3.GetMessages message " + msg.number + " Error " + e.Message);
 					}
 				}
 
@@ -116,7 +116,7 @@ namespace galraria.rma
 			{
 				if(!td.OpenDatabase())
 				{
-					Utils.DebugTrace(1, "Email Subsystem", "Pop3 - database not available, message from " + from + " kept");
+					Utils.DebugTrace(Utils.Severity.Critical, "Email Subsystem", "Pop3 - database not available, message from " + from + " kept");
 					return false;
 				}
 				if(ticket.Success)

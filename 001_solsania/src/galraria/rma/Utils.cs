@@ -371,7 +371,7 @@ namespace galraria.rma
 					if (sParameter("ConfigPath") != "")
 					{
 						configFilePath = sParameter("ConfigPath");
-						Utils.DebugTrace(4, "Razordesk General", "Explicit Config Path using web.config setting \"ConfigPath\" = " + configFilePath);
+						Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General", "Explicit Config Path using web.config setting \"ConfigPath\" = " + configFilePath);
 					}
 					else
 					{
@@ -381,7 +381,7 @@ namespace galraria.rma
 							// "/razordesk/solsania.xml" through the current request.
 							string vlookupFile = "/" + SiteSubSubfolder + "/" + sParameter("ConfigFolder", "solsania.xml");
 							configFilePath = HttpContext.Current.Request.MapPath(vlookupFile);
-							Utils.DebugTrace(4, "Razordesk General", "Implied Config Path \"ConfigFolder\" = " + configFilePath + " (" + vlookupFile + ")");
+							Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General", "Implied Config Path \"ConfigFolder\" = " + configFilePath + " (" + vlookupFile + ")");
 						}
 						catch
 						{
@@ -389,7 +389,7 @@ namespace galraria.rma
 							// request is available. It builds a fixed path under the default IIS
 							// root.
 							configFilePath = "c:\\inetpub\\wwwroot\\" + SiteSubSubfolder + "\\" + sParameter("ConfigFolder", "solsania.xml");
-							Utils.DebugTrace(4, "Razordesk General", "Using Config Path \"ConfigFolder\" = " + configFilePath);
+							Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General", "Using Config Path \"ConfigFolder\" = " + configFilePath);
 						}
 					}
 				}

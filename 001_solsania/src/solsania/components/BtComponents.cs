@@ -166,7 +166,7 @@ namespace solsania.components
 			}
 			catch (Exception e1)
 			{
-				galraria.rma.Utils.DebugTrace(2, "", "BtDropDownCustomer.PopulateKey ERROR - " + e1.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtDropDownCustomer.PopulateKey ERROR - " + e1.Message);
 			}
 		}
 		/// <summary>

@@ -39,7 +39,7 @@ namespace solsania.components
 				Qualifier   = TheDataView["qualifier"].ToString();
 				Qualifier2  = TheDataView["qualifier2"].ToString();
 			} catch (Exception ex) {
-				galraria.rma.Utils.DebugTrace(2, "", "BtDisplayJobStateForJobClass(userAuth) " + ex.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtDisplayJobStateForJobClass(userAuth) " + ex.Message);
 			}
 		}
 
@@ -120,7 +120,7 @@ namespace solsania.components
 			}
 			catch (Exception ex)	
 			{ 
-				galraria.rma.Utils.DebugTrace(2, "", "BtDisplayJobStateForUserAuth.ShowState " + ex.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtDisplayJobStateForUserAuth.ShowState " + ex.Message);
 				throw; 
 			}
 		}
@@ -161,7 +161,7 @@ namespace solsania.components
 			}
 			catch (Exception ex)	
 			{ 
-				galraria.rma.Utils.DebugTrace(2, "", "BtDisplayJobStateForUserAuth.ShowState " + ex.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtDisplayJobStateForUserAuth.ShowState " + ex.Message);
 				throw; 
 			}
 		}
@@ -196,7 +196,7 @@ namespace solsania.components
 				Label     = TheDataView["label"].ToString();
 				Qualifier = TheDataView["qualifier"].ToString();
 			} catch (Exception ex) {
-				galraria.rma.Utils.DebugTrace(2, "", "BtDisplayJobStateForUserAuth(userAuth) " + ex.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtDisplayJobStateForUserAuth(userAuth) " + ex.Message);
 			}
 		}
 
@@ -299,7 +299,7 @@ foreach (DataRowView drv in xmlStatus) {
 
 				t0.RenderControl(output);				
 			} catch (Exception ex) {
-				galraria.rma.Utils.DebugTrace(2, "", "BtDisplayJobStateForUserAuth.ShowState " + ex.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtDisplayJobStateForUserAuth.ShowState " + ex.Message);
 				throw;
 			}
 		}
@@ -332,7 +332,7 @@ foreach (DataRowView drv in xmlStatus) {
 				}
 				t0.RenderControl(output);
 			} catch (Exception ex) {
-				galraria.rma.Utils.DebugTrace(2, "", "BtDisplayJobStates.ShowStates " + ex.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtDisplayJobStates.ShowStates " + ex.Message);
 				throw;
 			}
 		}

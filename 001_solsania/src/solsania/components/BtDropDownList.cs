@@ -460,7 +460,7 @@ namespace solsania.components
             }
             catch (Exception ex)
             {
-                Utils.DebugTrace(3, "", "BtDropDownList Render "+ex.Message);
+                Utils.DebugTrace(Utils.Severity.Warning, "", "BtDropDownList Render "+ex.Message);
             }
         }
         

@@ -74,7 +74,7 @@ namespace solsania.components
             }
             catch(Exception eek)
             {
-                Utils.DebugTrace(2, "", "BtGuiView::LoadFromDatabase() exception " + eek.Message);
+                Utils.DebugTrace(Utils.Severity.Error, "", "BtGuiView::LoadFromDatabase() exception " + eek.Message);
                 throw new CalsaViaException(eek) ;
             }
             finally

@@ -67,7 +67,7 @@ namespace solsania.components
                 }
             } 
             catch (System.Exception ex) {
-                Utils.DebugTrace(1, "", "BtListContracts::PopulateNodes " + ex.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "BtListContracts::PopulateNodes " + ex.Message);
                 // On an error the reader, transaction and connection below are not closed.
                 throw ex;
             }

@@ -71,7 +71,7 @@ namespace solsania.components
             }
             catch (System.Exception ex)
             {
-                galraria.rma.Utils.DebugTrace(2, "", "BtListOrganisations::PopulateNodes ERROR - " + ex + "\n" + ex.StackTrace);
+                galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtListOrganisations::PopulateNodes ERROR - " + ex + "\n" + ex.StackTrace);
             }
 
             // close the dataReader object.

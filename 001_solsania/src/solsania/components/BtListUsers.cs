@@ -130,7 +130,7 @@ namespace solsania.components
             {
                 // The log text names BtListCustomers, so errors from this control appear under
                 // that name.
-                galraria.rma.Utils.DebugTrace(2, "", "BtListCustomers::PopulateNodes() " + ex.Message + "\n" + ex.StackTrace);
+                galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtListCustomers::PopulateNodes() " + ex.Message + "\n" + ex.StackTrace);
             }
             finally
             {

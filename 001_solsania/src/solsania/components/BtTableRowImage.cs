@@ -329,7 +329,7 @@ namespace solsania.components
             {
                 // Any render error is traced and swallowed, so partial HTML may already have been
                 // written to the output.
-                galraria.rma.Utils.DebugTrace(2, "", "BtTextBox - " + ex.Message);
+                galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "", "BtTextBox - " + ex.Message);
             }
         }
      

@@ -299,7 +299,7 @@ namespace solsania.components
             }
             catch(Exception eek)
 			{
-				galraria.rma.Utils.DebugTrace(2,"","BtTextBox - "+eek.Message);			
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error,"","BtTextBox - "+eek.Message);			
 			}
 		}
 	}

@@ -221,7 +221,7 @@ namespace solsania.components {
                 }
                 maxLevel3Hints = num;
             }
-            Utils.DebugTrace(4, "Razordesk General", "Hint Counts L1=" + maxLevel1Hints + " L2=" + maxLevel2Hints + " L3=" + maxLevel3Hints);
+            Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General", "Hint Counts L1=" + maxLevel1Hints + " L2=" + maxLevel2Hints + " L3=" + maxLevel3Hints);
         }
 
         protected override void Render(HtmlTextWriter output) 

@@ -87,7 +87,7 @@ namespace solsania.components
                     }
                     catch (Exception ex)
                     {
-                        galraria.rma.Utils.DebugTrace(3, "","BtTreeNodeCustomer Error - " + ex.Message);
+                        galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Warning, "","BtTreeNodeCustomer Error - " + ex.Message);
                         db.CloseDatabase();
                     }
                 }

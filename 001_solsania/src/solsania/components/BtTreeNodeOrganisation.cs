@@ -102,7 +102,7 @@ namespace solsania.components
             catch (Exception ex)
             {
                 // On error, the connection opened above is left open.
-                galraria.rma.Utils.DebugTrace(3, "", "BtTreeNodeOrganisation Error - " + ex.Message);
+                galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Warning, "", "BtTreeNodeOrganisation Error - " + ex.Message);
             }
         }
         public override void ReleaseNodes()

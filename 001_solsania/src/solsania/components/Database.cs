@@ -57,7 +57,7 @@ namespace solsania.components
                 }
                 catch (Exception e)
                 {
-                    Utils.DebugTrace(1, "", "IDbConnection.Connection ERROR - " + e.Message);
+                    Utils.DebugTrace(Utils.Severity.Critical, "", "IDbConnection.Connection ERROR - " + e.Message);
                     throw new Exception("... Unable to establish connection with the database. Check that the solsania_db exists and that there is a valid user login called razorlogin. See Logs for more information.");
                 }
 

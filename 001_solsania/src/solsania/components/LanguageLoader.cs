@@ -99,7 +99,7 @@ namespace solsania.components
 			if(translation == NoTranslation)
 			{
 				if( reportNoTranslations == "TRUE" )
-					galraria.rma.Utils.DebugTrace(2, "Trace", "No translation for " + code );
+					galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "Trace", "No translation for " + code );
 				translation = code;
 			}
 			return translation;
@@ -113,7 +113,7 @@ namespace solsania.components
 			if(tlat == LanguageLoader.NoTranslation)
 			{
 				if( reportNoTranslations == "TRUE" )
-					galraria.rma.Utils.DebugTrace(2, "Trace", "No translation for " + code );
+					galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error, "Trace", "No translation for " + code );
 				tlat = code;
 			}
 			return tlat;

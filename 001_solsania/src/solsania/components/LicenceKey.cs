@@ -471,7 +471,7 @@ namespace solsania.components
 			}
 			catch(Exception exp)
 			{
-				galraria.rma.Utils.DebugTrace(1, "", "Error retrieving license information for DType license " + exp.Message);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Critical, "", "Error retrieving license information for DType license " + exp.Message);
 			}
 			return retVal;
 		}

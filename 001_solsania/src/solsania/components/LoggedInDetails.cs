@@ -357,7 +357,7 @@ namespace solsania.components
 
 		public static bool AttemptLogin(int agent_id,string uName,string pWord,string ipAddress)
 		{
-			galraria.rma.Utils.DebugTrace(4,"Trace","Attemptlogin " + agent_id + " " + uName);
+			galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Trace,"Trace","Attemptlogin " + agent_id + " " + uName);
 
 			LoggedInDetails oldDetails = CurrentLogin;
 
@@ -391,7 +391,7 @@ namespace solsania.components
 				if (details == null) 
 				{
 					
-					galraria.rma.Utils.DebugTrace(4,"Trace","Failed to login for " + agent_id + " pid=" + pid );
+					galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Trace,"Trace","Failed to login for " + agent_id + " pid=" + pid );
 					return false;
 				}
 
@@ -414,7 +414,7 @@ namespace solsania.components
 			}
 			else
 			{
-				galraria.rma.Utils.DebugTrace(4,"Trace","Unable to find the username or password");
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Trace,"Trace","Unable to find the username or password");
 				throw new Exception("Unable to find the username or password");
 			}
 

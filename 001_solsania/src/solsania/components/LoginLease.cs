@@ -188,7 +188,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "Razordesk General", "LoginLease.RegisterOrUpdateLogin Error " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "Razordesk General", "LoginLease.RegisterOrUpdateLogin Error " + e.Message);
                 success = false;
             }
             return success;

@@ -1379,8 +1379,8 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(2, "","LoadPageFromDatabase - error loading " + e.Message + " Type:" + type + " Control:" + usage + " Value:" + dataVal);
-				Utils.DebugTrace(2, "","LoadPageFromDatabase - error loading outer=" + (ctrlOuter == null ? "?" :  ctrlOuter.ID) + " d=" + (ctrl1 == null ? "?" :ctrl1.ID));
+                Utils.DebugTrace(Utils.Severity.Error, "","LoadPageFromDatabase - error loading " + e.Message + " Type:" + type + " Control:" + usage + " Value:" + dataVal);
+				Utils.DebugTrace(Utils.Severity.Error, "","LoadPageFromDatabase - error loading outer=" + (ctrlOuter == null ? "?" :  ctrlOuter.ID) + " d=" + (ctrl1 == null ? "?" :ctrl1.ID));
             }
 	}
 		
@@ -1401,7 +1401,7 @@ namespace solsania.components
 			} 
 			catch (Exception e)
 			{
-                Utils.DebugTrace(2, "", "ERROR SetTextBox " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Error, "", "ERROR SetTextBox " + e.Message);
 			}
 		}	
 		
@@ -1505,7 +1505,7 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-				Utils.DebugTrace(2, "", "SetDdl " + e.Message);
+				Utils.DebugTrace(Utils.Severity.Error, "", "SetDdl " + e.Message);
 			}
 		}	
 
@@ -1520,7 +1520,7 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-                Utils.DebugTrace(2, "", "SetPermissions " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Error, "", "SetPermissions " + e.Message);
 			}
 		}	
 		
@@ -1557,7 +1557,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(2, "", "SetDate() " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Error, "", "SetDate() " + e.Message);
             }
         }
 
@@ -1618,7 +1618,7 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-				Utils.DebugTrace(3,"","GetDdlSelection " + e.Message);
+				Utils.DebugTrace(Utils.Severity.Warning,"","GetDdlSelection " + e.Message);
 			}
 			return result;
 		}
@@ -1654,7 +1654,7 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-                Utils.DebugTrace(2, "", "GetDate " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Error, "", "GetDate " + e.Message);
 			}
 			return result;
 		}
@@ -1672,7 +1672,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(2, "", "SetRadioButtons " + e.Message + " id=" + ddl.ID);
+                Utils.DebugTrace(Utils.Severity.Error, "", "SetRadioButtons " + e.Message + " id=" + ddl.ID);
             }
         }
 
@@ -1692,7 +1692,7 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-                Utils.DebugTrace(2, "", "GetRadioButtonSelection " + e.Message + " id=" + id);
+                Utils.DebugTrace(Utils.Severity.Error, "", "GetRadioButtonSelection " + e.Message + " id=" + id);
                 result = "*";
 			}
 			return result;
@@ -1727,7 +1727,7 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-				Utils.DebugTrace(2, "", "SetTickBoxSet " + e.Message);
+				Utils.DebugTrace(Utils.Severity.Error, "", "SetTickBoxSet " + e.Message);
 			}
 		}	
 		
@@ -1918,8 +1918,8 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-                Utils.DebugTrace(2, "", "LoadPageFromDatabase - error loading " + e.Message + " Type:" + type + " Control:" + usage + " Value:" + dataVal);
-				Utils.DebugTrace(2, "","LoadPageFromDatabase - error loading outer=" + (ctrlOuter == null ? "?" :  ctrlOuter.ID) + " d=" + (ctrl1 == null ? "?" :ctrl1.ID));
+                Utils.DebugTrace(Utils.Severity.Error, "", "LoadPageFromDatabase - error loading " + e.Message + " Type:" + type + " Control:" + usage + " Value:" + dataVal);
+				Utils.DebugTrace(Utils.Severity.Error, "","LoadPageFromDatabase - error loading outer=" + (ctrlOuter == null ? "?" :  ctrlOuter.ID) + " d=" + (ctrl1 == null ? "?" :ctrl1.ID));
 			}
 			
 		}
@@ -1983,8 +1983,8 @@ namespace solsania.components
 			}
 			catch (Exception e)
 			{
-                Utils.DebugTrace(2, "", "LoadPageFromDatabase - error loading " + e.Message + " Type:" + type + " Control:" + usage + " Value:" + dataVal);
-                Utils.DebugTrace(2, "", "LoadPageFromDatabase - error loading outer=" + (ctrlOuter == null ? "?" : ctrlOuter.ID) + " d=" + (ctrl1 == null ? "?" : ctrl1.ID));
+                Utils.DebugTrace(Utils.Severity.Error, "", "LoadPageFromDatabase - error loading " + e.Message + " Type:" + type + " Control:" + usage + " Value:" + dataVal);
+                Utils.DebugTrace(Utils.Severity.Error, "", "LoadPageFromDatabase - error loading outer=" + (ctrlOuter == null ? "?" : ctrlOuter.ID) + " d=" + (ctrl1 == null ? "?" : ctrl1.ID));
 			}
 			
 		}

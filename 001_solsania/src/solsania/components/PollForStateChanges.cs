@@ -24,7 +24,7 @@ namespace solsania.components
 
 		public static void PollNow()
 		{
-			galraria.rma.Utils.DebugTrace(4,"", "Polling for State Changes");
+			galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Trace,"", "Polling for State Changes");
 			MainPollCode();		
 			return;
 		}
@@ -259,7 +259,7 @@ namespace solsania.components
 			}
 			catch(Exception exp)
 			{
-				galraria.rma.Utils.DebugTrace(1,"","DealWithInitialResponse Error - " + exp.Message + "\n" + exp.StackTrace);
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Critical,"","DealWithInitialResponse Error - " + exp.Message + "\n" + exp.StackTrace);
 			}
 		}
 	}

@@ -90,8 +90,8 @@ namespace solsania.components
 			{
 				// Errors are only traced, never rethrown; the 0 result is the caller's only
 				// signal.
-				Utils.DebugTrace(4,"Post TT","   error=["+e.Message+"]");
-				Utils.DebugTrace(4,"Post TT","   stack=["+e.StackTrace+"]");
+				Utils.DebugTrace(Utils.Severity.Trace,"Post TT","   error=["+e.Message+"]");
+				Utils.DebugTrace(Utils.Severity.Trace,"Post TT","   stack=["+e.StackTrace+"]");
 				result = 0;
 			}
 
@@ -910,7 +910,7 @@ namespace solsania.components
 			{				
 				// The trace is written before any database work, so the attempt is logged even if
 				// the insert then fails.
-				Utils.DebugTrace(4,"EMail Subsystem","Inbound new TT from:"+msgFrom+" subject:"+msgSubject+" agent:"+agent_id);
+				Utils.DebugTrace(Utils.Severity.Trace,"EMail Subsystem","Inbound new TT from:"+msgFrom+" subject:"+msgSubject+" agent:"+agent_id);
 				Command = Connection.CreateCommand();
 
 				LoggedInDetails logged = new LoggedInDetails();
@@ -950,7 +950,7 @@ namespace solsania.components
 			
 			try
 			{
-				Utils.DebugTrace(4,"EMail Subsystem","Adding attachment note TT#"+ticket_id);
+				Utils.DebugTrace(Utils.Severity.Trace,"EMail Subsystem","Adding attachment note TT#"+ticket_id);
 				// The sender is appended to the body after a blank line, using the default
 				// language's label rather than the agent's.
 				msgText = msgText + "\n\n"+LanguageLoader.TranslateDefaultLanguage("ReceivedFrom")+" "+msgFrom;

@@ -42,7 +42,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateGlobalOptions: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateGlobalOptions: " + e.Message);
                 return null;
             }
         }
@@ -66,7 +66,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetGlobalOptions: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetGlobalOptions: " + e.Message);
                 return null;
             }
         }
@@ -119,7 +119,7 @@ namespace solsania.components
             catch (Exception error)
             {
                 // Log this error
-                Utils.DebugTrace(1, "", "UserDatabase:CreateNewAgent " + error.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDatabase:CreateNewAgent " + error.Message);
                 throw;
             }
         }
@@ -171,7 +171,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UserDatabase::AgentDetails() Error: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDatabase::AgentDetails() Error: " + e.Message);
                 return null;
             }
         }
@@ -194,7 +194,7 @@ namespace solsania.components
             catch (Exception error)
             {
                 // Log this error
-                Utils.DebugTrace(1, "", "UserDatabase::AgentDetailList " + error.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDatabase::AgentDetailList " + error.Message);
                 return null;
             }
         }
@@ -230,7 +230,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UserDetails::IsLoginValid() Error: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDetails::IsLoginValid() Error: " + e.Message);
                 return 0;
             }
         }
@@ -266,18 +266,18 @@ namespace solsania.components
 
                 if (result == 0)
                 {
-                    Utils.DebugTrace(4, "Access Log", "Unable to establish PersonId for " + username + ". Is org.site or person deleted or disabled");
+                    Utils.DebugTrace(Utils.Severity.Trace, "Access Log", "Unable to establish PersonId for " + username + ". Is org.site or person deleted or disabled");
                 }
                 else
                 {
-                    Utils.DebugTrace(4, "Access Log", "Person ID " + result + " for " + username);
+                    Utils.DebugTrace(Utils.Severity.Trace, "Access Log", "Person ID " + result + " for " + username);
                 }
 
                 return result;
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetPersonId: " + e.Message + "\n" + e.StackTrace);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetPersonId: " + e.Message + "\n" + e.StackTrace);
                 return 0;
             }
         }
@@ -298,7 +298,7 @@ namespace solsania.components
                 if (loggedinDetails != null)
                 {
                     HttpContext.Current.Session["LoggedInDetails"] = loggedinDetails;
-                    Utils.DebugTrace(4, "Access Log", loggedinDetails.UserName + " Logged In OK");
+                    Utils.DebugTrace(Utils.Severity.Trace, "Access Log", loggedinDetails.UserName + " Logged In OK");
                 }
                 else
                 {
@@ -310,7 +310,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UserDatabase::LoggedInDetails ERROR (person=" + person_id + ") " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDatabase::LoggedInDetails ERROR (person=" + person_id + ") " + e.Message);
                 return null;
             }
             return loggedinDetails;
@@ -392,7 +392,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UserDatabase::LoggedInDetails ERROR (person=" + person_id + ") " + e.Message + " " + e.StackTrace);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDatabase::LoggedInDetails ERROR (person=" + person_id + ") " + e.Message + " " + e.StackTrace);
                 return null;
             }
             return loggedinDetails;
@@ -470,7 +470,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UserDatabase::LoggedInDetails ERROR (person=" + person_id + ") " + e.Message + " " + e.StackTrace);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDatabase::LoggedInDetails ERROR (person=" + person_id + ") " + e.Message + " " + e.StackTrace);
                 return null;
             }
             return loggedinDetails;
@@ -518,7 +518,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetOrganisationList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetOrganisationList: " + e.Message);
                 return null;
             }
         }
@@ -547,7 +547,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualOrganisation: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualOrganisation: " + e.Message);
                 return null;
             }
         }
@@ -569,7 +569,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateOrganisation: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateOrganisation: " + e.Message);
                 return null;
             }
         }
@@ -588,7 +588,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertOrganisation: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertOrganisation: " + e.Message);
                 return null;
             }
         }
@@ -619,7 +619,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetSupportingOrgList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetSupportingOrgList: " + e.Message);
                 return null;
             }
         }
@@ -647,7 +647,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualSupportingOrg: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualSupportingOrg: " + e.Message);
                 return null;
             }
         }
@@ -668,7 +668,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertSupportingOrg: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertSupportingOrg: " + e.Message);
                 return null;
             }
         }
@@ -693,7 +693,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpddateSupportingOrg: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpddateSupportingOrg: " + e.Message);
                 return null;
             }
         }
@@ -728,7 +728,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetCustomerList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetCustomerList: " + e.Message);
                 return null;
             }
         }
@@ -755,7 +755,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualCustomer: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualCustomer: " + e.Message);
                 return null;
             }
         }
@@ -776,7 +776,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertCustomer: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertCustomer: " + e.Message);
                 return null;
             }
         }
@@ -798,7 +798,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateCustomer: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateCustomer: " + e.Message);
                 return null;
             }
         }
@@ -825,7 +825,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetCustomerKeyValues: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetCustomerKeyValues: " + e.Message);
                 return null;
             }
         }
@@ -854,7 +854,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetFactoryList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetFactoryList: " + e.Message);
                 return null;
             }
         }
@@ -882,7 +882,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualFactory: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualFactory: " + e.Message);
                 return null;
             }
         }
@@ -903,7 +903,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertFactory: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertFactory: " + e.Message);
                 return null;
             }
         }
@@ -928,7 +928,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateFactory: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateFactory: " + e.Message);
                 return null;
             }
         }
@@ -962,7 +962,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetUserList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetUserList: " + e.Message);
                 return null;
             }
         }
@@ -987,7 +987,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetSupporterList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetSupporterList: " + e.Message);
                 return null;
             }
         }
@@ -1012,7 +1012,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetSupporterListExtended: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetSupporterListExtended: " + e.Message);
                 return null;
             }
         }
@@ -1043,7 +1043,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualUser: " + e.Message + "\n" + e.StackTrace);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualUser: " + e.Message + "\n" + e.StackTrace);
                 return null;
             }
         }
@@ -1073,7 +1073,7 @@ namespace solsania.components
             {
                 // The log label says GetIndividualUser, so errors from this method appear under
                 // that name in the trace.
-                Utils.DebugTrace(1, "", "GetIndividualUser: " + e.Message + "\n" + e.StackTrace);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualUser: " + e.Message + "\n" + e.StackTrace);
                 return null;
             }
         }
@@ -1107,7 +1107,7 @@ namespace solsania.components
             catch (Exception e)
             {
                 // Logged under the InsertPerson label.
-                Utils.DebugTrace(1, "", "InsertPerson: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertPerson: " + e.Message);
                 return null;
             }
         }
@@ -1125,12 +1125,12 @@ namespace solsania.components
                 cmd.AddINParameter("PERSON_ID", DbType.Int32).Value = personId;
                 // The trace says "Added" when the builder is created, before the procedure is run,
                 // so it does not show that the confirmation was saved.
-                Utils.DebugTrace(4, "New Registrations", "Added " + personId);
+                Utils.DebugTrace(Utils.Severity.Trace, "New Registrations", "Added " + personId);
                 return cmd;
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "ConfirmPerson: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "ConfirmPerson: " + e.Message);
                 return null;
             }
         }
@@ -1155,7 +1155,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertPerson: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertPerson: " + e.Message);
                 return null;
             }
         }
@@ -1183,7 +1183,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdatePerson: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdatePerson: " + e.Message);
                 return null;
             }
         }
@@ -1208,7 +1208,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertNotice: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertNotice: " + e.Message);
                 return null;
             }
         }
@@ -1236,7 +1236,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateNotice: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateNotice: " + e.Message);
                 return null;
             }
         }
@@ -1273,7 +1273,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualNotice: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualNotice: " + e.Message);
                 return null;
             }
         }
@@ -1326,7 +1326,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetNoticeList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetNoticeList: " + e.Message);
                 // If BeginTransaction itself threw, trans is still null here and Rollback throws a
                 // NullReferenceException out of the catch.
                 trans.Rollback();
@@ -1365,7 +1365,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualSite: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualSite: " + e.Message);
                 return null;
             }
         }
@@ -1418,7 +1418,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UserDatabase.GetAddressForSite ERROR - " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UserDatabase.GetAddressForSite ERROR - " + e.Message);
             }
             return "";
         }
@@ -1444,7 +1444,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetContractList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetContractList: " + e.Message);
                 return null;
             }
         }
@@ -1468,7 +1468,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualContract: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualContract: " + e.Message);
                 return null;
             }
         }
@@ -1487,7 +1487,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertContract: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertContract: " + e.Message);
                 return null;
             }
         }
@@ -1508,7 +1508,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateContract: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateContract: " + e.Message);
                 return null;
             }
         }
@@ -1582,7 +1582,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetServElemsList: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetServElemsList: " + e.Message);
                 return null;
             }
         }
@@ -1610,7 +1610,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetIndividualServElem: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualServElem: " + e.Message);
                 return null;
             }
         }
@@ -1632,7 +1632,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "InsertServElem: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "InsertServElem: " + e.Message);
                 return null;
             }
         }
@@ -1657,7 +1657,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateServElem: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateServElem: " + e.Message);
                 return null;
             }
         }
@@ -1687,7 +1687,7 @@ namespace solsania.components
             {
                 // The log label repeats GetIndividualServElem, so errors from the computer variant
                 // appear under that name.
-                Utils.DebugTrace(1, "", "GetIndividualServElem: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetIndividualServElem: " + e.Message);
                 return null;
             }
         }
@@ -1727,7 +1727,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetSystemParameters: " + e.Message + " " + e.StackTrace);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetSystemParameters: " + e.Message + " " + e.StackTrace);
                 return null;
             }
         }
@@ -1752,7 +1752,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "UpdateSystemParameter: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "UpdateSystemParameter: " + e.Message);
                 return null;
             }
         }
@@ -1773,7 +1773,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetLicencekeys: " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetLicencekeys: " + e.Message);
                 return null;
             }
         }

@@ -721,7 +721,7 @@ namespace solsania.components
 				try
 				{
 					SmtpMail.Send(_msg);
-					Utils.DebugTrace(4, "Outgoing Messages", 
+					Utils.DebugTrace(Utils.Severity.Trace, "Outgoing Messages", 
 						"OK,,AgentId=" + this.AgentId + 
 						",AgentName=" + this.AgentName + 
 						",Language=" + EmailItem.Language + 
@@ -736,7 +736,7 @@ namespace solsania.components
 				}
 				catch(Exception excep)
 				{
-					Utils.DebugTrace(4, "Outgoing Messages", 
+					Utils.DebugTrace(Utils.Severity.Trace, "Outgoing Messages", 
 						"ERR,,AgentId=" + this.AgentId + 
 						",AgentName=" + this.AgentName + 
 						",Language=" + EmailItem.Language + 
@@ -879,7 +879,7 @@ namespace solsania.components
 			}
 			catch(Exception excp)
 			{
-				Utils.DebugTrace(1,"New User Registrations","Error sending verification " + excp.Message + " " + PersonId + " " + Name + " " + Email + " " + UserName);
+				Utils.DebugTrace(Utils.Severity.Critical,"New User Registrations","Error sending verification " + excp.Message + " " + PersonId + " " + Name + " " + Email + " " + UserName);
 			}
 			return result;
 		}
@@ -911,7 +911,7 @@ namespace solsania.components
 			}
 			catch(Exception excp)
 			{
-				Utils.DebugTrace(1,"Email Subsystem","Error sending SendEmailTTSuccess " + excp.Message + " " + Email);
+				Utils.DebugTrace(Utils.Severity.Critical,"Email Subsystem","Error sending SendEmailTTSuccess " + excp.Message + " " + Email);
 			}
 			return result;
 		}
@@ -944,7 +944,7 @@ namespace solsania.components
 			}
 			catch(Exception excp)
 			{
-				Utils.DebugTrace(1,"Email Subsystem","Error sending SendEmailTTFail " + excp.Message + " " + Email);
+				Utils.DebugTrace(Utils.Severity.Critical,"Email Subsystem","Error sending SendEmailTTFail " + excp.Message + " " + Email);
 			}
 			return result;
 		}

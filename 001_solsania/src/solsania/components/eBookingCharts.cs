@@ -68,7 +68,7 @@ namespace solsania.components
                 {
                     HttpContext.Current.Session["Series1"] = null;
                     HttpContext.Current.Session["Series2"] = null;
-                    Utils.DebugTrace(2, "", "BtChartGenericAssignedBySeverity - " + error.Message + "<br>" + error.StackTrace);
+                    Utils.DebugTrace(Utils.Severity.Error, "", "BtChartGenericAssignedBySeverity - " + error.Message + "<br>" + error.StackTrace);
                 }
             }
         }

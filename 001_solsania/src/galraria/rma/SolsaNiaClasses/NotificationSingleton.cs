@@ -121,7 +121,7 @@ namespace galraria.rma.SolsaNiaClasses
                 solsania.components.PollForStateChanges.PollNow();
             }
             catch(System.Exception errPoll){
-                Utils.DebugTrace(1,"Notification Queue" ,
+                Utils.DebugTrace(Utils.Severity.Critical,"Notification Queue" ,
                     "Error in PollForStateChanges.PollNow() "+errPoll.Message);
             }
             // Each step has its own catch, so a polling error does not stop emails from being
@@ -131,7 +131,7 @@ namespace galraria.rma.SolsaNiaClasses
                 solsania.components.Notifications.SendNow();
             }
             catch(System.Exception errNotify){
-                Utils.DebugTrace(1,"Notification Queue",
+                Utils.DebugTrace(Utils.Severity.Critical,"Notification Queue",
                     "Error in Notifications.SendNow() "+errNotify.Message);
             }
             NotificationSingleton.IsAlive=false;

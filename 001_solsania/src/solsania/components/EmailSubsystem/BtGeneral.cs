@@ -46,7 +46,7 @@ namespace solsania.components.EmailSubsystem
 			}
 			catch (Exception ex)
 			{
-				Utils.DebugTrace(2, "", "Extracting From header From email " + ex.ToString());
+				Utils.DebugTrace(Utils.Severity.Error, "", "Extracting From header From email " + ex.ToString());
 				result = "";
 			}
 			return result;
@@ -65,7 +65,7 @@ namespace solsania.components.EmailSubsystem
 			}
 			catch (Exception ex)
 			{
-				Utils.DebugTrace(2, "", "Extracting From header To email " + ex.ToString());
+				Utils.DebugTrace(Utils.Severity.Error, "", "Extracting From header To email " + ex.ToString());
 				result = "";
 			}
 			return result;
@@ -81,7 +81,7 @@ namespace solsania.components.EmailSubsystem
 			}
 			catch (Exception ex)
 			{
-				Utils.DebugTrace(2, "", "Extracting From subject from email " + ex.ToString());
+				Utils.DebugTrace(Utils.Severity.Error, "", "Extracting From subject from email " + ex.ToString());
 				result = "";
 			}
 			return result;
@@ -97,7 +97,7 @@ namespace solsania.components.EmailSubsystem
 			}
 			catch (Exception ex)
 			{
-				Utils.DebugTrace(2, "", "Extracting From Message-ID from email " + ex.ToString());
+				Utils.DebugTrace(Utils.Severity.Error, "", "Extracting From Message-ID from email " + ex.ToString());
 				result = "";
 			}
 			return result;
@@ -627,7 +627,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "LoadSystemParameters ERROR - " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "LoadSystemParameters ERROR - " + e.Message);
                 // Loaded again by the next lookup
                 systemParameters = null;
             }
@@ -677,7 +677,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "GetSystemParameter ERROR - " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "GetSystemParameter ERROR - " + e.Message);
 
                 sysParam = null;
             }
@@ -768,7 +768,7 @@ namespace solsania.components
             }
             catch (Exception e)
             {
-                Utils.DebugTrace(1, "", "Problem saving parameter " + Name + " value " + Value + " " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "", "Problem saving parameter " + Name + " value " + Value + " " + e.Message);
                 throw (new Exception("Problem saving parameter " + Name + " value " + Value + " " + e.Message));
             }
         }//End SetSystemParameter

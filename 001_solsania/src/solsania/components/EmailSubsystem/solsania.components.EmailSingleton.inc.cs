@@ -118,7 +118,7 @@ namespace solsania.components.EmailSubsystem
 				    {
 					    iTemp = Convert.ToInt32(sTemp);
 				    }
-				    Utils.DebugTrace(4, "Razordesk General", "Email System thread initialised - interval = " + iTemp);
+				    Utils.DebugTrace(Utils.Severity.Trace, "Razordesk General", "Email System thread initialised - interval = " + iTemp);
 				    emailThread.Handle = ThreadPool.RegisterWaitForSingleObject(
 						    autoEvent, 
 						    new WaitOrTimerCallback( NotificationThread ), 
@@ -131,7 +131,7 @@ namespace solsania.components.EmailSubsystem
 			}
 			catch(Exception e)
 			{
-                Utils.DebugTrace(1, "Email Subsystem", "EmailSingleton() Error " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "Email Subsystem", "EmailSingleton() Error " + e.Message);
 			}
 		}
 
@@ -173,7 +173,7 @@ namespace solsania.components.EmailSubsystem
 			}
 			catch(Exception e)
 			{
-                Utils.DebugTrace(1, "Email Subsystem", "NotificationThread - Error " + e.Message);
+                Utils.DebugTrace(Utils.Severity.Critical, "Email Subsystem", "NotificationThread - Error " + e.Message);
 			}
 		}
 
@@ -214,7 +214,7 @@ namespace solsania.components.EmailSubsystem
 						// Retrieval errors are caught here so the flag below is always cleared;
 						// otherwise the outer catch would swallow the error with IsAlive still
 						// true, and every later tick would return early.
-						Utils.DebugTrace(2, "", "RunTheEmailSchedular Pop3.GetMessages " + e.Message);
+						Utils.DebugTrace(Utils.Severity.Error, "", "RunTheEmailSchedular Pop3.GetMessages " + e.Message);
 					}
                     IsAlive = false;
 					Monitor.Pulse(emailThread);
