@@ -1,4 +1,4 @@
--- Tickets and their notes (issue 8): the functions of TicketDatabase's ticket and note methods
+-- Tickets and their notes: the functions of TicketDatabase's ticket and note methods
 -- and the per-ticket response chart. Statuses, priorities and classes are the codes of
 -- TicketStatus.xml, TicketPriority.xml and TicketClassification.xml; a ticket is closed when
 -- its status is one of the CLOSED, RMACLOSED or FRCLOSED category (CLOSED, RMACLOSED, FRCLOSED).

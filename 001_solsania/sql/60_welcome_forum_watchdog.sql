@@ -112,7 +112,7 @@ END
 $$;
 
 -- The login's open tickets: those of its agent assigned to its person whose state is not of a
--- closed category (ticket_closed, issue 8's).
+-- closed category (ticket_closed, in 10_tickets.sql).
 CREATE OR REPLACE FUNCTION sds_open_for_user("LOGIN_AGENT_ID" integer, "LOGIN_CLIENT_ID" integer,
 	"LOGIN_SITE_ID" integer, "LOGIN_PERSON_ID" integer, "USERAUTH" varchar)
 RETURNS TABLE ("CALL_ID" integer, "CALL_STATUS" varchar, "SHORT_DESCRIPTION" text,
