@@ -8,7 +8,7 @@
 # $STATE_DIR/settings.config, if present, holds more <add key="..." value="..."/> settings of this instance.
 set -e
 REPO=$(cd "$(dirname "$0")" && pwd)
-SITE=$REPO/001_solsania/site
+SITE=$REPO/galraria.rma/site
 HTTP_PORT=${HTTP_PORT:-80}
 FCGI_PORT=${FCGI_PORT:-9000}
 PG_PORT=${PG_PORT:-5433}
@@ -74,7 +74,7 @@ if [ ! -f "$STATE_DIR/pg/data/PG_VERSION" ]; then
 fi
 runuser -u postgres -- "$PGBIN/pg_ctl" -D "$STATE_DIR/pg/data" -l "$STATE_DIR/pg/server.log" \
 	-o "-c listen_addresses=127.0.0.1 -p $PG_PORT -k $STATE_DIR/pg" -w start >/dev/null
-PGUSER=postgres "$REPO/001_solsania/sql/createdb.sh" 127.0.0.1 "$PG_PORT" "$DB_NAME"
+PGUSER=postgres "$REPO/galraria.rma/sql/createdb.sh" 127.0.0.1 "$PG_PORT" "$DB_NAME"
 
 # the instance's site folder: the repository's site, and the settings of this instance
 for f in "$SITE"/*; do

@@ -344,7 +344,7 @@ namespace Tests
 			while (!File.Exists(Path.Combine(repo, "start.sh")))
 				repo = Path.GetDirectoryName(repo.TrimEnd('/'));
 			XmlDocument states = new XmlDocument();
-			states.Load(Path.Combine(repo, "001_solsania/site/solsania.xml/TicketStatus.xml"));
+			states.Load(Path.Combine(repo, "galraria.rma/site/solsania.xml/TicketStatus.xml"));
 			foreach (XmlNode value in states.SelectNodes("/domains/domain/value"))
 				Assert.Contains(">" + value.InnerText + "</td>", supporter);
 		}

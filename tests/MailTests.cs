@@ -282,7 +282,7 @@ namespace Tests
 
 		T Run<T>(Func<App, T> job)
 		{
-			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../001_solsania/site/solsania.xml");
+			string config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../galraria.rma/site/solsania.xml");
 			return TestApplication.Run(site.ConnectionString, "<add key=\"ConfigPath\" value=\"" + Path.GetFullPath(config) + "\"/>"
 				+ site.Mail.Settings, job);
 		}
