@@ -471,14 +471,14 @@ namespace galraria.upload.webservice
                     return;
                 for (int i = 0; i < this.colours.Count; i++)
                 {
-                    int comparible = System.Convert.ToInt32(150.0d * System.Convert.ToDouble(this.sizes[i]) / System.Convert.ToDouble(this.maxSize));
+                    int barHeight = System.Convert.ToInt32(150.0d * System.Convert.ToDouble(this.sizes[i]) / System.Convert.ToDouble(this.maxSize));
                     myGraphics.FillRectangle(
                             new System.Drawing.SolidBrush(
                                     (System.Drawing.Color)colours[i]),
                                     5 + i * (180 / this.colours.Count),
-                                    195 - comparible,
+                                    195 - barHeight,
                                     180 / this.colours.Count - 20,
-                                    comparible);
+                                    barHeight);
                     System.Drawing.Font font = new System.Drawing.Font(
                                 "Verdana", 8, System.Drawing.FontStyle.Regular,
                                 System.Drawing.GraphicsUnit.Pixel);
@@ -490,7 +490,7 @@ namespace galraria.upload.webservice
                     myGraphics.DrawString(
                             sizeString, font,
                             new System.Drawing.SolidBrush(System.Drawing.Color.Yellow),
-                            new System.Drawing.Rectangle(10 + i * (180 / this.colours.Count), 195 - comparible + 5, 180 / this.colours.Count - 30, 10),
+                            new System.Drawing.Rectangle(10 + i * (180 / this.colours.Count), 195 - barHeight + 5, 180 / this.colours.Count - 30, 10),
                             sf);
                 }
             }

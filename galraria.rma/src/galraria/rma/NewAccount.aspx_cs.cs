@@ -60,11 +60,11 @@ namespace galraria.rma
 				else { Referrer  = Request.Form["ReferrerPath"].ToString(); }
 				#endregion
 				#region Section B
-				solsania.components.UserDatabase tangdb               = new solsania.components.UserDatabase();
-				tangdb.OpenDatabase();
-				AgentID                            = tangdb.CreateNewAgent(Name, Organisation, Address, PostCode, EmailAddress, PhoneNumber, UserName, PassWord, Referrer);
+				solsania.components.UserDatabase userDb               = new solsania.components.UserDatabase();
+				userDb.OpenDatabase();
+				AgentID                            = userDb.CreateNewAgent(Name, Organisation, Address, PostCode, EmailAddress, PhoneNumber, UserName, PassWord, Referrer);
 				if (AgentID <= 0) { throw new Exception("Unable to create account for " + UserName + " AgentId=" + AgentID);}
-				tangdb.CloseDatabase();
+				userDb.CloseDatabase();
 				solsania.components.Agent.SendNewAgentConfirmation(AgentID, Name, EmailAddress, UserName, PassWord);
 			}
 			catch (Exception ex)

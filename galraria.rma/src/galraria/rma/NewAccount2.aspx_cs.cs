@@ -67,11 +67,11 @@ namespace galraria.rma
 
 				#endregion
 				#region Section B
-				solsania.components.UserDatabase tangdb = new solsania.components.UserDatabase();
-				tangdb.OpenDatabase();
-				AgentID = tangdb.CreateNewAgent(Name, Organisation, Address, PostCode, EmailAddress, PhoneNumber, UserName, PassWord, Referrer + "," + Option + "," + Email + "," + Payment);
+				solsania.components.UserDatabase userDb = new solsania.components.UserDatabase();
+				userDb.OpenDatabase();
+				AgentID = userDb.CreateNewAgent(Name, Organisation, Address, PostCode, EmailAddress, PhoneNumber, UserName, PassWord, Referrer + "," + Option + "," + Email + "," + Payment);
 				if (AgentID <= 0) { throw new Exception("Unable to create account for " + UserName + " AgentId=" + AgentID);}
-				tangdb.CloseDatabase();
+				userDb.CloseDatabase();
 				string comments = "You selected Option " + Option;
 				if (Email!="-") { comments+= "\nYou have requested optional inbound email integration"; }
 				solsania.components.Agent.SendNewAgentConfirmation2(AgentID, Name, comments, EmailAddress, UserName, PassWord);

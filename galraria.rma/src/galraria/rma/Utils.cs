@@ -913,7 +913,7 @@ namespace galraria.rma
 		/// <param name="h"> Hours</param>
 		/// <param name="m"> Minutes</param>
 		/// <returns>A number followed by s(econd) m(inute) h(our) or d(ay).. limit 2 chars</returns>
-		static public string ShowCompactElaspedTime(int d, int h, int m)
+		static public string ShowCompactElapsedTime(int d, int h, int m)
 		{
 			TimeSpan t = new TimeSpan(d,h,m,0);
 			return ShowCompactElapsedTime(t);
@@ -951,17 +951,17 @@ namespace galraria.rma
 		{
 			// create folders for lifecycle logs ... 'LifeCycle' is a subfolder of EventLogPath
 			//
-         	string prohibLogPath = sParameter("EventLogPath") + Path.DirectorySeparatorChar + "LifeCycle" + Path.DirectorySeparatorChar;
+         	string lifecycleLogFolder = sParameter("EventLogPath") + Path.DirectorySeparatorChar + "LifeCycle" + Path.DirectorySeparatorChar;
 			// Directory creation here is outside the try, so a bad EventLogPath throws to the
 			// caller, while write failures are swallowed.
-			if (! Directory.Exists(prohibLogPath))
+			if (! Directory.Exists(lifecycleLogFolder))
 			{
-				Directory.CreateDirectory(prohibLogPath);
+				Directory.CreateDirectory(lifecycleLogFolder);
 			}
 			
 			// The path already ends in "\", so this leaves a doubled separator, which Windows
 			// tolerates. accountNumber goes straight into the file name.
-			string fileNameAndPath = prohibLogPath + Path.DirectorySeparatorChar + accountNumber + ".txt";
+			string fileNameAndPath = lifecycleLogFolder + Path.DirectorySeparatorChar + accountNumber + ".txt";
 			
 			DateTime t = System.DateTime.Now;
 			string ts = t.ToShortDateString() + " " + t.ToShortTimeString(); 
@@ -994,8 +994,8 @@ namespace galraria.rma
 		/// <returns>History text, empty if it could not be read</returns>
 		static public string LifecycleHistory(string accountNumber)
 		{
-			string prohibLogPath = sParameter("EventLogPath") + Path.DirectorySeparatorChar + "LifeCycle" + Path.DirectorySeparatorChar;
-			string fileNameAndPath = prohibLogPath + Path.DirectorySeparatorChar + accountNumber + ".txt";
+			string lifecycleLogFolder = sParameter("EventLogPath") + Path.DirectorySeparatorChar + "LifeCycle" + Path.DirectorySeparatorChar;
+			string fileNameAndPath = lifecycleLogFolder + Path.DirectorySeparatorChar + accountNumber + ".txt";
 
 			string LifecycleHistory = "";
 			try

@@ -27,16 +27,16 @@ namespace solsania.components
         public override void PopulateKey()
         {
             PageCommon pc = PageContext;
-            string KeyElementId = PageContext.Mode.DbKeys.ForumMessageId;
+            string forumMessageId = PageContext.Mode.DbKeys.ForumMessageId;
 
             try
             {
                 Items.Clear();
                 // Exactly one entry, so the current id is the only choice.
-                ListItem ei = new ListItem(KeyElementId, KeyElementId);
+                ListItem ei = new ListItem(forumMessageId, forumMessageId);
                 Items.Add(ei);
                 // The id is already a string; ToString returns it unchanged.
-                TheSelectedValue = KeyElementId.ToString();
+                TheSelectedValue = forumMessageId.ToString();
             }
             catch (System.Exception ex)
             {

@@ -67,7 +67,7 @@ namespace solsania.components
             PageCommon pc = PageContext;
             int KeyOrgId = PageContext.Mode.DbKeys.Organisation;
             // PopulateKey selects the supporting organisation key instead of the current choice.
-            int KeySituId = PageContext.Mode.DbKeys.SupportingOrg;
+            int keySupportingOrgId = PageContext.Mode.DbKeys.SupportingOrg;
             try
             {
                 LoggedInDetails login = pc.CurrentLogin;
@@ -87,7 +87,7 @@ namespace solsania.components
                 idt.Commit();
                 dbo.CloseDatabase();
                 AddSelectEntry();
-                TheSelectedValue = KeySituId.ToString();
+                TheSelectedValue = keySupportingOrgId.ToString();
             }
             catch { }
         }

@@ -71,11 +71,11 @@ namespace solsania.components
                 {
                     if (dr.Read())
                     {
-                        string TestSetting = dr["DEFAULT_ADVOCATE"].ToString();
+                        string defaultAdvocate = dr["DEFAULT_ADVOCATE"].ToString();
                         // Non-numeric, zero and negative settings all leave the result at "0".
-                        if (galraria.rma.Utils.IsNumeric(TestSetting) && Convert.ToInt32(TestSetting) > 0)
+                        if (galraria.rma.Utils.IsNumeric(defaultAdvocate) && Convert.ToInt32(defaultAdvocate) > 0)
                         {
-                            DefaultOwner = TestSetting;
+                            DefaultOwner = defaultAdvocate;
                         }
                     }
                 }

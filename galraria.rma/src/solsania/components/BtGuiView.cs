@@ -72,10 +72,10 @@ namespace solsania.components
                 myData = newData ;
                 myDBConnection.Close();   
             }
-            catch(Exception eek)
+            catch(Exception ex)
             {
-                Utils.DebugTrace(Utils.Severity.Error, "", "BtGuiView::LoadFromDatabase() exception " + eek.Message);
-                throw new CalsaViaException(eek) ;
+                Utils.DebugTrace(Utils.Severity.Error, "", "BtGuiView::LoadFromDatabase() exception " + ex.Message);
+                throw new CalsaViaException(ex) ;
             }
             finally
             {
@@ -117,9 +117,9 @@ namespace solsania.components
                 
                 RowFilter       = filter;                
             }
-            catch(Exception eek)
+            catch(Exception ex)
             {
-                throw new CalsaViaException(eek) ;
+                throw new CalsaViaException(ex) ;
             }
         }
 

@@ -47,9 +47,9 @@ namespace solsania.components {
                         DbDataRecord dataItem = (DbDataRecord)e.Item.DataItem;
                         // STATUS is compared as text, so a numeric column must render as exactly
                         // "2" to match.
-                        string statsu = dataItem["STATUS"].ToString().ToUpper();
+                        string status = dataItem["STATUS"].ToString().ToUpper();
                         // [OrderStatus.xml] SENT 2 
-                        if ( statsu == "2") {
+                        if ( status == "2") {
                             e.Item.BackColor = System.Drawing.Color.GreenYellow;
                         }
                     }

@@ -30,22 +30,22 @@ namespace solsania.components
 			try
 			{
 				// first define data source from which to draw data
-				UserDatabase tikDb = new UserDatabase();
-				tikDb.OpenDatabase();
-				DataSet tikResults = tikDb.GetAccessLog (Utils.CurrentLogin,
+				UserDatabase userDb = new UserDatabase();
+				userDb.OpenDatabase();
+				DataSet accessLog = userDb.GetAccessLog (Utils.CurrentLogin,
 					StartDate,EndDate,0);
 
 				// A null result is turned into an error, so it shows as a message instead of an
 				// empty grid.
-				if (tikResults == null)
+				if (accessLog == null)
 					throw new Exception ("Access Log Results is null");
 
 				BtReportDataGrid reportResults = new BtReportDataGrid();
-				reportResults.DataSource = tikResults;
+				reportResults.DataSource = accessLog;
 				reportResults.AutoGenerateColumns = true;
 				reportResults.DataBind();
 				reportResults.RenderControl (output);
-				tikDb.CloseDatabase(); 
+				userDb.CloseDatabase(); 
 			}
 			catch (Exception err)
 			{

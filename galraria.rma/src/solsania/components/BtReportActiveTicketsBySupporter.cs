@@ -91,7 +91,7 @@ namespace solsania.components
                             dg.ItemDataBound += new DataGridItemEventHandler(standardTicketReport_ItemDataBound);
                             dg.DataBind();
 
-                            RenterReportBody(output, dg);
+                            RenderReportBody(output, dg);
 
                             ticketDb.CloseDatabase();
 

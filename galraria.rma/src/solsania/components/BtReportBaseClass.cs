@@ -437,7 +437,7 @@ namespace solsania.components
 			}
 		}
 
-		protected void RenterReportBody(HtmlTextWriter output, BtReportDataGrid grid)
+		protected void RenderReportBody(HtmlTextWriter output, BtReportDataGrid grid)
 		{
 			//begin outlined results table;
 			System.Web.UI.WebControls.Table OutlineTable = new System.Web.UI.WebControls.Table();
@@ -521,10 +521,10 @@ namespace solsania.components
 						c1.BackgroundColor = borderColour;
 						c1.Border = 0;
 						letterHead.AddCell (c1);
-						iTextSharp.text.pdf.PdfPCell cubit = new iTextSharp.text.pdf.PdfPCell();
-						cubit.BackgroundColor = borderColour;
-						cubit.Border = 0;
-						letterHead.AddCell (cubit);
+						iTextSharp.text.pdf.PdfPCell emptyMiddleCell = new iTextSharp.text.pdf.PdfPCell();
+						emptyMiddleCell.BackgroundColor = borderColour;
+						emptyMiddleCell.Border = 0;
+						letterHead.AddCell (emptyMiddleCell);
 						Phrase addPhrase2 = new Phrase ( (tmp==0) ? HttpUtility.HtmlDecode(fromAddress[i]) : "" );
 						iTextSharp.text.pdf.PdfPCell c2 = new iTextSharp.text.pdf.PdfPCell(addPhrase2);
 						c2.BackgroundColor = borderColour;

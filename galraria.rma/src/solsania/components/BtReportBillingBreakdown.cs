@@ -110,8 +110,8 @@ namespace solsania.components
 			}
 
 			// A site with no notes in the date range produces nothing, not even a header.
-			int maxBlur = results.Count;
-			if (maxBlur>0)
+			int rowCount = results.Count;
+			if (rowCount>0)
 			{
 				Literal pageHeaderText = new Literal();
 				// Site and client names are HTML-encoded. The dates come from DateTime and are
@@ -351,8 +351,8 @@ namespace solsania.components
 								throw new Exception("Access Log Results is null");
 							}
 
-							int maxBlur = results.Count;
-							if (maxBlur>0)
+							int rowCount = results.Count;
+							if (rowCount>0)
 							{
 								Chunk[] chunks = new Chunk[2];
 								chunks[0] = new Chunk( "Support schedule for " , headerFont );

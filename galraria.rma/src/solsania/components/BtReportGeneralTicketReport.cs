@@ -131,7 +131,7 @@ namespace solsania.components
             // Each row goes through the shared item handler before the body is rendered.
             dg.ItemDataBound += new DataGridItemEventHandler(standardTicketReport_ItemDataBound);
             dg.DataBind();
-            RenterReportBody(output, dg);
+            RenderReportBody(output, dg);
 
             literal.Text = "<br><br>";
             literal.RenderControl(output);

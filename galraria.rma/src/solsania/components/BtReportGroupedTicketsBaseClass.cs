@@ -106,7 +106,7 @@ namespace solsania.components
                     dg.Columns.Add(new BtReportBoundColumn("AGE", "Age", 15));
                     dg.ItemDataBound += new DataGridItemEventHandler(standardTicketReport_ItemDataBound);
                     dg.DataBind();
-                    RenterReportBody(output, dg);
+                    RenderReportBody(output, dg);
 
                     literal.Text = "<br><br>";
                     literal.RenderControl(output);

@@ -41,9 +41,9 @@ namespace solsania.components {
                     if (e.Item.DataItem != null) {
                         // Rows are expected as DbDataRecord, as a data reader source yields.
                         DbDataRecord dataItem = (DbDataRecord)e.Item.DataItem;
-                        string statsu = dataItem["STATUS"].ToString().ToUpper();
+                        string status = dataItem["STATUS"].ToString().ToUpper();
                         // [OrderStatus.xml] SENT 2 
-                        if (statsu == "2") {
+                        if (status == "2") {
                             // Rows whose STATUS text equals "2" are shown pink; all other rows
                             // keep the listTableRow style.
                             e.Item.BackColor = System.Drawing.Color.Pink;

@@ -78,21 +78,21 @@ namespace solsania.components {
 		/// </summary>
 		public int InfoColumnWidth {
 			get {
-				double dinner;
-				double dfull;
+				double fullWidth;
+				double innerWidth;
 				if(this.Width.Value == 0)
 				{
    				// This cast assumes the hosting page derives from PageCommon; any other page
    				// throws here.
-   				dinner = ((PageCommon)Page).DefaultTableRowWidth;
-					dfull = dinner - 4;
+   				fullWidth = ((PageCommon)Page).DefaultTableRowWidth;
+					innerWidth = fullWidth - 4;
 				}
 				else
 				{
-					dinner = this.Width.Value;
-					dfull = dinner - 4;
+					fullWidth = this.Width.Value;
+					innerWidth = fullWidth - 4;
 				}
-				int iinfoColumn = (int) (dfull- (LegendWidth + ValidatorWidth));
+				int iinfoColumn = (int) (innerWidth- (LegendWidth + ValidatorWidth));
 				return iinfoColumn;
 			}
 		}

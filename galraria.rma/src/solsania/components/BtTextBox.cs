@@ -297,9 +297,9 @@ namespace solsania.components
                 }
 			    row.RenderRowBottom(output);
             }
-            catch(Exception eek)
+            catch(Exception ex)
 			{
-				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error,"","BtTextBox - "+eek.Message);			
+				galraria.rma.Utils.DebugTrace(galraria.rma.Utils.Severity.Error,"","BtTextBox - "+ex.Message);			
 			}
 		}
 	}

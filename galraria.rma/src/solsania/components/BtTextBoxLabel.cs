@@ -91,7 +91,7 @@ namespace solsania.components {
         {
             int iMyText = Utils.ToInt(this.Text);
             if(iMyText == 0)this.Text  = "nil";
-            else this.Text = Utils.ShowCompactElaspedTime(0, 0, iMyText);
+            else this.Text = Utils.ShowCompactElapsedTime(0, 0, iMyText);
             base.Render(output);	
         }
 

@@ -120,7 +120,7 @@ namespace solsania.components
 			if (Utils.IsNumeric (this.GetField("TT_AGE")))
 			{
 				int numMins = Convert.ToInt32 (this.GetField("TT_AGE"));
-				this.Age = Utils.ShowCompactElaspedTime(0,0, numMins);
+				this.Age = Utils.ShowCompactElapsedTime(0,0, numMins);
 			}
 			this.Jeopardy = this.GetField("JEOPARDY");
 

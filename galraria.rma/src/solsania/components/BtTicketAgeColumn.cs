@@ -56,9 +56,9 @@ namespace solsania.components
             if (Utils.IsNumeric(value)) 
             {
                 int iValue = Utils.ToInt(value);
-                // The value is passed as the third argument of ShowCompactElaspedTime with the
+                // The value is passed as the third argument of ShowCompactElapsedTime with the
                 // first two set to zero.
-                cell.Text = Utils.ShowCompactElaspedTime(0, 0, iValue);
+                cell.Text = Utils.ShowCompactElapsedTime(0, 0, iValue);
             }
         }
 	}

@@ -49,7 +49,7 @@ namespace solsania.components
 		public override void PopulateNodes()
 		{
 			// grab the Child Nodes collection ...
-			TreeNodeCollection tracingns = ChildNodes;
+			TreeNodeCollection childNodes = ChildNodes;
 			// expand this node ...
 			Expanded = true;
 			try
@@ -70,25 +70,25 @@ namespace solsania.components
 
 				// Network has no node here; only these seven categories are added, in this order.
 				ComputerServElem cse = new ComputerServElem(row);
-				tracingns.Add(cse);
+				childNodes.Add(cse);
 
 				CpuServElem csec = new CpuServElem(row);
-				tracingns.Add(csec);
+				childNodes.Add(csec);
 
 				DrivesServElem dse = new DrivesServElem(row);
-				tracingns.Add(dse);
+				childNodes.Add(dse);
 
 				DevicesServElem dsee = new DevicesServElem(row);
-				tracingns.Add(dsee);
+				childNodes.Add(dsee);
 
 				SoundCardServElem ssc = new SoundCardServElem(row);
-				tracingns.Add(ssc);
+				childNodes.Add(ssc);
 
 				VideoCardServElem vse = new VideoCardServElem(row);
-				tracingns.Add(vse);
+				childNodes.Add(vse);
 
 				PrinterServElem pse = new PrinterServElem(row);
-				tracingns.Add(pse);
+				childNodes.Add(pse);
 
 				// Skipped when anything above throws, because the catch is empty; the reader,
 				// transaction and connection are then left open.

@@ -379,7 +379,7 @@ namespace solsania.components
         /// from the URL or checks page for changes
         /// </summary>
         /// <param name="p"></param>
-        public void InitDatebaseKeys(PageCommon p)
+        public void InitDatabaseKeys(PageCommon p)
         {
             PageContext = p;
 

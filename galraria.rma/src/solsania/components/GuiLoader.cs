@@ -49,12 +49,12 @@ namespace solsania.components
             System.Threading.Thread.Sleep(1000);
 
             string dataDir = Utils.ConfigPath;
-            string guid = dataDir + @"\GuiConfig.xml";
+            string guiConfigPath = dataDir + @"\GuiConfig.xml";
 
             XmlDataDocument newData = new XmlDataDocument();
             try
             {
-                newData.Load(guid);
+                newData.Load(guiConfigPath);
             }
             catch (System.Exception ex)
             {

@@ -138,7 +138,7 @@ namespace solsania.components
 		private string _clientOptions		= "";
 		private string _siteOptions			= "";
 
-		[NonSerialized] static System.Collections.Hashtable sessionFrig;
+		[NonSerialized] static System.Collections.Hashtable fallbackSession;
 
 
 		private System.Collections.Hashtable _extraDetails = new System.Collections.Hashtable();
@@ -187,11 +187,11 @@ namespace solsania.components
 			{
 				if (System.Web.HttpContext.Current == null) 
 				{
-					if (sessionFrig == null) 
+					if (fallbackSession == null) 
 					{
-						sessionFrig = new System.Collections.Hashtable();
+						fallbackSession = new System.Collections.Hashtable();
 					}
-					return (LoggedInDetails)(sessionFrig["LoggedInDetails"]);
+					return (LoggedInDetails)(fallbackSession["LoggedInDetails"]);
 				}
 				return (LoggedInDetails)System.Web.HttpContext.Current.Session["LoggedInDetails"];
 			}	
@@ -199,11 +199,11 @@ namespace solsania.components
 			{ 
 				if (System.Web.HttpContext.Current == null) 
 				{
-					if (sessionFrig == null) 
+					if (fallbackSession == null) 
 					{
-						sessionFrig = new System.Collections.Hashtable();
+						fallbackSession = new System.Collections.Hashtable();
 					}
-					sessionFrig["LoggedInDetails"] = value;
+					fallbackSession["LoggedInDetails"] = value;
 				}
 				else 
 				{
@@ -298,8 +298,8 @@ namespace solsania.components
 			try 
 			{
 				// Get a DB connection ready.
-				UserDatabase	tar			= new UserDatabase();
-				if (!tar.OpenDatabase()) 
+				UserDatabase	userDb			= new UserDatabase();
+				if (!userDb.OpenDatabase()) 
 				{
 					throw new Exception("No database, please check settings");
 				}
@@ -309,14 +309,14 @@ namespace solsania.components
 				// Check that the uName provided is found in the system so
 				// we can get the ID of the person so we can call the login logic
 
-				int pid = tar.GetPersonId(uName);
+				int pid = userDb.GetPersonId(uName);
 
 				if (pid==0) 
 				{
 					throw new Exception("The Username provided was not found or has been disabled");
 				}
 
-				LoggedInDetails ld = tar.GetLoginDetails(agent_id,pid);
+				LoggedInDetails ld = userDb.GetLoginDetails(agent_id,pid);
 
 				if (ld == null) 
 				{
@@ -341,7 +341,7 @@ namespace solsania.components
 				}
 				finally
 				{
-					tar.CloseDatabase();
+					userDb.CloseDatabase();
 				}
 			}
 			catch (Exception)

@@ -409,7 +409,7 @@ namespace solsania.components
       this.pageContext = pageContext;
       this.NoRefresh = false;
       dbKeys = new DatabaseKeys();
-      dbKeys.InitDatebaseKeys( pageContext );
+      dbKeys.InitDatabaseKeys( pageContext );
 
       if ( sender == null )
       {

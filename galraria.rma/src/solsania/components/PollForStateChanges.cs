@@ -99,8 +99,8 @@ namespace solsania.components
 			{
 				// should only have actual values
 				string CallID = row["CALL_ID"].ToString();
-				string Trired_noa = row["NOTIFY_A"].ToString();
-				string Trired_nob = row["NOTIFY_B"].ToString();
+				string notifyA = row["NOTIFY_A"].ToString();
+				string notifyB = row["NOTIFY_B"].ToString();
 				string Jeopardy = row["JEOPARDY"].ToString();
 				if(!galraria.rma.Utils.IsNumeric(Jeopardy) || Jeopardy=="0")	// Yellow not used for ResTime
 					return;
@@ -108,10 +108,10 @@ namespace solsania.components
 				if(Jeo < -1)
 					return;
 				bool red=false;
-				if(galraria.rma.Utils.IsNumeric(Trired_nob))
+				if(galraria.rma.Utils.IsNumeric(notifyB))
 				{
-					int red_no = System.Convert.ToInt32(Trired_nob);
-					if(Jeo <= red_no)
+					int redThreshold = System.Convert.ToInt32(notifyB);
+					if(Jeo <= redThreshold)
 					{
 						red = true;
 						if(SentLog[CallID]==null || (SentLog[CallID]!=null && ((string)SentLog[CallID]).ToString()!="B"))
@@ -129,9 +129,9 @@ namespace solsania.components
 						}
 					}
 				}
-				if(!red && galraria.rma.Utils.IsNumeric(Trired_noa))
+				if(!red && galraria.rma.Utils.IsNumeric(notifyA))
 				{
-					int yellow = Convert.ToInt32(Trired_noa);
+					int yellow = Convert.ToInt32(notifyA);
 					if(Jeo <= yellow)
 					{
 						if(SentLog[CallID]==null || (SentLog[CallID]!=null && ((string)SentLog[CallID]).ToString()!="A"))
@@ -163,8 +163,8 @@ namespace solsania.components
 				// should only have actual values
 				
 				string CallID = row["CALL_ID"].ToString();
-				string Trired_noa = row["NOTIFY_A"].ToString();
-				string Trired_nob = row["NOTIFY_B"].ToString();
+				string notifyA = row["NOTIFY_A"].ToString();
+				string notifyB = row["NOTIFY_B"].ToString();
 				string Jeopardy = row["JEOPARDY"].ToString();
 				if(!galraria.rma.Utils.IsNumeric(Jeopardy) || Jeopardy=="0")	// Yellow not used for ResTime
 					return;
@@ -172,10 +172,10 @@ namespace solsania.components
 				if(Jeo==0)
 					return;
 				bool red=false;
-				if(galraria.rma.Utils.IsNumeric(Trired_nob))
+				if(galraria.rma.Utils.IsNumeric(notifyB))
 				{
-					int red_no = System.Convert.ToInt32(Trired_nob);
-					if(Jeo > red_no)
+					int redThreshold = System.Convert.ToInt32(notifyB);
+					if(Jeo > redThreshold)
 					{
 						red = true;
 						if(SentLog[CallID]==null || (SentLog[CallID]!=null && ((string)SentLog[CallID]).ToString()!="B"))
@@ -193,9 +193,9 @@ namespace solsania.components
 						}
 					}
 				}
-				if(!red && galraria.rma.Utils.IsNumeric(Trired_noa))
+				if(!red && galraria.rma.Utils.IsNumeric(notifyA))
 				{
-					int yellow = Convert.ToInt32(Trired_noa);
+					int yellow = Convert.ToInt32(notifyA);
 					if(Jeo > yellow)
 					{
 						if(SentLog[CallID]==null || (SentLog[CallID]!=null && ((string)SentLog[CallID]).ToString()!="A"))
@@ -246,8 +246,8 @@ namespace solsania.components
 						using(td)
 						{
 							string txt = LanguageLoader.Translate( "IRTWarningMessage");
-							txt = txt.Replace("[TARGET]", galraria.rma.Utils.ShowCompactElaspedTime(0, 0, targetMinutes));
-							txt = txt.Replace("[TIME]", galraria.rma.Utils.ShowCompactElaspedTime(0, 0, curtMinutes));
+							txt = txt.Replace("[TARGET]", galraria.rma.Utils.ShowCompactElapsedTime(0, 0, targetMinutes));
+							txt = txt.Replace("[TIME]", galraria.rma.Utils.ShowCompactElapsedTime(0, 0, curtMinutes));
 							
 							td.OpenDatabase();
 							CalsaVia.Interfaces.IStoredProcedureBuilder spBuilder = td.AddNonRepeatAutoMessage(CurrentLogin, System.Convert.ToInt32(CallID), txt, "IR");

@@ -979,11 +979,11 @@ namespace solsania.components
         {
 			if (System.Web.HttpContext.Current.Session["AgentObject"] == null)
 			{
-				UserDatabase vServer = new UserDatabase();
-				vServer.OpenDatabase();
+				UserDatabase userDb = new UserDatabase();
+				userDb.OpenDatabase();
 				
-				Agent agentDetails = vServer.AgentDetails(Agent.EstablishAgentId());
-				vServer.CloseDatabase();
+				Agent agentDetails = userDb.AgentDetails(Agent.EstablishAgentId());
+				userDb.CloseDatabase();
 				System.Web.HttpContext.Current.Session["AgentObject"] = agentDetails;
 
 				// Set up the Logo parameter - this will check the config file
