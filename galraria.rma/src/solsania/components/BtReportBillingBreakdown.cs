@@ -395,11 +395,11 @@ namespace solsania.components
 										Chunk[]ch = new Chunk[5];
 										// This font name is passed as written. FontFactory only
 										// resolves names it has registered.
-										Font boldFont=FontFactory.GetFont("HEVETICA" , (float)12, (int)iTextSharp.text.Font.NORMAL , new Color(0,0,0));
+										Font boldFont=FontFactory.GetFont("HEVETICA" , 12, iTextSharp.text.Font.NORMAL , new Color(0,0,0));
 										ch[0] = new Chunk( "Ticket ",  boldFont );
-										ch[1] = new Chunk( tno + " " ,  FontFactory.GetFont("HELVETICA" , (float)12, (int)iTextSharp.text.Font.BOLD , new Color(0,0,0)) );
+										ch[1] = new Chunk( tno + " " ,  FontFactory.GetFont("HELVETICA" , 12, iTextSharp.text.Font.BOLD , new Color(0,0,0)) );
 										ch[2] = new Chunk( row["ABSTRACT"].ToString(),  boldFont );
-										ch[3] = new Chunk( " opened by " + row["AUTHOR_FORENAMES"].ToString(),  FontFactory.GetFont("HELVETICA" , (float)8, (int)iTextSharp.text.Font.BOLD , new Color(0,0,0)));
+										ch[3] = new Chunk( " opened by " + row["AUTHOR_FORENAMES"].ToString(),  FontFactory.GetFont("HELVETICA" , 8, iTextSharp.text.Font.BOLD , new Color(0,0,0)));
 										ch[4] = new Chunk( " " + row["AUTHOR_LAST_NAME"].ToString(),  boldFont );
 										PdfPCell subheading = MakeCell(ch , tableBoxFill );
 										subheading.Colspan=6;
@@ -492,7 +492,7 @@ namespace solsania.components
 								subtotaltable.AddCell( MakeCell(FormatHHMM(TicketHoursPriority30) , totalFill , headerFont ) );
 								subtotaltable.AddCell( MakeCell("" , noFill , footerFont ) );
 								subtotaltable.AddCell( MakeCell("Grand Total" , totalFill , headerFont ) );
-								subtotaltable.AddCell( MakeCell(FormatHHMM(TicketHoursPriority10+TicketHoursPriority20+TicketHoursPriority30) , totalFill , FontFactory.GetFont("HELVETICA" , (float)10, (int)iTextSharp.text.Font.BOLD, new Color(255,255,255)) ) );
+								subtotaltable.AddCell( MakeCell(FormatHHMM(TicketHoursPriority10+TicketHoursPriority20+TicketHoursPriority30) , totalFill , FontFactory.GetFont("HELVETICA" , 10, iTextSharp.text.Font.BOLD, new Color(255,255,255)) ) );
 								document.Add( subtotaltable );
 
 								document.Add( gap );

@@ -18,8 +18,8 @@ namespace solsania.components {
 	ToolboxData("<{0}:BtTableRow runat=server></{0}:BtTableRow>"),
 	ControlBuilderAttribute(typeof(CustomParseControlBuilder))]
 	public class BtTableRow : WebControl {
-		const int LegendWidth = (int) 100;
-		const int ValidatorWidth = (int) 20;
+		const int LegendWidth = 100;
+		const int ValidatorWidth = 20;
 	   private bool _WithPanel = false;
 	   
 	   /// <summary>

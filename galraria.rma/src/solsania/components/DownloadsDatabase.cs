@@ -859,7 +859,7 @@ namespace solsania.components
         {
             // Permissions from the web UI are stored as a KPI record with category "PERMISSIONS"
             // and no file name or data. The client, site and token are passed through as given.
-            return PostKpi(forClient, forSite, (string)"application/octet-stream", token, null, null, "PERMISSIONS", permissions);
+            return PostKpi(forClient, forSite, "application/octet-stream", token, null, null, "PERMISSIONS", permissions);
         }
 
         // this method is called from a web service call from KPI client
