@@ -93,16 +93,12 @@ namespace solsania.components
 
                             RenderReportBody(output, dg);
 
-                            ticketDb.CloseDatabase();
-
                             ReportHeading.Text = "<br>";
                             ReportHeading.RenderControl(output);
                         }
                     }
-                    else
-                    {
-                        ticketDb.CloseDatabase();
-                    }
+
+                    ticketDb.CloseDatabase();
                 }
 
                 userDb.CloseDatabase();
@@ -212,14 +208,10 @@ namespace solsania.components
                                 t.AddCell(MakeCell(strSev, col, cellFont));    // col 6 - severity
                                 t.AddCell(MakeCell(Convert.ToString(r["AGE"]), col, cellFont));             // col 7 - age
                             }
-
-                            ticketDb.CloseDatabase();
                         }
                     }
-                    else
-                    {
-                        ticketDb.CloseDatabase();
-                    }
+
+                    ticketDb.CloseDatabase();
 
                     myDoc.Add(t);
                     myDoc.Add(new Paragraph("\n"));
