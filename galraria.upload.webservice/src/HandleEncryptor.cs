@@ -152,6 +152,7 @@ namespace galraria.upload.webservice
 					ms = new MemoryStream(raw);
 					BinaryFormatter bf =
 						new BinaryFormatter();
+					bf.Binder = new HandleBinder();
 					Debug.WriteLine("length of bytes is " + ms.Length);
 					return (HandleEncryptor)bf.Deserialize(ms);
 				}
@@ -177,6 +178,18 @@ namespace galraria.upload.webservice
 				}
 			}
  
+			// A handle string is read back as a HandleEncryptor, with the Hashtable of its
+			// login's extra fields, and as nothing else
+			private class HandleBinder : SerializationBinder
+			{
+				public override Type BindToType(string assemblyName, string typeName)
+				{
+					foreach (Type t in new Type[] { typeof(HandleEncryptor), typeof(System.Collections.Hashtable) })
+						if (typeName == t.FullName) return t;
+					throw new SerializationException("not a handle: " + typeName);
+				}
+			}
+
 			// Key used for DES encryption of data
 			static private string Key
 			{

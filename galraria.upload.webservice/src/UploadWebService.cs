@@ -139,9 +139,11 @@ namespace galraria.upload.webservice
 			
 			try
 			{
-                he = Leases[""+username] as HandleEncryptor;
+                // either lease is handed out only with the user's password
+                bool loggedIn = LoggedInDetails.AttemptLogin(Agent.EstablishAgentId(), username, password, Context.Request.UserHostAddress);
+                he = loggedIn ? Leases[""+username] as HandleEncryptor : null;
                 // a user who pressed the upload tool button holds a lease in the database
-                if (null == he && LoggedInDetails.AttemptLogin(Agent.EstablishAgentId(), username, password, Context.Request.UserHostAddress))
+                if (null == he && loggedIn)
                     he = LeaseFromDatabase(LoggedInDetails.CurrentLogin);
 
                 if (null == he)
