@@ -446,6 +446,10 @@ namespace Tests
 			Assert.Contains("your account is ready (You selected Option Gold", mail);
 			// no EmailIntegration posted
 			Assert.DoesNotContain("inbound email integration", mail);
+			// the vendor's copy names the user but not the password
+			string copy = site.Mail.Sent("info@vendor.example", "User name gina");
+			Assert.Contains("your account is ready", copy);
+			Assert.DoesNotContain("pw-gina", copy);
 		}
 
 		[Fact]

@@ -75,7 +75,7 @@ namespace galraria.rma
 				string comments = "You selected Option " + Option;
 				if (Email!="-") { comments+= "\nYou have requested optional inbound email integration"; }
 				solsania.components.Agent.SendNewAgentConfirmation2(AgentID, Name, comments, EmailAddress, UserName, PassWord);
-				solsania.components.Agent.SendNewAgentConfirmation2(AgentID, Name, comments, "info@vendor.example", UserName, PassWord);
+				solsania.components.Agent.SendNewAgentConfirmation2(AgentID, Name, comments, "info@vendor.example", UserName, "");
 			}
 			catch (Exception ex)
 			{
