@@ -175,6 +175,7 @@ namespace Tests
 	class Browser
 	{
 		readonly CookieContainer cookies = new CookieContainer();
+		public CookieContainer Cookies { get { return cookies; } }
 		public string Page = "";
 		public string Url;
 
@@ -298,6 +299,23 @@ namespace Tests
 			// with the trial run out the code links to http://localhost/helpdesk (port 80): keep the path on this instance's port
 			string path = new Uri(new Uri(site.TabPage), HttpUtility.HtmlDecode(pane)).PathAndQuery;
 			Assert.Contains("Notice from the site test", b.Get(new Uri(new Uri(site.TabPage), path).ToString()));
+		}
+
+		[Fact]
+		public void RememberedSignInKeepsNoPasswordInItsCookieAndSignsInAgain()
+		{
+			Browser b = new Browser();
+			b.Get(site.TabPage);
+			b.Post("txtUserName", AdminUser, "txtPassword", AdminPassword, "chkRemember", "on", "btnLogin", "Sign in");
+			Cookie prefs = b.Cookies.GetCookies(new Uri(site.TabPage))["RazorPrefs"];
+			Assert.Contains("LoginPrefs=IMMEDIATELY", prefs.Value);
+			Assert.DoesNotContain("PassWord=" + AdminPassword, prefs.Value);
+			// a new session that has only the cookie is signed in at once
+			Browser again = new Browser();
+			again.Cookies.Add(prefs);
+			Assert.DoesNotContain("name=\"txtPassword\"", again.Get(site.TabPage));
+			again.Post("btnLogout", "Sign out");
+			b.Post("btnLogout", "Sign out");
 		}
 
 		[Fact]

@@ -26,7 +26,7 @@ namespace galraria.rma
 			base.Page_Load(sender, e);
 			// the "remember me" choice signs the user in as soon as the page opens
 			if (!CurrentLogin.IsLoggedIn && !IsPostBack && GetBrowserPreference("LoginPrefs") == "IMMEDIATELY")
-				Login(GetBrowserPreference("UserName"), GetBrowserPreference("PassWord"));
+				Login(GetBrowserPreference("UserName"), GetBrowserPassword());
 
 			if (!IsPostBack)
 				txtUserName.Text = GetBrowserPreference("UserName");
@@ -46,7 +46,7 @@ namespace galraria.rma
 				return;
 			SetBrowserPreference("LoginPrefs", chkRemember.Checked ? "IMMEDIATELY" : "USERNAME");
 			SetBrowserPreference("UserName", txtUserName.Text);
-			SetBrowserPreference("PassWord", chkRemember.Checked ? txtPassword.Text : "");
+			SetBrowserPassword(chkRemember.Checked ? txtPassword.Text : "");
 			SaveBrowserPreferences();
 			Response.Redirect(Request.RawUrl);
 		}

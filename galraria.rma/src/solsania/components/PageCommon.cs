@@ -1223,7 +1223,7 @@ namespace solsania.components
                 string prefs = GetBrowserPreference("LoginPrefs");
                 string remoteAddr = Request.ServerVariables["REMOTE_ADDR"].ToString();
                 string un = GetBrowserPreference("UserName");
-                string pw = GetBrowserPreference("PassWord");
+                string pw = GetBrowserPassword();
 
                 if ((prefs == "IMMEDIATELY") && (pw != "") && (un != ""))
                 {
@@ -1803,6 +1803,18 @@ namespace solsania.components
                 cookie.Values[key] = null;
 			else
                 cookie.Values[key] = val;
+		}
+
+		// The remembered password is kept in the cookie only as text protected by the site's machine key
+		public void SetBrowserPassword(string password)
+		{
+			SetBrowserPreference("PassWord", password == "" ? "" : Convert.ToBase64String(System.Web.Security.MachineKey.Protect(System.Text.Encoding.UTF8.GetBytes(password), "PassWord")));
+		}
+
+		public string GetBrowserPassword()
+		{
+			try { return System.Text.Encoding.UTF8.GetString(System.Web.Security.MachineKey.Unprotect(Convert.FromBase64String(GetBrowserPreference("PassWord")), "PassWord")); }
+			catch { return ""; }
 		}
 
 		public string GetBrowserPreference(string key)
