@@ -950,8 +950,7 @@ namespace solsania.components
             {
                 try
                 {
-                    int agentId = EstablishAgentId();
-                    string agentLogo = _logos[agentId.ToString()].ToString();
+                    string agentLogo = HttpContext.Current.Session["AgentLogo"].ToString();
 		            return (agentLogo == null || agentLogo == "" ? Utils.RelativeSitePath + "/custom/razordesk_logo.gif" : (
 						agentLogo.ToLower().StartsWith("http")?agentLogo:
 						Utils.RelativeSitePath + "/custom/" + agentLogo
@@ -965,8 +964,8 @@ namespace solsania.components
 
             set
 			{
-				int agentId = EstablishAgentId();
-                _logos[agentId.ToString()] = value;
+				// a visitor's logo, from the form or query string, stays in their own session
+                HttpContext.Current.Session["AgentLogo"] = value;
 			}
         }
 
