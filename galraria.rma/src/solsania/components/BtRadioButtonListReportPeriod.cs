@@ -14,12 +14,11 @@ namespace solsania.components
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+ 			// The posted choice is read before the items are rebuilt
+ 			string currentSelection=this.SelectedValue;
             // Items are rebuilt on every load, so the three period values are always present in
             // this fixed order.
             Items.Clear();
- 			// The selection is read after Items.Clear, so it reflects what the list held after the
- 			// clear, not the posted choice before it.
- 			string currentSelection=this.SelectedValue;
  		    ListItem item;
 		    
             item = new ListItem("Month", "MONTH");

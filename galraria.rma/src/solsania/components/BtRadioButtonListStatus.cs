@@ -13,12 +13,12 @@ namespace solsania.components
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
+            // The posted choice is read before the items are rebuilt
+            string currentSelection=this.SelectedValue;
+            
             // The list is rebuilt on every load with values 1, 2 and 9; a selection of "0" or
             // empty is not restored.
             Items.Clear();
-            
-            // Read after the clear, so this is the list's selection once the items are gone.
-            string currentSelection=this.SelectedValue;
             
 		    ListItem item;
 		    
