@@ -37,11 +37,12 @@ namespace solsania.components
             LoggedInDetails login = pc.CurrentLogin;
 
             IDbTransaction idt=null;
+            UserDatabase dbo = null;
 
             try
             {
                 Items.Clear();
-                UserDatabase dbo = new UserDatabase();
+                dbo = new UserDatabase();
                 dbo.OpenDatabase();
                 idt = dbo.BeginTransaction();
                 IDataReader clients = dbo.GetOrganisationList(login, 0, client, filter);
@@ -78,6 +79,10 @@ namespace solsania.components
             {
                 Utils.DebugTrace(Utils.Severity.Critical, "", "PopulateOrganisationsNonKey - ERROR " + ex.Message);
             }
+            finally
+            {
+                if (dbo != null) dbo.CloseDatabase();
+            }
         }
 
         public override void PopulateNonKey()
@@ -85,7 +90,11 @@ namespace solsania.components
             // The filter call receives the current selection as its client.
             int client = SelectedValueAsInt();
             // Instruction is compared upper-cased, so its case in markup does not matter.
-            if (Instruction != null && Instruction.ToUpper() == "CUSTOMERS")
+            if (Instruction != null && Instruction.ToUpper() == "FACTORIES")
+            {
+                PopulateWithFilter(client, "MANUF");
+            }
+            else if (Instruction != null && Instruction.ToUpper() == "CUSTOMERS")
             {
                 PopulateWithFilter(client, "CUSTOMER");
             }
