@@ -37,14 +37,14 @@ namespace solsania.components
                     data.Close();
                 }
                 iTransaction.Commit();
+                d.CloseDatabase();
 
 
                 //Add New pc item
                 BtTreeNode node2 = new BtTreeNode();
                 node2.Target = "detailFrame";
-                // Keys.ServElem is set only by ServElemsNode. When it is zero or less, the
-                // appended node has no text and no link.
-                if (Keys.ServElem > 0)
+                // The entry adds an element to the organisation; without one it has no text and no link.
+                if (Keys.Organisation > 0)
                 {
                     node2.Text = "+ " + LanguageLoader.Translate("AddNew") + " pc item";
                     node2.NavigateUrl = "../configuration/viewServElemsPane.aspx?Mode=Insert&Context=Customer&organisation=" + Keys.Organisation + "&customer=" + Keys.Customer;
