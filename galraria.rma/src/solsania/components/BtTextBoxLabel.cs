@@ -335,18 +335,21 @@ namespace solsania.components {
                 int iModMin = iMins % 60;
                 int iHours = iMins / 60;
 
+                // the hours box posts under this control's name, the minutes box beside it
                 TextBox boxMins = new TextBox();
+                boxMins.ID = UniqueID + "Mins";
                 boxMins.CssClass = "BoxUpdate";
                 boxMins.Width = Unit.Pixel( 30 );
                 boxMins.Text = iModMin.ToString();
 
                 TextBox boxHours = new TextBox();
+                boxHours.ID = UniqueID;
                 boxHours.CssClass = "BoxUpdate";
                 boxHours.Width = Unit.Pixel( 30 );
                 boxHours.Text = iHours.ToString();
 	
-                boxMins.RenderControl( output );
                 boxHours.RenderControl( output );
+                boxMins.RenderControl( output );
 
                 return;
             }
@@ -354,6 +357,13 @@ namespace solsania.components {
 
 
 
+        }
+
+        // Text holds seconds: the posted hours and minutes are read back into it
+        protected override bool LoadPostData( string postDataKey, System.Collections.Specialized.NameValueCollection postCollection )
+        {
+            Text = ( ( Utils.ToInt( postCollection[postDataKey] ) * 60 + Utils.ToInt( postCollection[postDataKey + "Mins"] ) ) * 60 ).ToString();
+            return false;
         }
 
         protected override void Render( HtmlTextWriter output )
