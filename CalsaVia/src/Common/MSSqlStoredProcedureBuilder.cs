@@ -116,21 +116,21 @@ namespace CalsaVia.Common
 							throw new Exception("MSSQLStoredProcedureBuilder::Generate() incorrect ordering of input/output parameters");
 						}
 						previous = pa.Direction;
-						s = s + pa.ParameterName + ",";
+						s = s + pa.ParameterName + "=" + pa.ParameterName + ",";
 						break;
 
 					case ParameterDirection.InputOutput:
-						if (previous != ParameterDirection.Input || previous != ParameterDirection.InputOutput)
+						if (previous != ParameterDirection.Input && previous != ParameterDirection.InputOutput)
 						{
 							throw new Exception("MSSQLStoredProcedureBuilder::Generate() incorrect ordering of input /output parameters");
 						}
 						previous = pa.Direction;
-						s = s + pa.ParameterName+" INOUT,";
+						s = s + pa.ParameterName + "=" + pa.ParameterName+" OUTPUT,";
 						break;
 
 					case ParameterDirection.Output:
 						previous = pa.Direction;
-						s = s + pa.ParameterName+" OUTPUT,";
+						s = s + pa.ParameterName + "=" + pa.ParameterName+" OUTPUT,";
 						break;
 
 					// Only Input, InputOutput and Output directions can be turned into EXEC text.
@@ -143,11 +143,11 @@ namespace CalsaVia.Common
 			// trailing space after the name is left.
 			s = s.TrimEnd(",".ToCharArray());
 			// A non-query call always gets an @ERRCODE output appended after the other arguments.
-			// This means the procedure must declare ERRCODE as its last parameter. ErrorCode reads
+			// This means the procedure must declare an ERRCODE parameter. ErrorCode reads
 			// the value back after execution.
 			if (m == ExecuteMode.ExecuteNonQuery)
 			{
-				s = s + ", @ERRCODE OUTPUT";
+				s = s + ", @ERRCODE=@ERRCODE OUTPUT";
 				// This also adds the parameter to the list, so the loop below attaches it to the
 				// command.
 				errorCode = AddOUTParameter("ERRCODE", DbType.Int32);
@@ -403,7 +403,7 @@ namespace CalsaVia.Common
 		{
 			foreach (IDataParameter pa in parameters)
 			{
-				if (pa.ParameterName.EndsWith(param))
+				if (pa.ParameterName == ParameterName(param))
 				{
 					return Convert.ToInt32(pa.Value);
 				}
@@ -412,14 +412,14 @@ namespace CalsaVia.Common
 		}
 
 		/// <summary>
-		/// This uses the same suffix match as GetIntParameter, and returns null when nothing
+		/// This matches the name as GetIntParameter does, and returns null when nothing
 		/// matches.
 		/// </summary>
 		public	string GetStringParameter(string param)
 		{
 			foreach (IDataParameter pa in parameters)
 			{
-				if (pa.ParameterName.EndsWith(param))
+				if (pa.ParameterName == ParameterName(param))
 				{
 					return Convert.ToString(pa.Value);
 				}

@@ -365,10 +365,9 @@ namespace CalsaVia.Common
 		{
 			foreach(IDataParameter parameter in this.parameters)
 			{
-				// Matching is by suffix, so "ID" matches the first parameter whose name ends in
-				// it, such as v_LOGIN_AGENT_ID. Insertion order decides which one wins, and -1 is
-				// returned when none matches.
-				if (parameter.ParameterName.EndsWith(param)) return  Convert.ToInt32(parameter.Value);
+				// The whole name must match, as it was given to Add..Parameter; -1 is returned
+				// when none matches.
+				if (parameter.ParameterName == this.ParameterName(param)) return  Convert.ToInt32(parameter.Value);
 			}
 			return -1;
 		}
@@ -377,9 +376,9 @@ namespace CalsaVia.Common
 		{
 			foreach(IDataParameter parameter in this.parameters)
 			{
-				// Suffix match as in GetIntParameter. Null is returned when nothing matches, and
+				// Name match as in GetIntParameter. Null is returned when nothing matches, and
 				// an empty string when the match holds DBNull.
-				if (parameter.ParameterName.EndsWith(param)) return Convert.ToString(parameter.Value);
+				if (parameter.ParameterName == this.ParameterName(param)) return Convert.ToString(parameter.Value);
 			}
 			return null;
 		}
