@@ -44,6 +44,7 @@ namespace Tests
 			GraphBuilder builder = new GraphBuilder("test");
 			builder.Width = 100;
 			builder.Height = 100;
+			builder.BackgroundColour = Color.White;
 			builder.DataSource = series.Data;
 			builder.DataBind();
 			MemoryStream png = new MemoryStream();
@@ -54,7 +55,7 @@ namespace Tests
 			{
 				Assert.Equal(new Size(100, 100), image.Size);
 				// Plot area 10..90: the bar for Y=40 fills it, the bar for Y=10 is a quarter as high.
-				Assert.Equal(Color.PaleTurquoise.ToArgb(), image.GetPixel(30, 50).ToArgb());
+				Assert.Equal(Color.White.ToArgb(), image.GetPixel(30, 50).ToArgb());
 				Assert.Equal(Color.Blue.ToArgb(), image.GetPixel(30, 85).ToArgb());
 				Assert.Equal(Color.Red.ToArgb(), image.GetPixel(70, 15).ToArgb());
 			}

@@ -24,7 +24,7 @@ namespace CalsaVia.graphs
 		private ImageFormat imageFormat;
 		private Bitmap myImage;
 		private int width, height;
-		private Color bgColour = Color.Transparent;
+		private Color bgColour = Color.PaleTurquoise;
 		private LayersCollection layers;
 		private object myData;
 		#endregion
@@ -145,7 +145,7 @@ namespace CalsaVia.graphs
 
 
 				System.Drawing.GraphicsUnit myUnits = g.PageUnit;
-				this.layers.Background.Colour = Color.PaleTurquoise;
+				this.layers.Background.Colour = this.bgColour;
 
 				Size containingSize = this.myImage.Size;
 
