@@ -49,7 +49,6 @@ namespace solsania.components
                 this.DoPopulateOrganisations(clients);
                 clients.Close();
                 idt.Commit();
-                dbo.CloseDatabase();
                 AddSelectEntry();
 
                 // On the first request an empty or "0" selection takes the organisation key from

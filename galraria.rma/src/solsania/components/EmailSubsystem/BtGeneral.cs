@@ -526,25 +526,11 @@ namespace solsania.components
 
 
         /// <summary>
-        /// A hashtable holding the agent own logo
-        /// </summary>
-        private static Hashtable _logos = null;
-
-        /// <summary>
         /// A hashtable holding the system parameters
         /// </summary>
         private static Hashtable systemParameters = null;
 
         private static readonly object systemParametersLock = new object();
-
-
-        static Agent()
-        {
-            if (_logos == null)
-            {
-                _logos = new Hashtable();
-            }
-        }
 
 
         /// <summary>
