@@ -212,6 +212,11 @@ namespace Tests
 				+ slot.Replace("<fileName />", "<fileName>notes.pdf</fileName>") + "</desc>");
 
 			Assert.Matches("7.2.0.1&nbspRELEASE.NOTES &nbsp;<font color=red>Succeeded[^<]*</font> &nbsp;<font color=gray>notes.pdf", b.Get(Pane("uploadsPane.aspx?Mode=Read")));
+			// an upload the database refuses (a category longer than its column) is reported to the tool
+			Assert.Throws<WebException>(() => Soap("SoftwareUpload.asmx", "NotifyUploadSuccess", "<handle>" + handle + "</handle><desc>"
+				+ slot.Replace("RELEASE.NOTES", new string('N', 60)).Replace("<fileName />", "<fileName>long.pdf</fileName>") + "</desc>"));
+			// a tool that sends no handle gets no elements
+			Assert.DoesNotContain("<UploadElementDescriptor>", Soap("SoftwareUpload.asmx", "GetElementsToUpload", ""));
 			// the lease was taken: a second logon finds none
 			Assert.DoesNotContain("<LogonResult>", Soap("SoftwareUpload.asmx", "Logon", "<username>admin</username><password>admin</password>"));
 		}

@@ -71,6 +71,7 @@ namespace galraria.upload.webservice
 			if(null == str)
 			{
 				Debug.WriteLine("UploadWebSerivce::CheckHandle() null handle");
+				return null;
 			}
 
 			HandleEncryptor he = this.Leases[str] as HandleEncryptor;
@@ -255,7 +256,7 @@ namespace galraria.upload.webservice
         public UploadElementDescriptor[] GetElementsToUpload(string handle)
         {
             Debug.WriteLine("UploadWebService::GetElementsToUpload()");
-            HandleEncryptor he = Leases[handle] as HandleEncryptor;
+            HandleEncryptor he = this.CheckHandle(handle);
             if (null == he)
             {
                 Debug.WriteLine("UploadWebService::GetElementsToUpload() null handle encryptor");
@@ -361,17 +362,20 @@ namespace galraria.upload.webservice
                 HandleEncryptor he = this.CheckHandle(handle);
                 if (null == he)
                 {
-                    Debug.WriteLine("UploadWebService::NotifyUploadSuccess() invalid handle");
-                    return;
+                    throw new Exception("UploadWebService::NotifyUploadSuccess() invalid handle");
                 }
 
                 dldb = new DownloadsDatabase();
                 dldb.OpenDatabase();
-                dldb.InsertReleaseInformation(he, desc);
+                if (dldb.InsertReleaseInformation(he, desc) < 0)
+                {
+                    throw new Exception("UploadWebService::NotifyUploadSuccess() release information not recorded");
+                }
             }
             catch (Exception e)
             {
                 Debug.WriteLine("UploadWebService::NotifyUploadSuccess() exception:" + e.Message);
+                throw;
             }
             finally
             {
