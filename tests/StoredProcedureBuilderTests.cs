@@ -1,5 +1,7 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Data.SqlTypes;
 using CalsaVia.Common;
 using CalsaVia.Interfaces;
 using solsania.components;
@@ -27,6 +29,23 @@ namespace Tests
 			Assert.Equal("EXEC dbo.SDS_X @LOGIN_AGENT_ID=@LOGIN_AGENT_ID,@LOGIN_CLIENT_ID=@LOGIN_CLIENT_ID,@LOGIN_SITE_ID=@LOGIN_SITE_ID,"
 				+ "@LOGIN_PERSON_ID=@LOGIN_PERSON_ID,@USERAUTH=@USERAUTH,@NAME=@NAME,@MESSAGE_IDENTIFIER=@MESSAGE_IDENTIFIER OUTPUT,"
 				+ "@NEW_ID=@NEW_ID OUTPUT, @ERRCODE=@ERRCODE OUTPUT", command.CommandText);
+
+			SqlCommand bare = new SqlCommand();
+			new MSSqlStoredProcedureBuilder("SDS_Y").Generate(ExecuteMode.ExecuteNonQuery, bare);
+			Assert.Equal("EXEC dbo.SDS_Y @ERRCODE=@ERRCODE OUTPUT", bare.CommandText);
+		}
+
+		[Fact]
+		public void SqlServerCallSendsAnUnsetNullableDateAsNullAndClampsAnEarlyDate()
+		{
+			MSSqlStoredProcedureBuilder builder = new MSSqlStoredProcedureBuilder(Login, "SDS_X");
+			IDataParameter releaseDate = builder.AddINParameterNullable("RELEASE_DATE", DbType.DateTime);
+			IDataParameter created = builder.AddINParameter("CREATED", DbType.DateTime);
+			created.Value = DateTime.MinValue;
+			builder.Generate(ExecuteMode.ExecuteNonQuery, new SqlCommand());
+
+			Assert.Equal(SqlDateTime.Null, releaseDate.Value);
+			Assert.Equal(SqlDateTime.MinValue.Value, created.Value);
 		}
 
 		[Fact]

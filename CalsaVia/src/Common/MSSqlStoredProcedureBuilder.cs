@@ -147,7 +147,7 @@ namespace CalsaVia.Common
 			// the value back after execution.
 			if (m == ExecuteMode.ExecuteNonQuery)
 			{
-				s = s + ", @ERRCODE=@ERRCODE OUTPUT";
+				s = s + (parameters.Count > 0 ? ", " : "") + "@ERRCODE=@ERRCODE OUTPUT";
 				// This also adds the parameter to the list, so the loop below attaches it to the
 				// command.
 				errorCode = AddOUTParameter("ERRCODE", DbType.Int32);
@@ -183,8 +183,9 @@ namespace CalsaVia.Common
 				else
 				{
 					// DateTime values are clamped to the SQL Server datetime range. For example,
-					// DateTime.MinValue (year 1) becomes 1753-01-01.
-					if (pa.DbType == DbType.DateTime || pa.Value is DateTime)
+					// DateTime.MinValue (year 1) becomes 1753-01-01. Typed SQL nulls and DBNull
+					// are sent as they are.
+					if ((pa.DbType == DbType.DateTime && pa.Value == null) || pa.Value is DateTime)
 					{
 						if (Convert.ToDateTime(pa.Value) < SqlDateTime.MinValue.Value) pa.Value = SqlDateTime.MinValue.Value;
 						if (Convert.ToDateTime(pa.Value) > SqlDateTime.MaxValue.Value) pa.Value = SqlDateTime.MaxValue.Value;
