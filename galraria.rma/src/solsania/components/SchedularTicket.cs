@@ -20,20 +20,22 @@ namespace solsania.components
     public class SchedularTicket : Database, IDisposable
     {
         /// <summary>
-        /// Only assigned by code outside this file, so it may be null here; Dispose relies on its
-        /// catch to swallow that case.
+        /// Only assigned by code outside this file, so it may be null here.
         /// </summary>
         private SqlConnection ticketDB;
 
         /// <summary>
-        /// Releases ticketDB and then the base connection. Any exception is swallowed, so a failure
-        /// on the first call also skips CloseDatabase.
+        /// Releases ticketDB, when there is one, and then the base connection. Any exception is
+        /// swallowed, so a failure on the first call also skips CloseDatabase.
         /// </summary>
         public void Dispose()
         {
             try
             {
-                ticketDB.Dispose();
+                if (ticketDB != null)
+                {
+                    ticketDB.Dispose();
+                }
                 CloseDatabase();
             }
             catch
@@ -309,10 +311,10 @@ namespace solsania.components
             {
                 throw new CalsaViaException("GetTicketList()");
             }
+            IDbTransaction tran = null;
             try
             {
                 IStoredProcedureBuilder builder = null;
-                IDbTransaction tran = null;
 
                 // Keywords of two or more characters switch to the text-search procedure, which
                 // takes an extra Keyword parameter. A null keyword passes the first test and then
@@ -320,9 +322,8 @@ namespace solsania.components
                 if (keyword != "" && keyword.Length > 1)
                 {
                     Command = Connection.CreateCommand();
-                    // The transaction is started but is never attached to Command here, and it is
-                    // committed only on success. A failure leaves it open until the connection is
-                    // closed.
+                    // The transaction is started but is never attached to Command here. It is
+                    // committed on success and rolled back on a failure.
                     tran = Connection.BeginTransaction();
                     builder = CreateStoredProcedureBuilder(login, "SDS_GET_TICKET_LIST_TEXTSEARCH");
                     builder.AddINParameter("CallId", DbType.Int32).Value = callId;
@@ -390,6 +391,10 @@ namespace solsania.components
             }
             catch (Exception e)
             {
+                if (tran != null)
+                {
+                    tran.Rollback();
+                }
                 throw new CalsaViaException(e);
             }
         }
@@ -409,10 +414,11 @@ namespace solsania.components
             {
                 throw new CalsaViaException("GetJobNoteList()");
             }
+            IDbTransaction tran = null;
             try
             {
                 Command = Connection.CreateCommand();
-                IDbTransaction tran = Connection.BeginTransaction();
+                tran = Connection.BeginTransaction();
 
                 IStoredProcedureBuilder builder = CreateStoredProcedureBuilder(login, "SDS_GET_JOB_NOTES");
                 builder.AddINParameter("CALL_ID", DbType.Int32).Value = callId;
@@ -434,6 +440,10 @@ namespace solsania.components
             }
             catch (Exception e)
             {
+                if (tran != null)
+                {
+                    tran.Rollback();
+                }
                 throw new CalsaViaException(e);
             }
         }
