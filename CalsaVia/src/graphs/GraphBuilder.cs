@@ -76,8 +76,8 @@ namespace CalsaVia.graphs
 		}
 
 		/// <summary>
-		/// A null source is ignored; an IListSource with no list collection, or a null list, adds
-		/// no layer.
+		/// A null source is ignored; an IListSource holding a collection of lists, or a null list,
+		/// adds no layer.
 		/// </summary>
 		public void DataBind()
 		{
@@ -94,7 +94,7 @@ namespace CalsaVia.graphs
 					throw new Exception("Data source must support IList or IListSource");
 				}
 
-				if (!source.ContainsListCollection) 
+				if (source.ContainsListCollection) 
 				{
 					return;
 				}
